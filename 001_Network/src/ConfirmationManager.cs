@@ -152,11 +152,11 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
                 !gameOverWon.IsActive() &&
                 !gameOverDC.IsActive()) {
 
-                if (GameManager.gamePhase == GameManager.GamePhase.PreGame) {
+                if (GameManager.gamePhase == GameManager.Phase.NoGame) {
                     Display_ResetData();
                 }
 
-                // In PreGame, reset data may have just opened, and this check then keeps
+                // With no game running, reset data may have just opened, and this check then keeps
                 // preferences from replacing it.
                 if (!exitLevel.IsActive() && !resetData.IsActive() &&
                     !preferences.IsActive() &&
@@ -184,7 +184,7 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
                 if (Singleton<MenuManager>.instance && Singleton<MenuManager>.instance.returnButton.IsActive())
                     return;
 
-                if (GameManager.gamePhase != GameManager.GamePhase.PreGame) {
+                if (GameManager.gamePhase != GameManager.Phase.NoGame) {
 
                     Display_ExitLevel();
 

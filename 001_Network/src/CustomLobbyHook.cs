@@ -32,14 +32,14 @@ public class CustomLobbyHook : LobbyHook
         {
             GameObject gM = The_Helper.ResourceInstantiate<GameObject>("GameManager");
             gameManager = gM.GetComponent<GameManager>();
-            gameManager.NetworklevelId = 9;
+            gameManager.levelId = 9;
             GameManager.IS_SINGLE_PLAYER = false;
 
             // Background and turn time are taken from the lobby only when a background name was
             // set; otherwise the GameManager keeps its defaults.
             if(lobbyPlayer.levelName_Background.CompareTo(string.Empty) != 0)
             {
-                gameManager.NetworkbackgroundName = lobbyPlayer.levelName_Background;
+                gameManager.backgroundName = lobbyPlayer.levelName_Background;
                 GameManager.timePerTurn = lobbyPlayer.timePerTurn;
             }
 

@@ -1102,7 +1102,7 @@ public class GameManager : NetworkBehaviour
 			if (currentTeam.isPlayer && SaveHelper.UsedPowerUp())
 			{
 				string dialogue = TextManager.GetString("Dialogue.AchievementAwarded");
-				dialogue = dialogue.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, (int)Achievements.Artillery).title + "\"</i></b>");
+				dialogue = dialogue.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, (int)Achievements.ElementallyFavored).title + "\"</i></b>");
 				DialogueManager.NewDialogue(DialogueManager.Personas.Trophy, dialogue, InfoStarManager.starUnlocked);
 			}
 
@@ -1135,13 +1135,13 @@ public class GameManager : NetworkBehaviour
 			if (SaveHelper.PwnedEnemy())
 			{
 				string dialogue = TextManager.GetString("Dialogue.AchievementAwarded");
-				dialogue = dialogue.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, (int)Achievements.FirstBlood).title + "\"</i></b>");
+				dialogue = dialogue.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, (int)Achievements.ForJustice).title + "\"</i></b>");
 				DialogueManager.NewDialogue(DialogueManager.Personas.Trophy, dialogue, InfoStarManager.starUnlocked);
 			}
 			if (currentTeam.chainRoundKills >= 2 && SaveHelper.ChainPwnedEnemies(1))
 			{
 				string dialogue = TextManager.GetString("Dialogue.AchievementAwarded");
-				dialogue = dialogue.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, (int)Achievements.Triumvirate).title + "\"</i></b>");
+				dialogue = dialogue.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, (int)Achievements.Relentless).title + "\"</i></b>");
 				DialogueManager.NewDialogue(DialogueManager.Personas.Trophy, dialogue, InfoStarManager.starUnlocked);
 			}
             // Destroying a computer coin during a human turn also counts as contact.
@@ -1202,7 +1202,7 @@ public class GameManager : NetworkBehaviour
 		float teamRatio = GetTeamRatioToOpponents(lastTeamToPlay);
 		float randomNumber = UnityEngine.Random.Range(0f, 100f) % 1;
 		// No comment is made while another speaker is talking.
-		if (randomNumber < 1f-POST_TURN_DIALOGUE_PROBABILITY || DialogueManager.ACTIVE_SPEAKER != DialogueManager.Personas.None)
+		if (randomNumber < 1f-POST_TURN_DIALOGUE_PROBABILITY || DialogueManager.ACTIVE_SPEAKER != DialogueManager.Personas.Empty)
 			return;
 		
 		randomNumber = UnityEngine.Random.Range(0f, 100f) % 1;

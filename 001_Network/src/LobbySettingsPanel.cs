@@ -135,7 +135,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 		{
 			if (lobbyPlayer.isServer)
 			{
-				lobbyPlayer.CallRpcChangeLevel(availableLevelEnvironments[newValue]);
+				lobbyPlayer.RpcChangeLevel(availableLevelEnvironments[newValue]);
 			}
 		}
 		SetLevel(availableLevelNames[newValue]);
@@ -148,7 +148,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 		{
 			if (lobbyPlayer.isServer)
 			{
-				lobbyPlayer.CallRpcChangeTime(newValue);
+				lobbyPlayer.RpcChangeTime(newValue);
 			}
 		}
 		SetTime(newValue);

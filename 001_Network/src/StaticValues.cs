@@ -3,6 +3,7 @@ using UnityEngine;
 public static class StaticValues{
 //BEGIN INTERFACE
 	public static bool UNLOCK_MODE						= false;
+	public static string LANGUAGE_CHOSEN { get { return PlayerPrefs.GetString("languageCode", "en"); } } // the language the player chose, as TextManager keeps it
 	
 	/// <summary>
 	/// Hex strings are RGBA; the last pair FF is full opacity.
@@ -42,13 +43,13 @@ public static class StaticValues{
 	/// </summary>
 	public static int PowerUpCost(PowerUp pU){
 		switch(pU){
-			case PowerUp.Cycle:
+			case PowerUp.Strength:
 				return 3;
-			case PowerUp.Shield:
+			case PowerUp.Return:
 				return 7;
-			case PowerUp.Clear:
+			case PowerUp.Fellowship:
 				return 11;
-			case PowerUp.Flare:
+			case PowerUp.Darkening:
 				return 15;
 			default:
 				return 0;

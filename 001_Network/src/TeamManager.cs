@@ -560,7 +560,7 @@ public class TeamManager : NetworkBehaviour
 				int energyToGain = StaticValues.BASE_ENERGY_PER_TURN + multipliers.ZEN_MASTER_ENERGY_BONUS; // Gain energy 
 				RqsEnergyGain(energyToGain);
 
-				if (TutorialManager.CURRENT_TUTORIAL == TutorialManager.TutorialType.Aim)
+				if (TutorialManager.CURRENT_TUTORIAL == TutorialManager.Tutorial.None)
 				{
 					InGameInput.ClearRestrictions();
 				}

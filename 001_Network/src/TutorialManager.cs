@@ -1200,7 +1200,7 @@ public class TutorialManager : Singleton<TutorialManager>
 			
 			DialogueManager.NewDialogue (DialogueManager.Personas.Inscribed, 
 			                             TextManager.GetString ("Tutorial.Intermediate.08"), 
-			                             StaticValues.royalGuardColor, displayDuration: -1);
+			                             StaticValues.royalGuardColor, duration: -1);
 
 			waitForInput = InputState.EnablePowerUp;
 
@@ -1358,7 +1358,7 @@ public class TutorialManager : Singleton<TutorialManager>
 			       !TeamManager.PLAYER.IsPowerUpActive (PowerUp.Fellowship) &&
 			       !TeamManager.PLAYER.IsPowerUpActive (PowerUp.Darkening))
 			{
-				TeamManager.PLAYER.Networkenergy = Mathf.Max (TeamManager.PLAYER.energy, StaticValues.PowerUpCost (PowerUp.Strength));
+				TeamManager.PLAYER.energy = Mathf.Max (TeamManager.PLAYER.energy, StaticValues.PowerUpCost (PowerUp.Strength));
 
 				yield return new WaitForEndOfFrame();
 			}

@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// An item's icon in a menu window (a level, an upgrade, an achievement or an info page). A click
+/// opens the item in the menu's preview.
+/// </summary>
+[RequireComponent(typeof(Button))]
+public class InfoIconManager : MonoBehaviour {
+
+	public MenuElement element;
+	public int id;
+
+	void Awake(){
+		GetComponent<Button>().onClick.AddListener(() => MenuManager.IconClicked(element, id));
+	}
+
+	/// <summary>
+	/// Draws the star state; a negative star count (SaveHelper's locked item) greys the icon out.
+	/// </summary>
+	public void Refresh(int stars, int maxStars){
+
+		InfoStarManager starManager = GetComponentInChildren<InfoStarManager>(true);
+		if(starManager)
+			starManager.Refresh(stars, maxStars, element == MenuElement.Improvements || element == MenuElement.Levels);
+
+		Image image = GetComponent<Image>();
+		if(image)
+			image.color = stars < 0 ? InfoStarManager.starLocked : Color.white;
+	}
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+
+/// <summary>
+/// A radial loading bar: its Image fills from empty to full over <c>duration</c> seconds, once or
+/// over and over.
+/// </summary>
+[RequireComponent(typeof(Image))]
+public class UICircularFill : MonoBehaviour {
+
+	public float duration = 1f;
+	public bool loop;
+
+	public void Restart(){
+		StopAllCoroutines();
+		GetComponent<Image>().fillAmount = 0;
+		if(gameObject.activeInHierarchy)
+			StartCoroutine(Fill());
+	}
+
+	IEnumerator Fill(){
+		Image image = GetComponent<Image>();
+		do{
+			for(float t = 0; t < duration; t += Time.deltaTime){
+				image.fillAmount = t / duration;
+				yield return new WaitForEndOfFrame();
+			}
+			image.fillAmount = 1;
+			yield return new WaitForEndOfFrame();
+		} while(loop);
+	}
+}
