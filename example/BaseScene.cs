@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Lean;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Start
@@ -20,6 +19,7 @@ public static partial class Start
 		// Kept across loads once made (the game marks them DontDestroyOnLoad), so a reloaded "Base" adds no copy.
 		if (!UnityEngine.Object.FindObjectOfType<IAPManager>()) Obj("IAPManager", null).AddComponent<IAPManager>();
 		if (!UnityEngine.Object.FindObjectOfType<LeanTouch>()) UnityEngine.Object.DontDestroyOnLoad(Obj("LeanTouch", null, typeof(LeanTouch)));
+		if (!UnityEngine.Object.FindObjectOfType<UnityStandardAssets.Network.LobbyManager>()) BuildLobby();
 		Obj("EventSystemChecker", null, typeof(EventSystemChecker));
 		BuildCamera();
 
@@ -296,7 +296,8 @@ public static partial class Start
 		return arrows;
 	}
 
-	// The Multiplayer window: two seats on this device and the settings of the match.
+	// The Multiplayer window: two seats on this device, the settings of the match (also the online lobby's) and the
+	// way to the online lobby.
 	static void BuildHotseat(MenuManager m, Transform window)
 	{
 		for (int seat = 1; seat <= 2; seat++)
@@ -323,6 +324,8 @@ public static partial class Start
 		settings.levelText = Text("LevelText", settings.transform);
 		settings.timeText = Text("TimeText", settings.transform);
 		Set(settings, "availableLevelIDs", new List<int>(HotseatLevels));
+		// Online play opens the lobby.
+		Button("OnlineButton", window, () => UnityStandardAssets.Network.LobbyManager.Toggle(true));
 	}
 
 	// The in-game controls.
@@ -436,7 +439,7 @@ public static partial class Start
 		var panel = intro.introUIParent.transform;
 		intro.playButton = GroupButton("PlayButton", panel, intro.Play);
 		intro.authenticateButton = GroupButton("AuthenticateButton", panel, intro.Authenticate, false);
-		intro.upgradeToFullVersion_CG = GroupButton("IntroFullVersionButton", panel, ConfirmationManager.Display_FullVersion, false);
+		intro.upgradeToFullVersion_CG = GroupButton("IntroFullVersionButton", panel, ConfirmationManager.Display_FullVersion);
 		intro.languageSelector = Ui("LanguageSelector", panel, typeof(Image)).AddComponent<Dropdown>();
 		Button("FacebookButton", panel, intro.GoToFacebook);
 		Button("TwitterButton", panel, intro.GoToTwitter);

@@ -12,7 +12,8 @@ public static partial class Start
 {
 	// The levels the hotseat lobby offers (each has a scene "<id>M").
 	static readonly int[] HotseatLevels = { 2, 3, 4, 5, 6 };
-	// The online match's scene (the lobby's play scene): the GameManager comes from the lobby hook.
+	// The online match's scene (the lobby's play scene): the GameManager comes from the lobby hook, the teams from
+	// the lobby players.
 	public const string OnlineScene = "Online";
 
 	const float Small = 0, Medium = 1, Large = 2;
@@ -34,7 +35,8 @@ public static partial class Start
 			int id = i;
 			SceneManager.Register(id + "M", () => BuildHotseatLevel(id));
 		}
-		SceneManager.Register(OnlineScene, () => { });
+		// The online match needs what "Base" holds but the menu (which stays hidden there).
+		SceneManager.Register(OnlineScene, BuildBase);
 	}
 
 	#region environments
@@ -161,6 +163,8 @@ public static partial class Start
 		}
 		else Team(gm, "Rebels", false, StaticValues.enemyColor, spawns[1], EnemyCoins[id], ai, aim);
 		if (id == 0 || id == 1) Crate(new Vector3(0, 0, 5.5f), id == 0);
+		// Level 6: a block that slides across the middle (stopped and put back at game over).
+		if (id == 6) Set(Solid("SlidingBlock", null, Material("Stone", Color.gray), new Vector3(-3, 0.4f, 0), new Vector3(1.5f, 0.8f, 0.6f)).AddComponent<TransformAnimation>(), "moveBy", new Vector3(6, 0, 0));
 	}
 
 	static void BuildHotseatLevel(int id)

@@ -46,7 +46,8 @@ static class Program
 				else Engine.Print("no key " + arg);
 				break;
 			case "button":
-				Input.SetButton(arg, w.Length > 2 && w[2] == "down");
+				try { Input.SetButton(arg, w.Length > 2 && w[2] == "down"); }
+				catch (ArgumentException e) { Engine.Print(e.Message); }
 				break;
 			case "finger":
 				Finger(w);

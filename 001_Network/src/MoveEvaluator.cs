@@ -32,7 +32,7 @@ public static class MoveEvaluator
 		return GetBestMove(self, opponents, null, recursionLevels);
 	}
 
-	// Never null: with no shot worth taking, powerToUse is 0 (the nearest pair is still named, as a hint)
+	// Never null: with no shot worth taking, powerToUse is 0 (a pair of coins is still named, as a hint)
 	public static Move GetBestMove(TeamManager self, List<TeamManager> opponents, EvaluationParameters parameters, int recursionLevels)
 	{
 		Move best = new Move();
@@ -73,6 +73,9 @@ public static class MoveEvaluator
 				}
 			}
 		}
+		// every shot would more likely cost a coin than win one: better not to shoot
+		if (bestScore < 0)
+			best.powerToUse = 0;
 		bodies.Clear();
 		floors.Clear();
 		floorHeights.Clear();

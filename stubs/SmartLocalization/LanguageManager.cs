@@ -27,7 +27,6 @@ namespace SmartLocalization
 			get {
 				if (instance == null) {
 					var go = new GameObject("LanguageManager");
-					DontDestroyOnLoad(go);
 					go.AddComponent<LanguageManager>().Setup();
 				}
 				return instance;
