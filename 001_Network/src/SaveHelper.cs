@@ -528,6 +528,9 @@ public static class SaveHelper{
 		// Runs on the current in-memory data before the stored save is read below.
 		CheckTrophies(); //Early load check
 		
+		// Replaces in-memory state; anything set before this line is overwritten.
+		saveInfo				= The_Helper.Load(new SaveInfo());
+		
 		AudioListener.volume	= SOUND_ON ? 1 : 0;
 		
 		var versions	= new PreviousVersions(previousVersions);
@@ -547,9 +550,6 @@ public static class SaveHelper{
 			
 			SaveHelper.previousVersions	= new PreviousVersions(versions);
 		}
-		
-		// Replaces in-memory state; anything set before this line is overwritten.
-		saveInfo				= The_Helper.Load(new SaveInfo());
 	}
 	
 	private static void Save(){ The_Helper.Save(saveInfo); }
