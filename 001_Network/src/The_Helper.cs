@@ -529,7 +529,9 @@ public static class The_Helper {
 
 	public static void GoToGalvaRixProductions(){ Application.OpenURL("https://example.org/studio"); }
 
+	// Logged, then handed to the device.
 	public static void Vibrate(int milliseconds){
+		Debug.Log("Vibrate " + milliseconds + " ms");
 		LandeTro.VibrationManager.Vibrate(milliseconds);
 	}
 
