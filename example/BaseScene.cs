@@ -128,8 +128,11 @@ public static partial class Start
 		Button("CancelExitLevelButton", d, hide);
 
 		d = Dialog(c, "gameOverWon", "VictoryDialog", t);
-		Set(c, "victoryNormalText", Text("VictoryTitle", d));
-		Set(c, "victoryMultiplayerText", Text("VictoryTitleMultiplayer", d));
+		Set(c, "victoryNormalText", Text("VictoryTitle", d, "Victory!"));
+		// Shown instead of the title only with several players (the game switches the two).
+		var multiplayerTitle = Text("VictoryTitleMultiplayer", d);
+		multiplayerTitle.enabled = false;
+		Set(c, "victoryMultiplayerText", multiplayerTitle);
 		Set(c, "starManagerTime", Stars("TimeStars", d));
 		Set(c, "starManagerLosses", Stars("LossesStars", d));
 		Set(c, "starManagerOverall", Stars("OverallStars", d));
@@ -137,6 +140,7 @@ public static partial class Start
 		Button("VictoryMenuButton", d, c.OnReturnToMenuButtonClicked);
 
 		d = Dialog(c, "gameOverLost", "DefeatDialog", t);
+		Text("DefeatTitle", d, "Defeat");
 		Set(c, "rewardsDefeatText", Text("DefeatRewards", d));
 		Button("RetryButton", d, c.OnRetryLevelButtonClicked);
 		Button("DefeatMenuButton", d, c.OnReturnToMenuButtonClicked);
@@ -393,13 +397,16 @@ public static partial class Start
 		return t;
 	}
 
-	// A coin size to buy: its picture (tinted in the team's colour) and the arrow the level 1 tutorial shows.
-	static Button CoinButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+	// A coin size to buy: the selectable the game greys out when the budget is short (its picture, tinted in the
+	// team's colour, and the arrow the level 1 tutorial shows), and the tap on it, which reaches the game even
+	// then (a pointer trigger, not a button), so that a coin over budget is refused with the cancel sound.
+	static Selectable CoinButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
 	{
-		var b = Button(name, parent, onClick);
-		Image(name + "Icon", b.transform);
-		Arrow(name + "Arrow", b.transform, Direction_2D.Down);
-		return b;
+		var coin = Ui(name.Replace("Button", ""), parent).AddComponent<Selectable>();
+		Image(name + "Icon", coin.transform);
+		Arrow(name + "Arrow", coin.transform, Direction_2D.Down);
+		Button(name, coin.transform, onClick);
+		return coin;
 	}
 
 	static void BuildIntro(Transform canvas)

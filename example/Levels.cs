@@ -74,12 +74,13 @@ public static partial class Start
 		Obj("Lights", root);
 		Renderer(Obj("Backdrop", root, new Vector3(0, -3, 0), new Vector3(40, 0.1f, 40)), Material(env + "Water", new Color(0.1f, 0.2f, 0.4f, 1)));
 
-		// Per team: a spawn point, the pre-game area its coins are placed on and a birth area for new coins.
+		// Per team: a spawn point, the pre-game area its coins are placed on (on the floor) and a birth area for new
+		// coins.
 		var spawns = Spawns(env);
 		for (int i = 0; i < spawns.Length; i++)
 		{
 			var spawn = SpawnPoint("SpawnPoint" + i, root, spawns[i]);
-			var area = Obj("PreGameArea" + i, spawn, new Vector3(0, 0.05f, 0), new Vector3(7, 0.1f, 2.5f), typeof(BoxCollider));
+			var area = Obj("PreGameArea" + i, spawn, new Vector3(0, 0.05f, 0), new Vector3(5, 0.1f, 2), typeof(BoxCollider));
 			area.tag = "PreGameArea";
 			area.GetComponent<Collider>().isTrigger = true;
 			Obj("Birth" + i, spawn, new Vector3(0, 0, 1.5f), new Vector3(4, 0.1f, 1.5f), typeof(MeshFilter)).tag = "Birth";
@@ -203,7 +204,8 @@ public static partial class Start
 		var team = go.AddComponent<TeamManager>();
 		team.isPlayer = human;
 		team.teamColor = color;
-		team.defaultFriction = 0.6f;
+		// The floor's grip: a full charge slides a coin across the field, a light one a coin's width.
+		team.defaultFriction = 0.2f;
 		if (!human)
 		{
 			Set(team, "evalParams", ai);

@@ -69,6 +69,7 @@ static class Program
 				break;
 			case "show":
 				foreach (var shown in Engine.Describe()) Engine.Print(shown);
+				foreach (var coin in Start.Board()) Engine.Print(coin);
 				break;
 			case "quit":
 				Engine.Quit();

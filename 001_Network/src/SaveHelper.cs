@@ -598,6 +598,7 @@ public static class SaveHelper{
 		if(GetStarsPerItem(MenuElement.Levels, levelId) >= 1 ){ return; }
 		
 		saveInfo.failedAttemptsPerLevel[levelId]++;
+		Save();
 	}
 	
 	public static bool		hasWatchedIntro 			{ get { return saveInfo.hasWatchedIntro; } }
