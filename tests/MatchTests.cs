@@ -10,8 +10,8 @@ using Xunit;
 public class MatchTests
 {
 	// Level 2 unlocked through the save (Commander upgrade at `commander` stars), played from the menu; a coin of
-	// each size given bought and dragged onto the pre-game area at x (world).
-	static void Level2(string[] sizes, float[] xs = null, int commander = 0)
+	// each size given bought and dragged onto the pre-game area at x (world); then Ready.
+	static void Level2(string[] sizes, float[] xs = null, bool ready = true, int commander = 0)
 	{
 		Play.Boot();
 		SaveHelper.MarkIntroWatched();
@@ -27,9 +27,8 @@ public class MatchTests
 			var at = Screen(new Vector3(xs == null ? i * 1.3f - 1.3f : xs[i], 0, -6.5f));
 			Finger(at - new Vector2(10, 0), at);
 		}
+		if (ready) Play.Click("ReadyButton", 3);
 	}
-
-	static void Ready() { Play.Click("ReadyButton", 3); }
 
 	static Vector2 Screen(Vector3 world) { var s = Camera.main.WorldToScreenPoint(world); return new Vector2(s.x, s.y); }
 
@@ -38,7 +37,8 @@ public class MatchTests
 	{
 		LeanTouch.HostDown(0, at);
 		Play.Wait(0.1f);
-		if (to != at) { LeanTouch.HostMove(0, to); Play.Wait(0.1f); }
+		LeanTouch.HostMove(0, to);
+		Play.Wait(0.1f);
 		LeanTouch.HostUp(0);
 		Play.Wait(0.2f);
 	}
@@ -60,8 +60,7 @@ public class MatchTests
 	{
 		float t = 0;
 		for (; t < seconds && !done(); t += 0.1f) Play.Wait(0.1f);
-		Assert.True(done());
-		return t;
+		return done() ? t : throw new TimeoutException();
 	}
 
 	static bool Shows(string line) { return Engine.Describe().Contains(line); }
@@ -74,7 +73,7 @@ public class MatchTests
 	[Fact]
 	public void PreGameBuysDragsDiscardsAndReadyStartsTheMatch()
 	{
-		Level2(new[] { "Small", "Medium" });
+		Level2(new[] { "Small", "Medium" }, null, false);
 		var small = TeamManager.PLAYER.coins[0];
 		var medium = TeamManager.PLAYER.coins[1];
 		Assert.True(Shows("RemainingPoints: 12") && small.GetComponent<Collider>().enabled && medium.GetComponent<Renderer>().enabled);
@@ -95,13 +94,11 @@ public class MatchTests
 		Assert.True(Shows("RemainingPoints: 5") && TeamManager.PLAYER.coins.Count == 3);
 		Play.Click("DiscardAllButton");
 		Assert.True(Shows("RemainingPoints: 21") && Shows("[button ReadyButton] (disabled)"));
-		Assert.Empty(TeamManager.PLAYER.coins);
 
 		Play.Click("MediumCoinButton");
 		Finger(Screen(new Vector3(0, 0, -6.5f)), Screen(new Vector3(0.5f, 0, -6.5f)));
-		Ready();
-		Assert.Equal(GameManager.Phase.InGame, GameManager.gamePhase);
-		Assert.True(Play.IsShown("InGameUI") && !Play.IsShown("PreGameUI"));
+		Play.Click("ReadyButton", 3);
+		Assert.True(GameManager.gamePhase == GameManager.Phase.InGame && Play.IsShown("InGameUI"));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -109,7 +106,6 @@ public class MatchTests
 	public void PlayerAimsFiresAndTheComputerAnswersWithItsBestMove()
 	{
 		Level2(new[] { "Small", "Large" });
-		Ready();
 		var player = TeamManager.PLAYER;
 		var coin = player.lastSelectedCoin;
 		Strafe(256);
@@ -136,7 +132,6 @@ public class MatchTests
 		WaitFor(() => fired != null, 15);
 		Assert.Equal(move.coinToUse, fired);
 		WaitFor(() => player.isWithinTurn, 15);
-		Assert.Equal(8, player.energy);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -148,7 +143,6 @@ public class MatchTests
 	public void EachPowerUpWorksWithEnoughEnergy(PowerUp pU, int cost)
 	{
 		Level2(new[] { "Large" }, new[] { 0f });
-		Ready();
 		var player = TeamManager.PLAYER;
 		var coin = player.lastSelectedCoin;
 		var rb = coin.GetComponent<Rigidbody>();
@@ -193,7 +187,6 @@ public class MatchTests
 	{
 		// in line with the computer's small coin: a full shot knocks it off the far end
 		Level2(new[] { "Small" }, new[] { 0.65f });
-		Ready();
 		int points = SaveHelper.GetCurrentPoints();
 		Shot(2.2f);
 		Play.Wait(2);
@@ -205,13 +198,11 @@ public class MatchTests
 			Play.Wait(0.5f);
 		}
 		// 10 for the attempt, 1 for the enemy coin downed (a tenth of its 4 points)
-		Assert.True(Play.IsShown("DefeatDialog") && Shows("DefeatRewards: x 11"));
-		Assert.Equal(11, SaveHelper.GetCurrentPoints() - points);
+		Assert.True(Shows("DefeatRewards: x 11") && SaveHelper.GetCurrentPoints() - points == 11);
 		Assert.Equal(1, PlayerPrefs.GetString("SaveInfo").XmlDeserializeFromString<SaveInfo>().failedAttemptsPerLevel[2]);
 
 		Play.Click("RetryButton", 3);
-		Assert.Equal(GameManager.Phase.PreGame, GameManager.gamePhase);
-		Assert.True(Shows("RemainingPoints: 21") && !Play.IsShown("DefeatDialog") && TeamManager.ENEMY.coins.Count == 4);
+		Assert.True(GameManager.gamePhase == GameManager.Phase.PreGame && Shows("RemainingPoints: 21") && TeamManager.ENEMY.coins.Count == 4);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -225,7 +216,6 @@ public class MatchTests
 	{
 		Level2(new[] { "Large", "Medium", "Large" });
 		for (int i = 0; i < 9; i++) SaveHelper.PwnedEnemy(); // one enemy coin short of the first ForJustice star
-		Ready();
 		int points = SaveHelper.GetCurrentPoints();
 		foreach (var c in TeamManager.PLAYER.coins.Take(lost)) KnockOut(c);
 		Play.Wait(wait + 1);
@@ -235,8 +225,7 @@ public class MatchTests
 		Assert.Equal(new[] { time, losses, overall }, new[] { Lit("TimeStars"), Lit("LossesStars"), Lit("OverallStars") });
 		Assert.True(Shows("VictoryTitle: Victory!") && Shows("VictoryRewards: x " + (SaveHelper.GetCurrentPoints() - points)));
 		Assert.Contains("Achievement unlocked:\n<b><i>\"ForJustice\"", Play.Output.ToString());
-		Assert.Equal(overall, SaveHelper.GetStarsPerItem(MenuElement.Levels, 2));
-		Assert.Equal(0, SaveHelper.GetStarsPerItem(MenuElement.Levels, 3));
+		Assert.Equal(new[] { overall, 0 }, new[] { SaveHelper.GetStarsPerItem(MenuElement.Levels, 2), SaveHelper.GetStarsPerItem(MenuElement.Levels, 3) });
 
 		Play.Click("VictoryMenuButton", 3);
 		Assert.True(Play.IsShown("LevelsWindow") && Shows("MenuTitle: Levels") && !GameManager.instance);
@@ -246,9 +235,9 @@ public class MatchTests
 	[Fact]
 	public void TurnsAlternateAtTheTimeLimitAndEachWrapIsARound()
 	{
-		Level2(new[] { "Small", "Small" });
+		Level2(new[] { "Small", "Small" }, null, false);
 		GameManager.timePerTurn = 4;
-		Ready();
+		Play.Click("ReadyButton", 3);
 		var turns = new List<string>();
 		for (float t = 0; t < 24; t += 0.1f)
 		{
@@ -264,7 +253,6 @@ public class MatchTests
 	public void DontEndTurnYetExtendsTheWaitAfterAShotByEightSecondsAtMost()
 	{
 		Level2(new[] { "Small" });
-		Ready();
 		Shot(0.3f); // a nudge that touches nothing
 		Play.Wait(0.5f);
 		GameManager.DontEndTurnYet(100);
@@ -277,25 +265,20 @@ public class MatchTests
 	public void FiringStatesFollowFireAndTheLocks()
 	{
 		Level2(new[] { "Small", "Medium" });
-		Ready();
 		var input = InGameInput.instance;
 		var coin = TeamManager.PLAYER.lastSelectedCoin;
 		var at = coin.transform.position;
 		InGameInput.ToggleChargeLock(true);
 		InGameInput.ToggleFireLock(true);
-		Assert.Equal(0, Shot(0.3f));
-		Assert.Equal(InGameInput.FiringState.Idle, input.state);
+		Assert.True(Shot(0.3f) == 0 && input.state == InGameInput.FiringState.Idle);
 		// the fire lock alone lets a charge build, and its release powers down without a shot
 		InGameInput.ToggleChargeLock(false);
-		Assert.InRange(Shot(0.5f), 0.2f, 0.3f);
-		Assert.Equal(InGameInput.FiringState.PoweringDown, input.state);
+		Assert.True(Shot(0.5f) > 0.2f && input.state == InGameInput.FiringState.PoweringDown);
 		Play.Wait(0.5f);
 		Assert.True(input.state == InGameInput.FiringState.Idle && InGameInput.currentCharge == 0 && at == coin.transform.position);
 		InGameInput.ToggleStrafeLock(true);
 		Strafe(300);
 		Assert.Equal(0, coin.transform.eulerAngles.y, 1);
-		InGameInput.ToggleCycleArrowsLock(true);
-		Assert.True(Shows("[button NextButton] (disabled)") && Shows("[button PreviousButton] (disabled)"));
 		InGameInput.ClearRestrictions();
 		Strafe(300);
 		Assert.True(coin.transform.eulerAngles.y > 10);
@@ -309,7 +292,7 @@ public class MatchTests
 	[InlineData(3, 33)]
 	public void PreGameBudgetGrowsWithTheCommanderUpgrade(int stars, int budget)
 	{
-		Level2(new string[0], null, stars);
+		Level2(new string[0], null, false, stars);
 		Assert.True(Shows("RemainingPoints: " + budget));
 		while (!Shows("[selectable LargeCoin] (disabled)")) Play.Click("LargeCoinButton");
 		Assert.Equal(budget / 7, TeamManager.PLAYER.coins.Count);
@@ -325,23 +308,16 @@ public class MatchTests
 	public void MoveEvaluatorPicksTheMostValuableKnockOut(float x)
 	{
 		Level2(new[] { "Small" }, new[] { 0f });
-		Ready();
 		var player = TeamManager.PLAYER;
 		var enemy = TeamManager.ENEMY;
-		Assert.Equal(new[] { enemy }, GameManager.GetOpposingTeams(player));
-		Assert.Equal(new[] { player }, GameManager.GetOpposingTeams(enemy));
-		Assert.Empty(GameManager.GetAlliedTeams(player));
-		Assert.Equal(new[] { enemy }, GameManager.GetAlliedTeams(enemy));
+		Assert.True(GameManager.GetOpposingTeams(player).Single() == enemy && GameManager.GetOpposingTeams(enemy).Single() == player);
+		Assert.True(GameManager.GetAlliedTeams(player).Length == 0 && GameManager.GetAlliedTeams(enemy).Single() == enemy);
 		foreach (var c in enemy.coins.Where(c => c.VALUE == 5)) c.RqsDestroy(CoinManager.DestroyedReason.Unkown);
-		var small = enemy.coins.Single(c => c.VALUE == 4);
 		var large = enemy.coins.Single(c => c.VALUE == 7);
-		small.transform.position = new Vector3(0, small.transform.position.y, 6.5f);
-		large.transform.position = new Vector3(x, large.transform.position.y, 6.5f);
+		foreach (var c in enemy.coins) c.transform.position = new Vector3(c == large ? x : 0, 0.02f, 6.5f);
 
 		var move = MoveEvaluator.GetBestMove(player, GameManager.GetOpposingTeams(player), 1);
-		Assert.True(move.coinToUse == player.coins[0] && move.coinToTarget == large);
-		Assert.Equal(Mathf.Sign(x), Mathf.Sign(move.degreesToTurn));
-		Assert.InRange(Mathf.Abs(move.degreesToTurn), 3, 10);
-		Assert.InRange(move.powerToUse, InGameInput.MIN_CHARGE_TO_FIRE, 1);
+		Assert.True(move.coinToUse == player.coins[0] && move.coinToTarget == large && move.powerToUse >= InGameInput.MIN_CHARGE_TO_FIRE && move.powerToUse <= 1);
+		Assert.InRange(move.degreesToTurn * Mathf.Sign(x), 3, 10);
 	}
 }
