@@ -254,7 +254,8 @@ public static partial class Start
 		m.price = Text("Price", preview);
 		m.improvementExtra = Text("ImprovementExtra", preview);
 		m.playButton = GroupButton("PlayLevelButton", ui, m.PlayButtonClicked, false);
-		m.fullVersionButton = GroupButton("FullVersionButton", ui, m.Display_FullVersion, false);
+		// Past the trial's levels the full-version button lies over the Play button and takes its taps.
+		m.fullVersionButton = GroupButton("FullVersionButton", m.playButton.transform, m.Display_FullVersion, false);
 		m.loadingIcon = Group("LoadingIcon", ui, false);
 		m.loadingIcon.gameObject.AddComponent<UICircularFill>().loop = true;
 		m.upgradeButtonContainer = Group("UpgradeContainer", ui, false);

@@ -20,6 +20,9 @@ public class InfoIconManager : MonoBehaviour {
 	/// </summary>
 	public void Refresh(int stars, int maxStars){
 
+		// A refreshed icon is clickable again: the menu tutorial locks the icons until the menu next refreshes them.
+		GetComponent<Button>().interactable = true;
+
 		InfoStarManager starManager = GetComponentInChildren<InfoStarManager>(true);
 		if(starManager)
 			starManager.Refresh(stars, maxStars, element == MenuElement.Improvements || element == MenuElement.Levels);

@@ -180,7 +180,7 @@ namespace UnityEngine.UI
 			return true;
 		}
 		public void Select() { if (EventSystem.current) EventSystem.current.SetSelectedGameObject(gameObject); }
-		internal virtual string Describe() { return "[" + Kind + " " + name + Value + "]" + (IsInteractable() ? "" : " (disabled)"); }
+		internal virtual string Describe() { return "[" + Kind + " " + name + Value + "]" + (IsInteractable() ? "" : " (disabled)") + (EventSystem.current && EventSystem.current.currentSelectedGameObject == gameObject ? " (selected)" : ""); }
 		internal virtual string Kind { get { return "selectable"; } }
 		internal virtual string Value { get { return ""; } }
 	}
@@ -189,9 +189,17 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-		// host: a tap on the button; it does nothing unless the button is shown and interactable.
+		// host: a tap on the button; it does nothing unless the button is shown and interactable. A shown child
+		// button stretched over the whole button is drawn on top of it and takes the tap, as Unity's raycast would.
 		public bool Click()
 		{
+			foreach (Transform c in transform)
+			{
+				var over = c.GetComponent<Button>();
+				var rt = c as RectTransform;
+				if (over && rt && rt.anchorMin == Vector2.zero && rt.anchorMax == Vector2.one && rt.sizeDelta == Vector2.zero && rt.anchoredPosition == Vector2.zero
+					&& Engine.IsShown(c.gameObject) && c.GetComponentsInParent<CanvasGroup>().All(g => !g.enabled || g.blocksRaycasts)) return over.Click();
+			}
 			if (!isActiveAndEnabled || !IsInteractable() || !Engine.IsShown(gameObject)) return false;
 			onClick.Invoke();
 			return true;
