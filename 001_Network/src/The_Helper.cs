@@ -61,18 +61,23 @@ public static class The_Helper {
 	static readonly Dictionary<Object, Tween> turnTweens = new Dictionary<Object, Tween>();
 
 	static void Run(IEnumerator routine){
-		if (!runner){
-			GameObject go = new GameObject("The_Helper");
-			Object.DontDestroyOnLoad(go);
-			runner = go.AddComponent<Runner>();
-			scaleTweens.Clear();
-			volumeTweens.Clear();
-			turnTweens.Clear();
-		}
+		Ready();
 		runner.StartCoroutine(routine);
 	}
 
+	// Made before a tween is registered: a new runner forgets the tweens of the one that is gone.
+	static void Ready(){
+		if (runner) return;
+		GameObject go = new GameObject("The_Helper");
+		Object.DontDestroyOnLoad(go);
+		runner = go.AddComponent<Runner>();
+		scaleTweens.Clear();
+		volumeTweens.Clear();
+		turnTweens.Clear();
+	}
+
 	static Tween Begin(Dictionary<Object, Tween> running, Object key, Vector3 rest){
+		Ready();
 		Tween tween = new Tween { rest = rest };
 		running[key] = tween;
 		return tween;
