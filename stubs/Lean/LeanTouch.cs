@@ -41,8 +41,8 @@ namespace Lean
 		public static void HostDown(int id, Vector2 pos) { raw[id] = new Raw { position = pos }; }
 		public static void HostMove(int id, Vector2 pos) { if (raw.TryGetValue(id, out var r)) r.position = pos; }
 		public static void HostUp(int id) { if (raw.TryGetValue(id, out var r)) r.up = true; }
-		// host: no fingers and no pending touches (tests).
-		public static void HostClear() { raw.Clear(); Fingers.Clear(); }
+		// host: no fingers, no pending touches and no listeners, as at a new start (tests).
+		public static void HostClear() { raw.Clear(); Fingers.Clear(); OnFingerDown = OnFingerUp = OnFingerHeldDown = null; OnDrag = null; OnPinch = null; }
 
 		void Update()
 		{
