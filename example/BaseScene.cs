@@ -2,7 +2,9 @@
 // and each button wired to the game method the scene calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Lean;
+using SmartLocalization;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -14,7 +16,14 @@ public static partial class Start
 	{
 		// Managers that need no UI; TextManager first, since the others ask it for texts when they start.
 		var text = Obj("TextManager", null).AddComponent<TextManager>();
-		text.languages = new List<TextManager.LanguageCodeFlag> { new TextManager.LanguageCodeFlag(Blank("FlagEn"), "en") };
+		// A flag (blank placeholder) for each language file found, for the intro's language selector.
+		text.languages = new List<TextManager.LanguageCodeFlag>();
+		if (Directory.Exists(LanguageManager.LanguageDataFolder))
+			foreach (var file in Directory.GetFiles(LanguageManager.LanguageDataFolder, "Language.*.resx"))
+			{
+				string code = Path.GetFileName(file).Split('.')[1];
+				text.languages.Add(new TextManager.LanguageCodeFlag(Blank("Flag" + code), code));
+			}
 		BuildAudioManager();
 		BuildResourceManager();
 		// Kept across loads once made (the game marks them DontDestroyOnLoad), so a reloaded "Base" adds no copy.
