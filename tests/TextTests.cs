@@ -40,6 +40,7 @@ public class TextTests : IDisposable
 		Try("PurchaseFailureOkButton", 0.5f);
 
 		// A match: the team placed, its story line, then the texts of its turns and of its end, as the game calls them.
+		Play.Click("Level3", 0.5f);
 		Play.Click("PlayLevelButton", 6);
 		Play.Click("SmallCoinButton", 1);
 		Play.Click("ReadyButton", 3);
@@ -61,7 +62,7 @@ public class TextTests : IDisposable
 		Assert.Contains("DialogueText: <i>Long ago", run);
 		Assert.Contains("MenuTitle: Achievements", run);
 		Assert.Contains("ItemTitle: Multiplayer", run);
-		Assert.Contains("DialogueText: Up the Rise.", run);
+		Assert.Contains("DialogueText: In the Dodecagon", run);
 		Assert.DoesNotContain("MISSING TRANSLATION", run);
 		Assert.DoesNotContain("_0_", run);
 		Assert.Empty(Engine.Errors);

@@ -395,7 +395,6 @@ public class IntroUIManager : Singleton<IntroUIManager>
 
         LeanTouch.OnFingerUp-= LT_OnFingerUp;
         LeanTouch.OnFingerHeldDown-= LT_OnFingerHeldDown;
-        if (TextManager.languageManager) TextManager.languageManager.OnChangeLanguage-= this.TM_OnLanguageChanged;
     }
 
     public void ChangeLanguage(string languageCode)
