@@ -35,8 +35,9 @@ public static partial class Start
 			int id = i;
 			SceneManager.Register(id + "M", () => BuildHotseatLevel(id));
 		}
-		// The online match needs what "Base" holds but the menu (which stays hidden there).
-		SceneManager.Register(OnlineScene, BuildBase);
+		// The online match needs what "Base" holds but the menu (which stays hidden there) and the match settings: the
+		// lobby's were sent to the lobby players, and a new panel would send its own level and time over them.
+		SceneManager.Register(OnlineScene, () => { BuildBase(); UnityEngine.Object.DestroyImmediate(GameObject.Find("HotseatSettings")); });
 	}
 
 	#region environments
