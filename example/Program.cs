@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using Lean;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -64,6 +65,9 @@ static class Program
 				else if (slider) slider.value = float.Parse(w[2], Inv);
 				else Engine.Print("no shown dropdown or slider " + arg);
 				break;
+			case "remote":
+				Remote(w);
+				break;
 			case "wait":
 				Engine.Run(float.Parse(arg, Inv), Step);
 				break;
@@ -95,6 +99,19 @@ static class Program
 		if (what == "down") LeanTouch.HostDown(id, pos);
 		else if (what == "move") LeanTouch.HostMove(id, pos);
 		else Engine.Print("finger down|move|up");
+	}
+
+	// remote ready|leave|COMMAND [ARG...]: the player who joined last from another client (the join button) readies in
+	// the lobby, leaves, or sends one of its Commands (e.g. CmdOnPlayerReady, CmdAddCoin Small 0,0,4.5).
+	static void Remote(string[] w)
+	{
+		var lobby = NetworkManager.singleton as NetworkLobbyManager;
+		var player = lobby ? lobby.lobbySlots.LastOrDefault(p => p && !p.isLocalPlayer) : null;
+		string what = w.Length > 1 ? w[1] : "";
+		if (!player) Engine.Print("no remote player");
+		else if (what == "ready") player.SendReadyToBeginMessage();
+		else if (what == "leave") lobby.HostDropRemotePlayer(player);
+		else if (!lobby.HostRemoteCommand(player, what, w.Skip(2).ToArray<object>())) Engine.Print("no command " + what + " with " + (w.Length - 2) + " arguments");
 	}
 
 	// The component on the shown object of that name.

@@ -2,7 +2,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 using UnityEngine.SceneManagement;
@@ -315,6 +317,33 @@ namespace UnityEngine.Networking
 		{
 			NetworkIdentity id = player != null ? player.myView : null;
 			if (id != null && id.owner != null && id.owner.connectionId != 0 && NetworkServer.connections.Contains(id.owner)) ClientDisconnect(id.owner);
+		}
+
+		// Host hook: that remote player's client sends one of its Commands, from its game player in a match (else its
+		// lobby player); it runs on the server's copy. Words convert to the Command's parameters (enum names, numbers,
+		// net ids, x,y,z). False when it has no such Command.
+		public bool HostRemoteCommand(NetworkLobbyPlayer player, string command, params object[] args)
+		{
+			NetworkConnection conn = player != null ? player.myView.owner : null;
+			if (conn == null || conn.connectionId == 0) return false;
+			NetworkIdentity from = NetworkServer.objects.Values.FirstOrDefault(id => id != null && id.owner == conn && id.isPlayer && !id.GetComponent<NetworkLobbyPlayer>()) ?? player.myView;
+			foreach (NetworkBehaviour b in from.GetComponents<NetworkBehaviour>())
+			{
+				MethodInfo m = b.GetType().GetMethod(command, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (m == null || !m.IsDefined(typeof(CommandAttribute), true) || m.GetParameters().Length != args.Length) continue;
+				m.Invoke(b, m.GetParameters().Select((p, i) => Word(args[i], p.ParameterType)).ToArray());
+				return true;
+			}
+			return false;
+		}
+
+		static object Word(object arg, Type type)
+		{
+			if (!(arg is string w) || type == typeof(string)) return arg;
+			if (type.IsEnum) return Enum.Parse(type, w, true);
+			if (type == typeof(NetworkInstanceId)) return new NetworkInstanceId(uint.Parse(w, CultureInfo.InvariantCulture));
+			if (type == typeof(Vector3)) { float[] v = w.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray(); return new Vector3(v[0], v[1], v[2]); }
+			return Convert.ChangeType(w, type, CultureInfo.InvariantCulture);
 		}
 
 		internal override void HostStarted()
