@@ -19,7 +19,7 @@ namespace UnityEngine
 		public static bool IsShown(GameObject go)
 		{
 			if (!go || go.isAsset || !go.activeInHierarchy) return false;
-			foreach (var g in go.GetComponents<Graphic>()) if (!g.enabled) return false;
+			foreach (var g in go.GetComponents<Graphic>()) if (!g.enabled || g.fadeAlpha <= 0) return false;
 			for (var t = go.transform; t != null; t = t.parent)
 				foreach (var cg in t.gameObject.GetComponents<CanvasGroup>()) if (cg.enabled && cg.alpha <= 0) return false;
 			return true;
@@ -121,7 +121,7 @@ namespace UnityEngine.UI
 		bool fadeUnscaled;
 		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
-		// Tweens an alpha of its own (the canvas renderer's), leaving color as it is.
+		// Tweens an alpha of its own (the canvas renderer's), leaving color as it is; faded out, it is not shown.
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
 			fadeFrom = fadeAlpha;
