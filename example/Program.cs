@@ -38,8 +38,9 @@ static class Program
 		{
 			case "click":
 				var button = Shown<Button>(arg);
-				if (!button) Engine.Print("no shown button " + arg);
-				else if (!button.Click()) Engine.Print("button " + arg + " is disabled");
+				var toggle = Shown<Toggle>(arg);
+				if (!button && !toggle) Engine.Print("no shown button " + arg);
+				else if (!(button ? button.Click() : toggle.Click())) Engine.Print("button " + arg + " is disabled");
 				break;
 			case "key":
 				if (Enum.TryParse(arg, true, out KeyCode key)) Input.PressKey(key);

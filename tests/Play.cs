@@ -56,12 +56,13 @@ static class Play
 	public static GameObject Find(string name) { return Engine.AllGameObjects().FirstOrDefault(g => g.name == name && Engine.IsShown(g)); }
 	public static bool IsShown(string name) { return Find(name) != null; }
 
-	// A tap on the shown button of that name, then a moment for the game to react.
+	// A tap on the shown button (or toggle) of that name, then a moment for the game to react.
 	public static void Click(string name, float then = 0.2f)
 	{
 		var b = Find(name)?.GetComponent<Button>();
-		if (b == null) throw new InvalidOperationException("no shown button " + name + "; shown: " + string.Join(" | ", Engine.Describe()));
-		if (!b.Click()) throw new InvalidOperationException("button " + name + " is disabled");
+		var t = Find(name)?.GetComponent<Toggle>();
+		if (b == null && t == null) throw new InvalidOperationException("no shown button " + name + "; shown: " + string.Join(" | ", Engine.Describe()));
+		if (!(b != null ? b.Click() : t.Click())) throw new InvalidOperationException("button " + name + " is disabled");
 		Wait(then);
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI modules (UnityEngine.Events, UnityEngine.EventSystems, UnityEngine.UI: Image, Text,
-// Button, Dropdown, Slider, InputField, layout groups): plain, for running the game's scripts outside Unity.
+// Button, Toggle, Dropdown, Slider, InputField, layout groups): plain, for running the game's scripts outside Unity.
 // What a player would see is printed as text (Engine.Describe, Engine.IsShown).
 using System;
 using System.Collections.Generic;
@@ -197,6 +197,24 @@ namespace UnityEngine.UI
 			return true;
 		}
 		internal override string Kind { get { return "button"; } }
+	}
+
+	public class Toggle : Selectable
+	{
+		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
+		bool on;
+		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+		// The event is raised only when the value changes.
+		public bool isOn { get { return on; } set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
+		// host: a tap flips it; it does nothing unless the toggle is shown and interactable.
+		public bool Click()
+		{
+			if (!isActiveAndEnabled || !IsInteractable() || !Engine.IsShown(gameObject)) return false;
+			isOn = !on;
+			return true;
+		}
+		internal override string Kind { get { return "toggle"; } }
+		internal override string Value { get { return on ? " = on" : " = off"; } }
 	}
 
 	public class Dropdown : Selectable
