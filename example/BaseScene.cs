@@ -306,11 +306,11 @@ public static partial class Start
 			var name = Ui("PlayerName" + seat, go.transform).AddComponent<InputField>();
 			var color = Image("PlayerColor" + seat, go.transform);
 			color.color = seat == 1 ? new Color(0.26f, 0.87f, 1, 1) : new Color(1, 0.98f, 0.24f, 1);
-			// The seat wires its ready button itself.
 			var player = go.AddComponent<HotseatLobbyPlayer>();
 			player.seat = seat - 1;
 			player.defaultName = "Player " + seat;
-			player.readyButton = Button("Ready" + seat, go.transform, null);
+			var ready = Image("Ready" + seat, go.transform).gameObject.AddComponent<Toggle>();
+			ready.onValueChanged.AddPersistentListener(player.ChangeReadyState);
 			if (seat == 1) { m.playerName1 = name; m.playerColor1 = color; }
 			else { m.playerName2 = name; m.playerColor2 = color; }
 		}
