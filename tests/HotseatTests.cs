@@ -84,6 +84,7 @@ public class HotseatTests
 		Assert.Equal(Info.GetInfo(MenuElement.Levels, LobbySettingsPanel.selectedLevel).title, panel.levelText.text);
 		Shown<Slider>("TimeSlider").value = 12;
 		Assert.Equal(12, LobbySettingsPanel.selectedTime);
+		Play.Wait(0.1f);
 		Assert.Contains("TimeText: 12", Play.Output.ToString());
 		Assert.Empty(Engine.Errors);
 	}

@@ -463,6 +463,7 @@ namespace UnityEngine
 			RunCoroutines(UpdatePhase);
 			Broadcast("LateUpdate");
 			RunCoroutines(EndPhase);
+			UI.Text.PrintChanged();
 			RunDestroys();
 			phase = IdlePhase;
 		}

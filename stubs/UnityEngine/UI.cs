@@ -151,8 +151,9 @@ namespace UnityEngine.UI
 
 	public class Text : MaskableGraphic
 	{
-		string value = "";
-		// A new text on a shown object is printed (not while a scene is being built).
+		string value = "", printed = "";
+		static readonly List<Text> changed = new List<Text>();
+		// A new text is printed at the end of the frame if its object is shown then (not while a scene is being built).
 		public string text
 		{
 			get { return value; }
@@ -160,8 +161,17 @@ namespace UnityEngine.UI
 			{
 				string old = this.value;
 				this.value = value ?? "";
-				if (old != this.value && this.value.Length > 0 && Engine.deferAwake == 0 && Engine.IsShown(gameObject)) Engine.Print(name + ": " + this.value);
+				if (old != this.value && Engine.deferAwake == 0 && !changed.Contains(this)) changed.Add(this);
 			}
+		}
+		internal static void PrintChanged()
+		{
+			foreach (var t in changed.ToArray())
+			{
+				if (t && t.value != t.printed && t.value.Length > 0 && Engine.IsShown(t.gameObject)) Engine.Print(t.name + ": " + t.value);
+				t.printed = t.value;
+			}
+			changed.Clear();
 		}
 		public int fontSize { get; set; } = 14;
 		public bool resizeTextForBestFit { get; set; }
