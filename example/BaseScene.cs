@@ -2,7 +2,9 @@
 // and each button wired to the game method the scene calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Lean;
+using SmartLocalization;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -13,7 +15,14 @@ public static partial class Start
 	{
 		// Managers that need no UI; TextManager first, since the others ask it for texts when they start.
 		var text = Obj("TextManager", null).AddComponent<TextManager>();
-		text.languages = new List<TextManager.LanguageCodeFlag> { new TextManager.LanguageCodeFlag(Blank("FlagEn"), "en") };
+		// A flag (blank placeholder) for each language file found, for the intro's language selector.
+		text.languages = new List<TextManager.LanguageCodeFlag>();
+		if (Directory.Exists(LanguageManager.LanguageDataFolder))
+			foreach (var file in Directory.GetFiles(LanguageManager.LanguageDataFolder, "Language.*.resx"))
+			{
+				string code = Path.GetFileName(file).Split('.')[1];
+				text.languages.Add(new TextManager.LanguageCodeFlag(Blank("Flag" + code), code));
+			}
 		BuildAudioManager();
 		BuildResourceManager();
 		// Kept across loads once made (the game marks them DontDestroyOnLoad), so a reloaded "Base" adds no copy.
@@ -258,7 +267,8 @@ public static partial class Start
 		m.price = Text("Price", preview);
 		m.improvementExtra = Text("ImprovementExtra", preview);
 		m.playButton = GroupButton("PlayLevelButton", ui, m.PlayButtonClicked, false);
-		m.fullVersionButton = GroupButton("FullVersionButton", ui, m.Display_FullVersion, false);
+		// Past the trial's levels the full-version button lies over the Play button and takes its taps.
+		m.fullVersionButton = GroupButton("FullVersionButton", m.playButton.transform, m.Display_FullVersion, false);
 		m.loadingIcon = Group("LoadingIcon", ui, false);
 		m.loadingIcon.gameObject.AddComponent<UICircularFill>().loop = true;
 		m.upgradeButtonContainer = Group("UpgradeContainer", ui, false);
@@ -310,11 +320,11 @@ public static partial class Start
 			var name = Ui("PlayerName" + seat, go.transform).AddComponent<InputField>();
 			var color = Image("PlayerColor" + seat, go.transform);
 			color.color = seat == 1 ? new Color(0.26f, 0.87f, 1, 1) : new Color(1, 0.98f, 0.24f, 1);
-			// The seat wires its ready button itself.
 			var player = go.AddComponent<HotseatLobbyPlayer>();
 			player.seat = seat - 1;
 			player.defaultName = "Player " + seat;
-			player.readyButton = Button("Ready" + seat, go.transform, null);
+			var ready = Image("Ready" + seat, go.transform).gameObject.AddComponent<Toggle>();
+			ready.onValueChanged.AddPersistentListener(player.ChangeReadyState);
 			if (seat == 1) { m.playerName1 = name; m.playerColor1 = color; }
 			else { m.playerName2 = name; m.playerColor2 = color; }
 		}

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI modules (UnityEngine.Events, UnityEngine.EventSystems, UnityEngine.UI: Image, Text,
-// Button, Dropdown, Slider, InputField, layout groups): plain, for running the game's scripts outside Unity.
+// Button, Toggle, Dropdown, Slider, InputField, layout groups): plain, for running the game's scripts outside Unity.
 // What a player would see is printed as text (Engine.Describe, Engine.IsShown).
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ namespace UnityEngine
 		public static bool IsShown(GameObject go)
 		{
 			if (!go || go.isAsset || !go.activeInHierarchy) return false;
-			foreach (var g in go.GetComponents<Graphic>()) if (!g.enabled) return false;
+			foreach (var g in go.GetComponents<Graphic>()) if (!g.enabled || g.fadeAlpha <= 0) return false;
 			for (var t = go.transform; t != null; t = t.parent)
 				foreach (var cg in t.gameObject.GetComponents<CanvasGroup>()) if (cg.enabled && cg.alpha <= 0) return false;
 			return true;
@@ -121,7 +121,7 @@ namespace UnityEngine.UI
 		bool fadeUnscaled;
 		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
-		// Tweens an alpha of its own (the canvas renderer's), leaving color as it is.
+		// Tweens an alpha of its own (the canvas renderer's), leaving color as it is; faded out, it is not shown.
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
 			fadeFrom = fadeAlpha;
@@ -151,8 +151,9 @@ namespace UnityEngine.UI
 
 	public class Text : MaskableGraphic
 	{
-		string value = "";
-		// A new text on a shown object is printed (not while a scene is being built).
+		string value = "", printed = "";
+		static readonly List<Text> changed = new List<Text>();
+		// A new text is printed at the end of the frame if its object is shown then (not while a scene is being built).
 		public string text
 		{
 			get { return value; }
@@ -160,8 +161,17 @@ namespace UnityEngine.UI
 			{
 				string old = this.value;
 				this.value = value ?? "";
-				if (old != this.value && this.value.Length > 0 && Engine.deferAwake == 0 && Engine.IsShown(gameObject)) Engine.Print(name + ": " + this.value);
+				if (old != this.value && Engine.deferAwake == 0 && !changed.Contains(this)) changed.Add(this);
 			}
+		}
+		internal static void PrintChanged()
+		{
+			foreach (var t in changed.ToArray())
+			{
+				if (t && t.value != t.printed && t.value.Length > 0 && Engine.IsShown(t.gameObject)) Engine.Print(t.name + ": " + t.value);
+				t.printed = t.value;
+			}
+			changed.Clear();
 		}
 		public int fontSize { get; set; } = 14;
 		public bool resizeTextForBestFit { get; set; }
@@ -180,7 +190,7 @@ namespace UnityEngine.UI
 			return true;
 		}
 		public void Select() { if (EventSystem.current) EventSystem.current.SetSelectedGameObject(gameObject); }
-		internal virtual string Describe() { return "[" + Kind + " " + name + Value + "]" + (IsInteractable() ? "" : " (disabled)"); }
+		internal virtual string Describe() { return "[" + Kind + " " + name + Value + "]" + (IsInteractable() ? "" : " (disabled)") + (EventSystem.current && EventSystem.current.currentSelectedGameObject == gameObject ? " (selected)" : ""); }
 		internal virtual string Kind { get { return "selectable"; } }
 		internal virtual string Value { get { return ""; } }
 	}
@@ -189,14 +199,40 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-		// host: a tap on the button; it does nothing unless the button is shown and interactable.
+		// host: a tap on the button; it does nothing unless the button is shown and interactable. A shown child
+		// button stretched over the whole button is drawn on top of it and takes the tap, as Unity's raycast would.
 		public bool Click()
 		{
+			foreach (Transform c in transform)
+			{
+				var over = c.GetComponent<Button>();
+				var rt = c as RectTransform;
+				if (over && rt && rt.anchorMin == Vector2.zero && rt.anchorMax == Vector2.one && rt.sizeDelta == Vector2.zero && rt.anchoredPosition == Vector2.zero
+					&& Engine.IsShown(c.gameObject) && c.GetComponentsInParent<CanvasGroup>().All(g => !g.enabled || g.blocksRaycasts)) return over.Click();
+			}
 			if (!isActiveAndEnabled || !IsInteractable() || !Engine.IsShown(gameObject)) return false;
 			onClick.Invoke();
 			return true;
 		}
 		internal override string Kind { get { return "button"; } }
+	}
+
+	public class Toggle : Selectable
+	{
+		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
+		bool on;
+		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+		// The event is raised only when the value changes.
+		public bool isOn { get { return on; } set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
+		// host: a tap flips it; it does nothing unless the toggle is shown and interactable.
+		public bool Click()
+		{
+			if (!isActiveAndEnabled || !IsInteractable() || !Engine.IsShown(gameObject)) return false;
+			isOn = !on;
+			return true;
+		}
+		internal override string Kind { get { return "toggle"; } }
+		internal override string Value { get { return on ? " = on" : " = off"; } }
 	}
 
 	public class Dropdown : Selectable
