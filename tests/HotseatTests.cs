@@ -32,10 +32,10 @@ public class HotseatTests
 		Play.Wait(0.5f);
 	}
 
-	static void FireFullCharge()
+	static void Fire(float hold)
 	{
 		Input.SetButton("Fire", true);
-		Play.Wait(2.5f);
+		Play.Wait(hold);
 		Input.SetButton("Fire", false);
 	}
 
@@ -123,11 +123,12 @@ public class HotseatTests
 		Play.Click("ReadyButton", 3);
 		Assert.Equal(GameManager.Phase.InGame, GameManager.gamePhase);
 
-		// Alice's turn: she fires at Bob's coin; then it is Bob's turn, which runs out after the chosen 10 s.
+		// Alice's turn: she fires towards Bob's coin at half charge; then it is Bob's turn, which runs out after the
+		// chosen 10 s.
 		Assert.True(alice.isSelected && !bob.isSelected);
 		Assert.Equal(10, GameManager.timePerTurn);
 		Assert.True(Play.IsShown("TimeContainer"));
-		FireFullCharge();
+		Fire(1);
 		Play.Wait(7);
 		Assert.True(bob.isSelected && !alice.isSelected);
 		Assert.InRange(InGameInput.currentTime, 0, 10);
@@ -138,7 +139,7 @@ public class HotseatTests
 		while (!alice.isSelected) Play.Wait(0.5f);
 
 		// Alice's second shot knocks Bob's coin off: Bob's team is out and Alice wins.
-		FireFullCharge();
+		Fire(2.5f);
 		Play.Wait(4);
 		Assert.Empty(bob.coins);
 		Assert.Equal(GameManager.Phase.PostGame, GameManager.gamePhase);

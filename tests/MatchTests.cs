@@ -219,12 +219,15 @@ public class MatchTests
 		int points = SaveHelper.GetCurrentPoints();
 		foreach (var c in TeamManager.PLAYER.coins.Take(lost)) KnockOut(c);
 		Play.Wait(wait + 1);
-		foreach (var c in TeamManager.ENEMY.coins) KnockOut(c);
+		var enemies = TeamManager.ENEMY.coins;
+		KnockOut(enemies[0]);
+		Play.Wait(0.5f);
+		Assert.True(Shows("DialogueText: Achievement unlocked:\n<b><i>\"For Justice\"</i></b>"));
+		foreach (var c in enemies.Skip(1)) KnockOut(c);
 		WaitFor(() => Play.IsShown("VictoryDialog"), 3);
 
 		Assert.Equal(new[] { time, losses, overall }, new[] { Lit("TimeStars"), Lit("LossesStars"), Lit("OverallStars") });
 		Assert.True(Shows("VictoryTitle: Victory!") && Shows("VictoryRewards: x " + (SaveHelper.GetCurrentPoints() - points)));
-		Assert.Contains("Achievement unlocked:\n<b><i>\"ForJustice\"", Play.Output.ToString());
 		Assert.Equal(new[] { overall, 0 }, new[] { SaveHelper.GetStarsPerItem(MenuElement.Levels, 2), SaveHelper.GetStarsPerItem(MenuElement.Levels, 3) });
 
 		Play.Click("VictoryMenuButton", 3);
