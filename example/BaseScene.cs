@@ -41,6 +41,12 @@ public static partial class Start
 		Set(tutorial, "fireButton", input.buttonFire.GetComponent<RectTransform>());
 		Set(tutorial, "playButton", preGame.Find("ReadyButton").GetComponent<RectTransform>());
 		Set(tutorial, "confirmButton", preGame.Find("ConfirmButton").GetComponent<RectTransform>());
+		// Where they stand on screen (pixels): the selected coin in the third-person view, Strength above it, Fire and
+		// Play at the bottom right.
+		input.inGameUI.transform.Find("CoinPosition").localPosition = new Vector3(640, 336, 0);
+		input.powerUpButtons[0].transform.localPosition = new Vector3(560, 460, 0);
+		input.buttonFire.transform.localPosition = new Vector3(1150, 110, 0);
+		preGame.Find("ReadyButton").localPosition = new Vector3(1150, 80, 0);
 		var arrows = Obj("PointingArrows", null, typeof(RectTransform), typeof(Canvas));
 		Arrow("ArrowLeft", arrows.transform, Direction_2D.Left);
 		Arrow("ArrowRight", arrows.transform, Direction_2D.Right);

@@ -162,7 +162,9 @@ public static partial class Start
 			gm._shields = Enumerable.Range(0, 4).Select(i => (UnityEngine.Renderer)Renderer(Obj("Shield" + i, null, Vector3.zero, Vector3.one * 1.5f), shield)).ToArray();
 		}
 		else Team(gm, "Rebels", false, StaticValues.enemyColor, spawns[1], EnemyCoins[id], ai, aim);
-		if (id == 0 || id == 1) Crate(new Vector3(0, 0, 5.5f), id == 0);
+		// Level 0: the player's coins wake up shut in the crate, the crack in its front; level 1: the broken crate
+		// stands behind the player's side.
+		if (id == 0 || id == 1) Crate(id == 0 ? spawns[0].position : spawns[0].position + new Vector3(0, 0, -4.5f), id == 0);
 		// Level 6: a block that slides across the middle (stopped and put back at game over).
 		if (id == 6) Set(Solid("SlidingBlock", null, Material("Stone", Color.gray), new Vector3(-3, 0.4f, 0), new Vector3(1.5f, 0.8f, 0.6f)).AddComponent<TransformAnimation>(), "moveBy", new Vector3(6, 0, 0));
 	}
@@ -218,28 +220,31 @@ public static partial class Start
 		return team;
 	}
 
-	// The tutorials' crate beyond the computer's coins: its front (with the crack the Basics tutorial aims at), the
-	// broken front, the pieces that fly when it breaks, the scattered pieces of a broken crate and its lid.
+	// The tutorials' crate: a box around pos (front towards +z with the crack the Basics tutorial aims at, back and
+	// sides), the broken front, the pieces that fly when it breaks, the scattered pieces of a broken crate and its lid.
 	static void Crate(Vector3 pos, bool withCrack)
 	{
 		var wood = Material("Wood", new Color(0.55f, 0.4f, 0.25f, 1));
 		var root = Obj("Crate", null, pos, Vector3.one);
-		var front = Solid("FrontFace", root.transform, wood, new Vector3(0, 0.5f, 0), new Vector3(2, 1, 0.2f));
-		var broken = Solid("FrontFaceBroken", root.transform, wood, new Vector3(0, 0.5f, 0.3f), new Vector3(2, 1, 0.2f));
+		var front = Solid("FrontFace", root.transform, wood, new Vector3(0, 0.5f, 2.1f), new Vector3(6.4f, 1, 0.2f));
+		var broken = Solid("FrontFaceBroken", root.transform, wood, new Vector3(0, 0.5f, 2.1f), new Vector3(6.4f, 1, 0.2f));
+		Solid("BackFace", root.transform, wood, new Vector3(0, 0.5f, -1.1f), new Vector3(6.4f, 1, 0.2f));
+		Solid("LeftFace", root.transform, wood, new Vector3(-3.1f, 0.5f, 0.5f), new Vector3(0.2f, 1, 3.2f));
+		Solid("RightFace", root.transform, wood, new Vector3(3.1f, 0.5f, 0.5f), new Vector3(0.2f, 1, 3.2f));
 		var steady = Obj("PiecesSteady", root.transform);
-		for (int i = 0; i < 4; i++) Solid("Piece" + i, steady.transform, wood, new Vector3(-0.75f + i * 0.5f, 0.25f, -0.2f), new Vector3(0.4f, 0.4f, 0.1f));
+		for (int i = 0; i < 4; i++) Solid("Piece" + i, steady.transform, wood, new Vector3(-2.4f + i * 1.6f, 0.25f, 2.4f), new Vector3(0.6f, 0.4f, 0.1f));
 		var scarce = Obj("PiecesScarce", root.transform);
-		for (int i = 0; i < 3; i++) Renderer(Obj("Scrap" + i, scarce.transform, new Vector3(-1 + i, 0.05f, -0.6f), new Vector3(0.3f, 0.05f, 0.2f)), wood);
-		var lid = Renderer(Obj("Lid", root.transform, new Vector3(0, 1.05f, 0.5f), new Vector3(2, 0.1f, 1)), wood);
+		for (int i = 0; i < 3; i++) Renderer(Obj("Scrap" + i, scarce.transform, new Vector3(-2 + i * 2, 0.05f, 2.6f), new Vector3(0.3f, 0.05f, 0.2f)), wood);
+		var lid = Renderer(Obj("Lid", root.transform, new Vector3(0, 1.05f, 0.5f), new Vector3(6.4f, 0.1f, 3.4f)), wood);
 		var crate = root.AddComponent<CrateHandler>();
 		Set(crate, "frontFace", front);
 		Set(crate, "frontFaceBroken", broken);
 		Set(crate, "piecesSteady", steady);
 		Set(crate, "piecesScarce", scarce);
 		Set(crate, "lid", lid.gameObject);
-		Set(crate, "explosionPos", Obj("ExplosionPos", root.transform, new Vector3(0, 0.3f, 0.4f), Vector3.one).transform);
+		Set(crate, "explosionPos", Obj("ExplosionPos", root.transform, new Vector3(0, 0.3f, 1.8f), Vector3.one).transform);
 		if (!withCrack) return;
-		var crack = Renderer(Obj("Crack", root.transform, new Vector3(0, 0.4f, -0.15f), new Vector3(0.8f, 0.6f, 0.02f)), Material("Crack", StaticValues.crackColor));
+		var crack = Renderer(Obj("Crack", root.transform, new Vector3(0, 0.4f, 1.95f), new Vector3(0.8f, 0.6f, 0.02f)), Material("Crack", StaticValues.crackColor));
 		crack.enabled = false;
 	}
 	#endregion
