@@ -13,6 +13,7 @@ public class SpecialLevelTests
 	{
 		StartLevel(0);
 		Assert.Equal(GameManager.Phase.InGame, GameManager.gamePhase);
+		Assert.Equal(Line("Tutorial.Basics.00"), Dialogue());
 		var main = TutorialManager.instance.mainCoin;
 		var crack = GameObject.Find("Crack").transform.position;
 		// Locked while the guard wakes up: no turning, no Fire button, no charge.
@@ -221,16 +222,21 @@ public class SpecialLevelTests
 	}
 
 	#region helpers
-	// A player who won the levels before and bought an upgrade (and the full version) opens the level from the menu.
+	// A player who won the levels before and bought an upgrade (and the full version) opens the level from the menu; a
+	// new player first skips through the intro's story.
 	static void StartLevel(int id)
 	{
 		Play.Boot();
-		SaveHelper.MarkIntroWatched();
+		if (id > 0) SaveHelper.MarkIntroWatched();
 		for (int i = 0; i < id; i++) SaveHelper.SetStarsPerItem(MenuElement.Levels, i, 3);
 		SaveHelper.SetStarsPerItem(MenuElement.Improvements, 0, 1);
 		SaveHelper.hasShownDemoLimits = true;
 		if (id > SaveHelper.TRIAL_MAX_LEVEL) SaveHelper.isFullVersion = true;
 		Play.Click("PlayButton", 2);
+		for (int i = 0; i < 300 && !Play.IsShown("MenuPanel"); i++)
+			if (Play.Find("SkipButton")?.GetComponent<Button>().IsInteractable() == true) Play.Click("SkipButton");
+			else Play.Wait(0.1f);
+		Play.Wait(1);
 		if (Play.Find("Level" + id).GetComponent<Button>().IsInteractable()) Play.Click("Level" + id);
 		Play.Click("PlayLevelButton", 3);
 	}

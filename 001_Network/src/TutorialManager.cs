@@ -196,7 +196,9 @@ public class TutorialManager : Singleton<TutorialManager>
 
 	void OnSkip ()
 	{
-		SKIP_DIALOGUE_TRIGGER = true;
+		// Only a skip the tutorial offered: the intro's skips reach this event too.
+		if (isSkippable)
+			SKIP_DIALOGUE_TRIGGER = true;
 	}
 
 	/// <summary>
