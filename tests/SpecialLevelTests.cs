@@ -206,7 +206,8 @@ public class SpecialLevelTests
 		Assert.True(Play.IsShown("OutroPanel"));
 	}
 
-	// Only unlock mode makes a held finger win a solo match at once (no level achievement outside 3, 7 and 8).
+	// Only unlock mode makes a held finger win a solo match at once, once, even after a match left through Exit (no
+	// level achievement outside 3, 7 and 8).
 	[Theory]
 	[InlineData(true)]
 	[InlineData(false)]
@@ -214,9 +215,14 @@ public class SpecialLevelTests
 	{
 		StartLevel(2);
 		Team();
+		Play.Click("ExitButton");
+		Play.Click("ConfirmExitLevelButton", 3);
+		Play.Click("PlayLevelButton", 3);
+		Team();
 		StaticValues.UNLOCK_MODE = unlock;
 		HoldFinger();
 		Assert.Equal(unlock, Play.IsShown("VictoryDialog"));
+		Assert.Equal(unlock ? 2 : 1, Play.Output.ToString().Split("MatchEnded").Length);
 		Assert.Equal(unlock, SaveHelper.GetStarsPerItem(MenuElement.Levels, 2) > 0);
 		Assert.Equal(0, SaveHelper.GetStarsPerItem(MenuElement.Achievements, (int)Achievements.BareHanded));
 	}

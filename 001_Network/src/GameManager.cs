@@ -382,6 +382,11 @@ public class GameManager : NetworkBehaviour
 		if (StaticValues.UNLOCK_MODE || Application.isEditor)
 			SrvGameOver(TeamManager.LOCAL_PLAYER);
 	}
+	// A match left before its end (Exit to the menu) never reaches GameOver's unsubscription.
+	void OnDestroy()
+	{
+		Lean.LeanTouch.OnFingerHeldDown -= LT_OnFingerHeldDown;
+	}
 
 	/// <summary>
 	/// Sets the TeamManager's position depending on available spawn points.
