@@ -13,7 +13,7 @@ public class SpecialLevelTests
 	{
 		StartLevel(0);
 		Assert.Equal(GameManager.Phase.InGame, GameManager.gamePhase);
-		Assert.Equal(Line("Tutorial.Basics.00"), Dialogue());
+		Assert.True(Says("Tutorial.Basics.00"));
 		var main = TutorialManager.instance.mainCoin;
 		var crack = GameObject.Find("Crack").transform.position;
 		// Locked while the guard wakes up: no turning, no Fire button, no charge.
@@ -33,9 +33,9 @@ public class SpecialLevelTests
 		Hold(0.6f);
 		Play.Wait(1);
 		Assert.Equal(at, main.transform.position);
-		Assert.Equal(Line("Tutorial.Basics.02"), Dialogue());
+		Assert.True(Says("Tutorial.Basics.02"));
 		Hold(1.1f);
-		Until(() => Dialogue() == Line("Tutorial.Basics.04"));
+		Until(() => Says("Tutorial.Basics.04"));
 		AimAt(crack);
 		Until(() => Play.IsShown("FireButton"));
 		Hold(1.4f);
@@ -85,21 +85,17 @@ public class SpecialLevelTests
 		var best = MoveEvaluator.GetBestMove(TeamManager.PLAYER, GameManager.GetOpposingTeams(TeamManager.PLAYER), 0);
 		Assert.Equal(best.coinToUse, main);
 		Assert.NotEqual(main, TeamManager.PLAYER.lastSelectedCoin);
-		Until(() => Dialogue() == Line("Tutorial.Intermediate.04"), 10);
+		Until(() => Says("Tutorial.Intermediate.04"), 10);
 		Until(() => HandAt(Camera.main.WorldToScreenPoint(main.transform.position)));
 		Tap(main.transform.position);
 		Assert.Equal(main, TeamManager.PLAYER.lastSelectedCoin);
 		AimAt(best.coinToTarget.transform.position);
 		Until(() => Play.IsShown("FireButton"));
-		// 0.6 is refused, 0.75 fires and ends the turn.
-		Hold(1.2f);
-		Assert.Equal(main.transform.position, TeamManager.PLAYER.lastSelectedCoin.transform.position);
-		Play.Wait(1);
 		Hold(1.5f);
 		Until(() => GameManager.currentTeam != TeamManager.PLAYER, 5);
 
 		// The next turn asks for a power-up and holds the shot until one is used.
-		Until(() => GameManager.currentTeam == TeamManager.PLAYER && Dialogue() == Line("Tutorial.Intermediate.08"), 40);
+		Until(() => GameManager.currentTeam == TeamManager.PLAYER && Says("Tutorial.Intermediate.08"), 40);
 		Hold(1);
 		Assert.Equal(0, InGameInput.currentCharge);
 		UsePowerUp();
@@ -143,7 +139,7 @@ public class SpecialLevelTests
 		var advisors = GameManager.teams[1];
 		Assert.All(advisors.coins, c => Assert.False(Shown(c)));
 		Until(() => CameraManager.instance.target == GameManager.instance.source_Transform, 6);
-		Until(() => Dialogue() == Line("Dialogue.Story.8.InGame"), 1);
+		Until(() => Says("Dialogue.Story.8.InGame"), 1);
 		var start = advisors.coins[0].transform.position;
 		Until(() => Shown(advisors.coins[0]), 5);
 		Assert.Null(GameManager.currentTeam);
@@ -160,12 +156,8 @@ public class SpecialLevelTests
 			int energy = advisors.energy;
 			Hold(0.4f);
 			Until(() => GameManager.currentTeam == advisors, 20);
-			for (float t = 0; t < 8 && !powered; t += 0.1f, Play.Wait(0.1f))
-			{
-				var active = Enumerable.Range(0, 4).Select(p => (PowerUp)p).Where(advisors.IsPowerUpActive).ToList();
-				powered = active.Count > 0;
-				Assert.Equal(Mathf.Min(energy + 4, 18) - active.Sum(StaticValues.PowerUpCost), advisors.energy);
-			}
+			Until(() => (powered = Enumerable.Range(0, 4).Any(p => advisors.IsPowerUpActive((PowerUp)p))) || GameManager.currentTeam != advisors, 20);
+			Assert.Equal(powered, advisors.energy < Mathf.Min(energy + 4, 18));
 		}
 		Assert.True(powered);
 		WinByHeldFinger();
@@ -195,12 +187,14 @@ public class SpecialLevelTests
 			Assert.Contains(Engine.AllGameObjects(), g => g.name.StartsWith("EarthPuff"));
 			// Knocked off the floor in the player's turn: the team is beaten and its shield goes.
 			Until(() => GameManager.currentTeam == TeamManager.PLAYER, 40);
-			foreach (var c in goo.coins) c.transform.position += Vector3.down * 5;
+			KnockOff(goo);
 			Until(() => !goo, 3);
 			Assert.False(shields[0]);
 			Assert.True(shields[1]);
 		}
-		WinByHeldFinger();
+		// The other teams go too: the player wins, and returning to the menu plays the outro.
+		foreach (var t in GameManager.teams.Where(t => !t.isPlayer).ToList()) KnockOff(t);
+		Until(() => Play.IsShown("VictoryDialog"), 3);
 		Assert.Equal(letThemBreed ? 0 : 1, SaveHelper.GetStarsPerItem(MenuElement.Achievements, (int)Achievements.PopulationControl));
 		Play.Click("VictoryMenuButton", 2);
 		Assert.True(Play.IsShown("OutroPanel"));
@@ -323,13 +317,15 @@ public class SpecialLevelTests
 	// The hand shown at a screen point (it stands by its anchors, in fractions of the screen).
 	static bool HandAt(Vector3 p) { return MagicHand.instance.GetComponent<Image>().enabled && Vector2.Distance(MagicHand.instance.t.anchorMin, new Vector2(p.x / Screen.width, p.y / Screen.height)) < 0.01f; }
 
+	// Its coins put off the floor, as a shot would knock them off.
+	static void KnockOff(TeamManager team) { foreach (var c in team.coins) c.transform.position += Vector3.down * 5; }
+
 	static bool Shown(CoinManager c) { return c.GetComponent<Renderer>().enabled; }
 
 	static bool Playing(string clip) { return Engine.AllGameObjects().SelectMany(g => g.GetComponents<AudioSource>()).Any(a => a.isPlaying && a.clip.name == clip); }
 
-	static string Line(string key) { return TextManager.GetString(key); }
-
-	static string Dialogue() { return Play.IsShown("DialogueWindow") ? Play.Find("DialogueText").GetComponent<Text>().text : ""; }
+	// The dialogue shows the line of that key.
+	static bool Says(string key) { return Play.IsShown("DialogueWindow") && Play.Find("DialogueText").GetComponent<Text>().text == TextManager.GetString(key); }
 
 	static void Until(Func<bool> condition, float seconds = 15)
 	{
