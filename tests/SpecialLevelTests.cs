@@ -101,6 +101,7 @@ public class SpecialLevelTests
 		UsePowerUp();
 		Hold(0.5f);
 		Until(() => TutorialManager.CURRENT_TUTORIAL == TutorialManager.Tutorial.None, 3);
+		Assert.True(Play.Find("FireButton").GetComponent<Button>().interactable);
 		Assert.Empty(Engine.Errors);
 	}
 
