@@ -92,7 +92,8 @@ public class SpecialLevelTests
 		AimAt(best.coinToTarget.transform.position);
 		Until(() => Play.IsShown("FireButton"));
 		Hold(1.5f);
-		Until(() => GameManager.currentTeam != TeamManager.PLAYER, 5);
+		// The turn passes once the coins rest (a collision keeps it open up to GameManager.MAX_TIME_BETWEEN_TURNS).
+		Until(() => GameManager.currentTeam != TeamManager.PLAYER);
 
 		// The next turn asks for a power-up and holds the shot until one is used.
 		Until(() => GameManager.currentTeam == TeamManager.PLAYER && Says("Tutorial.Intermediate.08"), 40);
@@ -135,7 +136,7 @@ public class SpecialLevelTests
 	[InlineData(true)]
 	public void Level7OpensWithTheSourceAndWinningBareHandedEarnsTheAchievement(bool usePowerUp)
 	{
-		StartLevel(7);
+		StartLevel(7, zenMaster: 3);
 		Team();
 		var advisors = GameManager.teams[1];
 		Assert.All(advisors.coins, c => Assert.False(Shown(c)));
@@ -147,7 +148,8 @@ public class SpecialLevelTests
 		Until(() => GameManager.currentTeam == TeamManager.PLAYER, 10);
 		Assert.True(Vector3.Distance(start, advisors.coins[0].transform.position) > 0.5f);
 
-		// The computer gains 4 energy a turn and asks for power-ups until it gets one.
+		// The computer shares the player's upgrades on this level: with Zen Master's 6 it gains 10 energy a turn, and asks
+		// for power-ups until it gets one (even the dearest within two turns, before its shots knock the player out).
 		bool powered = false;
 		for (int turn = 0; turn < 5 && !powered; turn++)
 		{
@@ -158,7 +160,7 @@ public class SpecialLevelTests
 			Hold(0.4f);
 			Until(() => GameManager.currentTeam == advisors, 20);
 			Until(() => (powered = Enumerable.Range(0, 4).Any(p => advisors.IsPowerUpActive((PowerUp)p))) || GameManager.currentTeam != advisors, 20);
-			Assert.Equal(powered, advisors.energy < Mathf.Min(energy + 4, 18));
+			Assert.Equal(powered, advisors.energy < Mathf.Min(energy + 10, 18));
 		}
 		Assert.True(powered);
 		WinByHeldFinger();
@@ -186,8 +188,9 @@ public class SpecialLevelTests
 			Assert.False(Shown(born));
 			Until(() => Shown(born), 1.5f);
 			Assert.Contains(Engine.AllGameObjects(), g => g.name.StartsWith("EarthPuff"));
-			// Knocked off the floor in the player's turn: the team is beaten and its shield goes.
-			Until(() => GameManager.currentTeam == TeamManager.PLAYER, 40);
+			// Knocked off the floor once its turn is over (before the next team shoots: every computer team aims at the
+			// player's coins): the team is beaten and its shield goes.
+			Until(() => GameManager.currentTeam != goo, 20);
 			KnockOff(goo);
 			Until(() => !goo, 3);
 			Assert.False(shields[0]);
@@ -223,14 +226,15 @@ public class SpecialLevelTests
 	}
 
 	#region helpers
-	// A player who won the levels before and bought an upgrade (and the full version) opens the level from the menu; a
-	// new player first skips through the intro's story.
-	static void StartLevel(int id)
+	// A player who won the levels before and bought an upgrade or two (and the full version) opens the level from the
+	// menu; a new player first skips through the intro's story.
+	static void StartLevel(int id, int zenMaster = 0)
 	{
 		Play.Boot();
 		if (id > 0) SaveHelper.MarkIntroWatched();
 		for (int i = 0; i < id; i++) SaveHelper.SetStarsPerItem(MenuElement.Levels, i, 3);
 		SaveHelper.SetStarsPerItem(MenuElement.Improvements, 0, 1);
+		if (zenMaster > 0) SaveHelper.SetStarsPerItem(MenuElement.Improvements, 6, zenMaster);
 		SaveHelper.hasShownDemoLimits = true;
 		if (id > SaveHelper.TRIAL_MAX_LEVEL) SaveHelper.isFullVersion = true;
 		Play.Click("PlayButton", 2);
@@ -273,7 +277,14 @@ public class SpecialLevelTests
 
 	static void Drag(float px) { Finger(new Vector2(400, 300), new Vector2(400 + px, 300), 0.08f); }
 
-	static void Tap(Vector3 world) { var p = Camera.main.WorldToScreenPoint(world); Finger(p, p, 0.07f); }
+	// A tap on a point once the camera rests with it on the screen (the camera glides after the selected coin, e.g. back
+	// from where the last shot went).
+	static void Tap(Vector3 world)
+	{
+		var p = Vector3.zero;
+		Until(() => { var q = Camera.main.WorldToScreenPoint(world); bool rests = q.z > 0 && q.x > 0 && q.y > 0 && q.x < Screen.width && q.y < Screen.height && Vector3.Distance(p, q) < 1; p = q; return rests; }, 5);
+		Finger(p, p, 0.07f);
+	}
 
 	// Fire held for a while and released.
 	static void Hold(float seconds)
