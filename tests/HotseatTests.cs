@@ -189,8 +189,7 @@ public class HotseatTests
 	{
 		var starts = Enumerable.Range(1, 6).Select(seed =>
 		{
-			Random.InitState(seed);
-			Play.Boot();
+			Play.Boot(seed: seed);
 			return LobbySettingsPanel.selectedLevel;
 		}).ToList();
 

@@ -15,12 +15,13 @@ static class Play
 	static List<KeyValuePair<FieldInfo, object>> statics;
 	public static StringWriter Output;
 
-	// A new run of the game: the world emptied, the game's static state as at start-up, an empty save
+	// A new run of the game: the world emptied, the game's static state as at start-up, a fixed random seed, an empty save
 	// (unless the previous run's is kept), "Base" loaded and half a second played.
-	public static void Boot(bool keepSave = false)
+	public static void Boot(bool keepSave = false, int seed = 7)
 	{
 		Engine.Reset();
 		RestoreStatics();
+		UnityEngine.Random.InitState(seed); // the same dice every run
 		if (!keepSave) PlayerPrefs.Folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString());
 		else PlayerPrefs.Folder = PlayerPrefs.Folder; // the same folder, its file read anew
 		Engine.Out = Output = new StringWriter();
