@@ -32,11 +32,9 @@ namespace UnityEngine
 			}
 		}
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public float spatialBlend { get; set; }
 		public int priority { get; set; } = 128;
 		public bool playOnAwake { get; set; } = true;
-		public bool mute { get; set; }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		public void Play()
@@ -45,7 +43,6 @@ namespace UnityEngine
 			end = Time.time + (clip != null ? clip.length : 0);
 		}
 		public void Stop() { playing = false; }
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
 	}
 

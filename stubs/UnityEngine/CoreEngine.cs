@@ -69,7 +69,7 @@ namespace UnityEngine
 		static int phase = IdlePhase;
 		public static bool QuitRequested { get; internal set; }
 
-		internal class Invocation { public MonoBehaviour target; public string method; public float due, repeat; }
+		internal class Invocation { public MonoBehaviour target; public string method; public float due; }
 
 		public static IEnumerable<GameObject> AllGameObjects() { return SceneObjects(); }
 		internal static IEnumerable<GameObject> SceneObjects() { return objects.Where(g => !g.isAsset && !g.destroyed).ToList(); }
@@ -366,7 +366,7 @@ namespace UnityEngine
 		{
 			foreach (var inv in invokes.Where(i => i.due <= time).ToList())
 			{
-				if (inv.repeat > 0) inv.due += inv.repeat; else invokes.Remove(inv);
+				invokes.Remove(inv);
 				if (!inv.target.destroyed) Call(inv.target, inv.method);
 			}
 		}

@@ -32,7 +32,6 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<string, bool>> queued = new List<KeyValuePair<string, bool>>();
 
 		public static Vector3 mousePosition { get; private set; }
-		public static int touchCount { get { return 0; } }
 
 		static string Button(string name)
 		{
@@ -44,7 +43,6 @@ namespace UnityEngine
 		public static bool GetButtonUp(string name) { var b = Button(name); return !down.Contains(b) && wasDown.Contains(b); }
 		public static float GetAxis(string name) { return GetButton(name) ? 1f : 0f; }
 		public static bool GetKey(KeyCode key) { return down.Contains("key:" + key); }
-		public static bool GetKeyDown(KeyCode key) { return down.Contains("key:" + key) && !wasDown.Contains("key:" + key); }
 		public static bool GetKeyUp(KeyCode key) { return !down.Contains("key:" + key) && wasDown.Contains("key:" + key); }
 
 		// Host hooks: changes take effect at the start of the next frame.
@@ -73,18 +71,14 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
-		public static float dpi { get { return 96f; } }
 	}
 
 	public static class Application
 	{
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string version { get; internal set; } = "1.0";
 		public static int targetFrameRate { get; set; } = -1;
-		public static string persistentDataPath { get { return PlayerPrefs.Folder; } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 		public static NetworkReachability internetReachability { get; private set; }
 		public static string installerName { get; private set; }
 
@@ -104,8 +98,6 @@ namespace UnityEngine
 		public static void LogWarning(object message) { Engine.Log.WriteLine("warning: " + message); }
 		public static void LogError(object message) { Engine.Log.WriteLine("error: " + message); }
 		public static void LogException(Exception exception) { Engine.Report(exception); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
 	}
 
 	public static class PlayerPrefs
@@ -130,14 +122,11 @@ namespace UnityEngine
 		static string Get(string key, char type) { return Values.TryGetValue(key, out var v) && v[0] == type ? v.Substring(2) : null; }
 
 		public static void SetInt(string key, int value) { Set(key, "i:" + value); }
-		public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, "s:" + value); }
 		public static int GetInt(string key, int defaultValue = 0) { var v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v); }
-		public static float GetFloat(string key, float defaultValue = 0) { var v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, 's') ?? defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save()
 		{
 			Directory.CreateDirectory(folder);

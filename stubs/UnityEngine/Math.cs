@@ -47,7 +47,6 @@ public struct Vector3 {
 	public float sqrMagnitude => x * x + y * y + z * z;
 	public float magnitude => MathF.Sqrt(sqrMagnitude);
 	public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-	public void Normalize() { this = normalized; }
 	public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 	public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 	public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
@@ -56,8 +55,6 @@ public struct Vector3 {
 	public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
 	public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
 	public static Vector3 Project(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < Mathf.Epsilon ? zero : n * (Dot(v, n) / s); }
-	public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) => v - Project(v, planeNormal);
-	public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 	public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta) {
 		Vector3 d = target - current; float m = d.magnitude;
 		return m <= maxDelta || m == 0 ? target : current + d / m * maxDelta;
@@ -142,10 +139,6 @@ public struct Quaternion {
 		if (d < 0.9995f) { float th = MathF.Acos(d), sn = MathF.Sin(th); ka = MathF.Sin((1 - t) * th) / sn; kb = MathF.Sin(t * th) / sn; }
 		return Norm(new Quaternion(ka * a.x + kb * b.x, ka * a.y + kb * b.y, ka * a.z + kb * b.z, ka * a.w + kb * b.w));
 	}
-	public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-		float a = Angle(from, to);
-		return a == 0 ? to : SlerpUnclamped(from, to, MathF.Min(1, maxDegreesDelta / a));
-	}
 	public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
 		a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
 		a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
@@ -171,13 +164,9 @@ public struct Color {
 	public static Color black => new Color(0, 0, 0);
 	public static Color clear => new Color(0, 0, 0, 0);
 	public static Color red => new Color(1, 0, 0);
-	public static Color green => new Color(0, 1, 0);
-	public static Color blue => new Color(0, 0, 1);
 	public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
-	public static Color cyan => new Color(0, 1, 1);
 	public static Color magenta => new Color(1, 0, 1);
 	public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-	public static Color grey => gray;
 	public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return x + (y - x) * t; }
 	public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
 	public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
@@ -187,25 +176,6 @@ public struct Color {
 	// approximate, as 4-vectors
 	public static bool operator ==(Color x, Color y) { Color d = x - y; return d.r * d.r + d.g * d.g + d.b * d.b + d.a * d.a < 1e-10f; }
 	public static bool operator !=(Color x, Color y) => !(x == y);
-	public static void RGBToHSV(Color c, out float H, out float S, out float V) {
-		float max = MathF.Max(c.r, MathF.Max(c.g, c.b)), d = max - MathF.Min(c.r, MathF.Min(c.g, c.b));
-		V = max; S = max > 0 ? d / max : 0; H = 0;
-		if (d <= 0) return;
-		H = max == c.r ? (c.g - c.b) / d : max == c.g ? 2 + (c.b - c.r) / d : 4 + (c.r - c.g) / d;
-		H /= 6; if (H < 0) H += 1;
-	}
-	public static Color HSVToRGB(float H, float S, float V) {
-		if (S == 0) return new Color(V, V, V);
-		float h = (H - MathF.Floor(H)) * 6, f = h - MathF.Floor(h), p = V * (1 - S), q = V * (1 - S * f), t = V * (1 - S * (1 - f));
-		switch ((int)MathF.Floor(h) % 6) {
-			case 0: return new Color(V, t, p);
-			case 1: return new Color(q, V, p);
-			case 2: return new Color(p, V, t);
-			case 3: return new Color(p, q, V);
-			case 4: return new Color(t, p, V);
-			default: return new Color(V, p, q);
-		}
-	}
 	public override bool Equals(object o) => o is Color c && r == c.r && g == c.g && b == c.b && a == c.a;
 	public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 	public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
@@ -231,7 +201,6 @@ public struct Mathf {
 	public static float Atan(float f) => MathF.Atan(f);
 	public static float Atan2(float y, float x) => MathF.Atan2(y, x);
 	public static float Floor(float f) => MathF.Floor(f);
-	public static float Ceil(float f) => MathF.Ceiling(f);
 	public static float Round(float f) => MathF.Round(f);
 	public static int FloorToInt(float f) => (int)MathF.Floor(f);
 	public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
@@ -254,10 +223,8 @@ public struct Mathf {
 	public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
 	public static float PingPong(float t, float length) { t = Repeat(t, length * 2); return length - MathF.Abs(t - length); }
 	public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360); return d > 180 ? d - 360 : d; }
-	public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
 	public static float MoveTowards(float current, float target, float maxDelta) => MathF.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 	public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2 * t * t * t + 3 * t * t; return to * t + from * (1 - t); }
-	public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8);
 }
 
 public static class Random {
@@ -268,9 +235,7 @@ public static class Random {
 	public static float Range(float min, float max) => min + (max - min) * value;
 	// max excluded
 	public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min > max ? min - rng.Next(min - max) : min;
-	public static Vector2 insideUnitCircle { get { Vector2 v; do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1); return v; } }
 	public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1); return v; } }
-	public static Vector3 onUnitSphere { get { Vector3 v; do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f); return v.normalized; } }
 }
 
 [Serializable]
@@ -310,8 +275,6 @@ public class AnimationCurve {
 		float m = (v1 - v0) / (t1 - t0);
 		return new AnimationCurve(new Keyframe(t0, v0, 0, m), new Keyframe(t1, v1, m, 0));
 	}
-	public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => t0 == t1 ? new AnimationCurve(new Keyframe(t0, v0)) : new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-	public static AnimationCurve Constant(float t0, float t1, float v) => new AnimationCurve(new Keyframe(t0, v), new Keyframe(t1, v));
 }
 
 public struct Bounds {
@@ -324,11 +287,9 @@ public struct Bounds {
 	public Vector3 max => c + e;
 	void SetMinMax(Vector3 lo, Vector3 hi) { e = (hi - lo) * 0.5f; c = lo + e; }
 	public bool Contains(Vector3 p) { Vector3 lo = min, hi = max; return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z; }
-	public bool Intersects(Bounds b) { Vector3 lo = min, hi = max, blo = b.min, bhi = b.max; return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z; }
 	public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
 	public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
 	public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-	public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
 	public override string ToString() => "Center: " + c + ", Extents: " + e;
 }
 
@@ -340,7 +301,6 @@ public struct LayerMask {
 	public static implicit operator LayerMask(int mask) => new LayerMask { m = mask };
 	// -1 for an unknown name
 	public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-	public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
 	public static int GetMask(params string[] layerNames) {
 		int mask = 0;
 		foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
@@ -353,6 +313,5 @@ public struct Ray {
 	public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
 	public Vector3 origin { get => o; set => o = value; }
 	public Vector3 direction { get => d; set => d = value.normalized; }
-	public Vector3 GetPoint(float distance) => o + d * distance;
 	public override string ToString() => "Origin: " + o + ", Dir: " + d;
 }

@@ -22,7 +22,6 @@ namespace UnityEngine.Networking
 		readonly uint m_Value;
 		public NetworkInstanceId(uint value) { m_Value = value; }
 		public uint Value => m_Value;
-		public bool IsEmpty() => m_Value == 0;
 		public static readonly NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
 		public static bool operator ==(NetworkInstanceId c1, NetworkInstanceId c2) => c1.m_Value == c2.m_Value;
 		public static bool operator !=(NetworkInstanceId c1, NetworkInstanceId c2) => c1.m_Value != c2.m_Value;
@@ -304,13 +303,6 @@ namespace UnityEngine.Networking
 			base.ServerChangeScene(sceneName);
 		}
 
-		// Host hook: a remote client connects (as after joining the match) and gets its lobby player (isLocalPlayer false); null when the lobby refuses it.
-		public NetworkLobbyPlayer HostAddRemotePlayer()
-		{
-			if (!isNetworkActive) return null;
-			NetworkConnection conn = ClientConnect();
-			return conn == null ? null : lobbySlots.FirstOrDefault(p => p != null && p.myView.owner == conn);
-		}
 
 		// Host hook: that remote player's connection drops; its lobby and game players are destroyed.
 		public void HostDropRemotePlayer(NetworkLobbyPlayer player)

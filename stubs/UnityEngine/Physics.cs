@@ -34,11 +34,9 @@ namespace UnityEngine
 		public bool isKinematic { get => kinematic; set { kinematic = value; if (value) v = w = Vector3.zero; } }
 		public Vector3 position { get => transform.position; set => transform.position = value; }
 		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-		public void MovePosition(Vector3 p) { transform.position = p; }
 		public void MoveRotation(Quaternion r) { transform.rotation = r; }
 		public void ResetCenterOfMass() { }
 		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) { if (!kinematic) v += Change(f, mode); }
-		public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force) { if (!kinematic) w += Change(t, mode); }
 		// Pushes away from the point (moved down by upwardsModifier), falling off linearly to zero at the radius.
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0, ForceMode mode = ForceMode.Force)
 		{
@@ -166,11 +164,6 @@ namespace UnityEngine
 			return l.ToArray();
 		}
 
-		static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore) ignored.Add(Key(collider1, collider2)); else ignored.Remove(Key(collider1, collider2));
-		}
 
 		static List<Shape> Query(int mask)
 		{
@@ -375,7 +368,6 @@ namespace UnityEngine
 					if (!trig && !a.dyn && !b.dyn) continue;
 					if (Math.Abs(a.p.x - b.p.x) > a.e.x + b.e.x + Skin || Math.Abs(a.p.y - b.p.y) > a.e.y + b.e.y + Skin || Math.Abs(a.p.z - b.p.z) > a.e.z + b.e.z + Skin) continue;
 					var key = Key(a.c, b.c);
-					if (ignored.Contains(key)) continue;
 					float depth = Contact(a, b, out Vector3 n);
 					Vector3 va = a.rb ? a.rb.velocity : Vector3.zero, vb = b.rb ? b.rb.velocity : Vector3.zero;
 					if (trig) { if (depth > 0) hitT.TryAdd(key, (a.c, b.c, va - vb)); continue; }

@@ -36,7 +36,6 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		static readonly HashSet<string> standard = new HashSet<string> { "_Color", "_MainTex", "_EmissionColor", "_EmissionMap" };
 		// Colours, textures and keywords; copied on the first write after a copy (Instantiate clones the fields).
 		Dictionary<string, object> props = new Dictionary<string, object>();
 		Material propsOwner;
@@ -62,11 +61,7 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { Writable()[name] = value; }
 		public Texture GetTexture(string name) { return props.TryGetValue(name, out var v) ? v as Texture : null; }
 		public void SetTexture(string name, Texture value) { Writable()[name] = value; }
-		public bool HasProperty(string name) { return standard.Contains(name) || props.ContainsKey(name); }
 		public void EnableKeyword(string keyword) { Writable()["keyword:" + keyword] = true; }
-		public void DisableKeyword(string keyword) { Writable().Remove("keyword:" + keyword); }
-		// (tests)
-		public bool IsKeywordEnabled(string keyword) { return props.ContainsKey("keyword:" + keyword); }
 	}
 
 	public class Texture : Object
@@ -99,7 +94,6 @@ namespace UnityEngine
 		}
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
 		float TanHalf { get { return Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f); } }
@@ -131,10 +125,6 @@ namespace UnityEngine
 			return new Ray(transform.position + dir * nearClipPlane, dir);
 		}
 		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(new Vector3(position.x / Screen.width, position.y / Screen.height, 0)); }
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return transform.position + ViewportDirection(position.x / Screen.width, position.y / Screen.height) * position.z;
-		}
 	}
 
 	public sealed class Canvas : Behaviour { }
@@ -177,7 +167,6 @@ namespace UnityEngine
 		internal string state;
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void ResetTrigger(string name) { parameters[name] = false; }
-		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public void Play(string stateName) { state = stateName; }
 	}

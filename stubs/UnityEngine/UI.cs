@@ -120,7 +120,6 @@ namespace UnityEngine.UI
 		float fadeFrom = 1f, fadeTo = 1f, fadeStart, fadeDuration;
 		bool fadeUnscaled;
 		public Color color { get; set; } = Color.white;
-		public bool raycastTarget { get; set; } = true;
 		// Tweens an alpha of its own (the canvas renderer's), leaving color as it is; faded out, it is not shown.
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
@@ -266,7 +265,6 @@ namespace UnityEngine.UI
 		public void AddOptions(List<OptionData> options) { this.options.AddRange(options); }
 		public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); }
 		public void ClearOptions() { options.Clear(); current = 0; }
-		public void RefreshShownValue() { }
 		internal override string Kind { get { return "dropdown"; } }
 		internal override string Value { get { return " = " + current + (current < options.Count ? " " + options[current].text : ""); } }
 	}
