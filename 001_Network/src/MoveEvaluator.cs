@@ -50,13 +50,13 @@ public static class MoveEvaluator
 			{
 				if (!t.enemy)
 					continue;
-				float dis = Flat(t.pos - s.pos).magnitude;
+				float dis = (t.pos - s.pos).XZ().magnitude;
 				if (bestScore == float.NegativeInfinity && dis < nearest)
 				{
 					nearest = dis;
 					best.coinToUse = s.cM;
 					best.coinToTarget = t.cM;
-					best.degreesToTurn = Turn(s.cM, Flat(t.pos - s.pos).normalized);
+					best.degreesToTurn = Turn(s.cM, (t.pos - s.pos).XZ().normalized);
 				}
 				foreach (float cut in CUTS)
 				{
@@ -87,14 +87,14 @@ public static class MoveEvaluator
 	static float Evaluate(Body s, Body t, float cut, int levels, out float charge, out Vector3 dir)
 	{
 		charge = 0;
-		Vector3 head = Flat(t.pos - s.pos).normalized;
+		Vector3 head = (t.pos - s.pos).XZ().normalized;
 		Vector3 n = Quaternion.Euler(0, cut, 0) * head;		// where the target goes
 		Vector3 contact = t.pos - n * (s.r + t.r);				// the shooter's centre at the hit
-		Vector3 path = Flat(contact - s.pos);
+		Vector3 path = (contact - s.pos).XZ();
 		float L = path.magnitude;
 		dir = L > 1e-3f ? path / L : head;
 		float cos = Vector3.Dot(dir, n);
-		if (head == Vector3.zero || cos < MIN_COS || FirstBody(s.pos, dir, s.r, L, s, t) < INF || WallDistance(s.pos, dir, s.r, L) < INF
+		if (head == Vector3.zero || cos < MIN_COS || FirstBody(s.pos, dir, s.r, L, s, t, out _) < INF || WallDistance(s.pos, dir, s.r, L) < INF
 			|| EdgeDistance(s.pos, dir, L, s.r) < INF)
 			return float.NegativeInfinity;
 
@@ -141,7 +141,7 @@ public static class MoveEvaluator
 		if (next == null || !next.enemy || levels <= 0 || wall < hit)
 			return INF;
 		// a chain: t runs into the next enemy and passes the push on
-		Vector3 n2 = Flat(next.pos - (t.pos + dir * hit)).normalized;
+		Vector3 n2 = (next.pos - (t.pos + dir * hit)).XZ().normalized;
 		float cos2 = Vector3.Dot(dir, n2);
 		float w2, e2;
 		float vNext = Knock(next, n2, t, levels - 1, out w2, out e2);
@@ -260,12 +260,6 @@ public static class MoveEvaluator
 	}
 
 	// How far a coin of radius r moving along dir from from goes before touching another coin (not a or b)
-	static float FirstBody(Vector3 from, Vector3 dir, float r, float maxD, Body a, Body b)
-	{
-		Body next;
-		return FirstBody(from, dir, r, maxD, a, b, out next);
-	}
-
 	static float FirstBody(Vector3 from, Vector3 dir, float r, float maxD, Body a, Body b, out Body next)
 	{
 		next = null;
@@ -274,7 +268,7 @@ public static class MoveEvaluator
 		{
 			if (k == a || k == b)
 				continue;
-			Vector3 d = Flat(k.pos - from);
+			Vector3 d = (k.pos - from).XZ();
 			float along = Vector3.Dot(d, dir), rr = r + k.r, perp2 = d.sqrMagnitude - along * along;
 			if (along <= 0 || perp2 >= rr * rr)
 				continue;
@@ -330,16 +324,10 @@ public static class MoveEvaluator
 		return false;
 	}
 
-	static Vector3 Flat(Vector3 v)
-	{
-		return new Vector3(v.x, 0, v.z);
-	}
-
 	// Degrees from the coin's forward to dir, positive to the right
 	static float Turn(CoinManager cM, Vector3 dir)
 	{
-		Vector3 f = Flat(cM.transform.forward).normalized;
-		return Mathf.Atan2(Vector3.Dot(Vector3.Cross(f, dir), Vector3.up), Vector3.Dot(f, dir)) * Mathf.Rad2Deg;
+		return The_Helper.AngleSigned(cM.transform.forward.XZ().normalized, dir, Vector3.up);
 	}
 	#endregion
 }
