@@ -392,9 +392,7 @@ public class CoinManager : NetworkBehaviour
 	// The coin nearest under a screen point: hit on its own collider or on its enabled EasierSelection
 	static CoinManager CoinUnder(Vector2 screenPos)
 	{
-		if (!Camera.main)
-			return null;
-		foreach (RaycastHit hit in Physics.RaycastAll(Camera.main.ScreenPointToRay(screenPos)))
+		foreach (RaycastHit hit in ((Vector3)screenPos).ScreenRaycastAll())
 		{
 			CoinManager cM = hit.collider.GetComponent<CoinManager>();
 			EasierSelection eS = hit.collider.GetComponent<EasierSelection>();
@@ -417,7 +415,7 @@ public class CoinManager : NetworkBehaviour
 	}
 
 	// Whether a "Floor"-tagged collider lies under the point (looking down from reach above it to reach below)
-	internal static bool IsOverFloor(Vector3 pos, float reach)
+	static bool IsOverFloor(Vector3 pos, float reach)
 	{
 		foreach (RaycastHit hit in Physics.RaycastAll(new Ray(pos + Vector3.up * reach, Vector3.down), reach * 2))
 		{
