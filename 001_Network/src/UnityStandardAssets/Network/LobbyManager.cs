@@ -24,10 +24,6 @@ namespace UnityStandardAssets.Network
 
 		private LobbyHook lobbyHook;
 
-		public LobbyManager()
-		{
-		}
-
 		private void Start()
 		{
 			lobbyHook = base.GetComponent<LobbyHook>();

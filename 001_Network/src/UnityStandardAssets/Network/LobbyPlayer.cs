@@ -40,10 +40,6 @@ public class LobbyPlayer : NetworkLobbyPlayer
 
 	private bool chatConnected;
 
-	public LobbyPlayer()
-	{
-	}
-
 	#region Network callbacks
 	public override void OnStartServer()
 	{
