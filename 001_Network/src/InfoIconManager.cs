@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// An item's icon in a menu window (a level, an upgrade, an achievement or an info page). A click
-/// opens the item in the menu's preview.
-/// </summary>
+// An item's icon in a menu window (a level, an upgrade, an achievement or an info page). A click
+// opens the item in the menu's preview.
 [RequireComponent(typeof(Button))]
 public class InfoIconManager : MonoBehaviour {
 
@@ -15,9 +13,7 @@ public class InfoIconManager : MonoBehaviour {
 		GetComponent<Button>().onClick.AddListener(() => MenuManager.IconClicked(element, id));
 	}
 
-	/// <summary>
-	/// Draws the star state; a negative star count (SaveHelper's locked item) greys the icon out.
-	/// </summary>
+	// Draws the star state; a negative star count (SaveHelper's locked item) greys the icon out.
 	public void Refresh(int stars, int maxStars){
 
 		// A refreshed icon is clickable again: the menu tutorial locks the icons until the menu next refreshes them.

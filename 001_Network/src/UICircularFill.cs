@@ -2,10 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 
-/// <summary>
-/// A radial loading bar: its Image fills from empty to full over <c>duration</c> seconds, once or
-/// over and over.
-/// </summary>
+// A radial loading bar: its Image fills from empty to full over duration seconds, once or
+// over and over.
 [RequireComponent(typeof(Image))]
 public class UICircularFill : MonoBehaviour {
 

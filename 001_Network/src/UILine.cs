@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// A connector line of the upgrade tree, drawn locked until item <c>id0</c> of <c>element</c> is
-/// mastered.
-/// </summary>
+// A connector line of the upgrade tree, drawn locked until item id0 of element is mastered.
 public class UILine : MonoBehaviour {
 
 	public MenuElement element;
