@@ -9,15 +9,11 @@ public struct Vector2 {
 	public Vector2(float x, float y) { this.x = x; this.y = y; }
 	public static Vector2 zero => new Vector2(0, 0);
 	public static Vector2 one => new Vector2(1, 1);
-	public static Vector2 up => new Vector2(0, 1);
-	public static Vector2 right => new Vector2(1, 0);
 	public float sqrMagnitude => x * x + y * y;
 	public float magnitude => MathF.Sqrt(sqrMagnitude);
 	public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 	public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-	public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
 	public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-	public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 	public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 	public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 	public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
@@ -41,9 +37,7 @@ public struct Vector3 {
 	public static Vector3 up => new Vector3(0, 1, 0);
 	public static Vector3 down => new Vector3(0, -1, 0);
 	public static Vector3 right => new Vector3(1, 0, 0);
-	public static Vector3 left => new Vector3(-1, 0, 0);
 	public static Vector3 forward => new Vector3(0, 0, 1);
-	public static Vector3 back => new Vector3(0, 0, -1);
 	public float sqrMagnitude => x * x + y * y + z * z;
 	public float magnitude => MathF.Sqrt(sqrMagnitude);
 	public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
@@ -52,13 +46,6 @@ public struct Vector3 {
 	public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 	public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 	public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-	public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
-	public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
-	public static Vector3 Project(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < Mathf.Epsilon ? zero : n * (Dot(v, n) / s); }
-	public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta) {
-		Vector3 d = target - current; float m = d.magnitude;
-		return m <= maxDelta || m == 0 ? target : current + d / m * maxDelta;
-	}
 	// unsigned, in degrees
 	public static float Angle(Vector3 from, Vector3 to) {
 		float den = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
@@ -162,7 +149,6 @@ public struct Color {
 	public Color(float r, float g, float b) : this(r, g, b, 1) { }
 	public static Color white => new Color(1, 1, 1);
 	public static Color black => new Color(0, 0, 0);
-	public static Color clear => new Color(0, 0, 0, 0);
 	public static Color red => new Color(1, 0, 0);
 	public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
 	public static Color magenta => new Color(1, 0, 1);
@@ -182,25 +168,19 @@ public struct Color {
 }
 
 public struct Mathf {
-	public const float PI = MathF.PI, Infinity = float.PositiveInfinity, NegativeInfinity = float.NegativeInfinity;
+	public const float PI = MathF.PI, Infinity = float.PositiveInfinity;
 	public const float Deg2Rad = PI / 180f, Rad2Deg = 180f / PI;
 	public static readonly float Epsilon = float.Epsilon;
 	public static float Abs(float f) => MathF.Abs(f);
 	public static int Abs(int v) => Math.Abs(v);
 	public static float Sign(float f) => f >= 0 ? 1 : -1;
 	public static float Sqrt(float f) => MathF.Sqrt(f);
-	public static float Pow(float f, float p) => MathF.Pow(f, p);
-	public static float Exp(float p) => MathF.Exp(p);
 	public static float Log(float f) => MathF.Log(f);
 	public static float Log(float f, float p) => (float)Math.Log(f, p);
 	public static float Sin(float f) => MathF.Sin(f);
 	public static float Cos(float f) => MathF.Cos(f);
 	public static float Tan(float f) => MathF.Tan(f);
-	public static float Asin(float f) => MathF.Asin(f);
-	public static float Acos(float f) => MathF.Acos(f);
-	public static float Atan(float f) => MathF.Atan(f);
 	public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-	public static float Floor(float f) => MathF.Floor(f);
 	public static float Round(float f) => MathF.Round(f);
 	public static int FloorToInt(float f) => (int)MathF.Floor(f);
 	public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
@@ -222,8 +202,6 @@ public struct Mathf {
 	public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0;
 	public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
 	public static float PingPong(float t, float length) { t = Repeat(t, length * 2); return length - MathF.Abs(t - length); }
-	public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360); return d > 180 ? d - 360 : d; }
-	public static float MoveTowards(float current, float target, float maxDelta) => MathF.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 	public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2 * t * t * t + 3 * t * t; return to * t + from * (1 - t); }
 }
 
@@ -235,7 +213,6 @@ public static class Random {
 	public static float Range(float min, float max) => min + (max - min) * value;
 	// max excluded
 	public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min > max ? min - rng.Next(min - max) : min;
-	public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1); return v; } }
 }
 
 [Serializable]
@@ -270,26 +247,14 @@ public class AnimationCurve {
 		float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
 		return (2 * s3 - 3 * s2 + 1) * a.value + (s3 - 2 * s2 + s) * a.outTangent * dt + (-2 * s3 + 3 * s2) * b.value + (s3 - s2) * b.inTangent * dt;
 	}
-	public static AnimationCurve Linear(float t0, float v0, float t1, float v1) {
-		if (t0 == t1) return new AnimationCurve(new Keyframe(t0, v0));
-		float m = (v1 - v0) / (t1 - t0);
-		return new AnimationCurve(new Keyframe(t0, v0, 0, m), new Keyframe(t1, v1, m, 0));
-	}
 }
 
 public struct Bounds {
 	Vector3 c, e;
 	public Bounds(Vector3 center, Vector3 size) { c = center; e = size * 0.5f; }
-	public Vector3 center { get => c; set => c = value; }
-	public Vector3 size { get => e * 2; set => e = value * 0.5f; }
-	public Vector3 extents { get => e; set => e = value; }
-	public Vector3 min => c - e;
-	public Vector3 max => c + e;
-	void SetMinMax(Vector3 lo, Vector3 hi) { e = (hi - lo) * 0.5f; c = lo + e; }
-	public bool Contains(Vector3 p) { Vector3 lo = min, hi = max; return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z; }
-	public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
-	public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-	public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
+	public Vector3 center => c;
+	public Vector3 size => e * 2;
+	public Vector3 extents => e;
 	public override string ToString() => "Center: " + c + ", Extents: " + e;
 }
 
