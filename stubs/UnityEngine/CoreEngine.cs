@@ -41,7 +41,6 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float time { get { return Engine.time; } }
 		public static float unscaledTime { get { return Engine.unscaledTime; } }
-		public static float realtimeSinceStartup { get { return Engine.unscaledTime; } }
 		public static int frameCount { get { return Engine.frameCount; } }
 		public static float timeScale { get; set; } = 1f;
 	}

@@ -156,7 +156,6 @@ namespace UnityEngine.Networking
 	{
 		public static NetworkManager singleton;
 		public static string networkSceneName = "";
-		public bool dontDestroyOnLoad = true;
 		public string matchName = "default";
 		public NetworkMatch matchMaker;
 		public List<MatchDesc> matches;
@@ -166,9 +165,9 @@ namespace UnityEngine.Networking
 		// One manager at a time: a later copy (its scene loaded again) removes itself.
 		void Awake()
 		{
-			if (singleton != null && !ReferenceEquals(singleton, this) && dontDestroyOnLoad) { Destroy(gameObject); return; }
+			if (singleton != null && !ReferenceEquals(singleton, this)) { Destroy(gameObject); return; }
 			singleton = this;
-			if (dontDestroyOnLoad) DontDestroyOnLoad(gameObject);
+			DontDestroyOnLoad(gameObject);
 		}
 
 		void OnDestroy()
@@ -295,11 +294,7 @@ namespace UnityEngine.Networking
 
 		public override void ServerChangeScene(string sceneName)
 		{
-			if (sceneName != lobbyScene && networkSceneName == lobbyScene)
-			{
-				foreach (NetworkLobbyPlayer p in lobbySlots) if (p != null) p.OnClientExitLobby();
-				OnLobbyClientExit();
-			}
+			if (sceneName != lobbyScene && networkSceneName == lobbyScene) OnLobbyClientExit();
 			base.ServerChangeScene(sceneName);
 		}
 
@@ -403,7 +398,6 @@ namespace UnityEngine.Networking
 		public bool readyToBegin { get; set; }
 
 		public virtual void OnClientEnterLobby() { }
-		public virtual void OnClientExitLobby() { }
 		public virtual void OnClientReady(bool readyState) { }
 
 		public void SendReadyToBeginMessage() { SendReady(true); }

@@ -167,7 +167,6 @@ namespace UnityEngine
 		internal string state;
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void ResetTrigger(string name) { parameters[name] = false; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public void Play(string stateName) { state = stateName; }
 	}
 }
