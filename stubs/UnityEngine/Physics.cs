@@ -112,7 +112,6 @@ namespace UnityEngine
 		internal Collider c;
 		public Collider collider => c;
 		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Transform transform => c ? c.transform : null;
 		public Rigidbody rigidbody => c ? c.attachedRigidbody : null;
@@ -150,8 +149,8 @@ namespace UnityEngine
 			var hits = new List<RaycastHit>();
 			Vector3 o = ray.origin, d = ray.direction.normalized;
 			foreach (var s in Query(layerMask))
-				if (RayHit(s, o, d, out float t, out Vector3 n) && t <= maxDistance)
-					hits.Add(new RaycastHit { c = s.c, point = o + d * t, normal = n, distance = t });
+				if (RayHit(s, o, d, out float t) && t <= maxDistance)
+					hits.Add(new RaycastHit { c = s.c, point = o + d * t, distance = t });
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits.ToArray();
 		}
@@ -203,14 +202,13 @@ namespace UnityEngine
 		static float Get(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
 		static Vector3 Axis(int i, float sign) => new Vector3(i == 0 ? sign : 0, i == 1 ? sign : 0, i == 2 ? sign : 0);
 
-		static bool RayHit(Shape s, Vector3 o, Vector3 d, out float t, out Vector3 n)
+		static bool RayHit(Shape s, Vector3 o, Vector3 d, out float t)
 		{
-			t = 0; n = Vector3.zero;
+			t = 0;
 			if (s.r >= 0) {
 				var m = o - s.p; float b = Vector3.Dot(m, d), c = Vector3.Dot(m, m) - s.r * s.r, disc = b * b - c;
 				if (c <= 0 || disc < 0) return false;
 				t = -b - MathF.Sqrt(disc);
-				n = (o + d * t - s.p).normalized;
 				return t >= 0;
 			}
 			var inv = Quaternion.Inverse(s.q); Vector3 lo = inv * (o - s.p), ld = inv * d;
@@ -220,7 +218,7 @@ namespace UnityEngine
 				if (Math.Abs(v) < 1e-9f) { if (Math.Abs(a) > h) return false; continue; }
 				float t1 = (-h - a) / v, t2 = (h - a) / v;
 				if (t1 > t2) (t1, t2) = (t2, t1);
-				if (t1 > tmin) { tmin = t1; n = s.q * Axis(i, v > 0 ? -1 : 1); }
+				if (t1 > tmin) tmin = t1;
 				tmax = Math.Min(tmax, t2);
 				if (tmin > tmax) return false;
 			}
