@@ -51,13 +51,17 @@ public static partial class Start
 			return go;
 		});
 		// The online match's manager, made by the lobby hook.
-		Prefab("GameManager", () =>
-		{
-			var go = Obj("GameManager", null, typeof(NetworkIdentity), typeof(AudioSource));
-			go.GetComponent<AudioSource>().clip = Resources.Load<AudioClip>("LevelMusic");
-			go.AddComponent<GameManager>().spawnPoints = new System.Collections.Generic.List<Transform>();
-			return go;
-		});
+		Prefab("GameManager", () => NewGameManager().gameObject);
+	}
+
+	// A match's manager with its music (the level's music, not yet looping) and no spawn points yet.
+	static GameManager NewGameManager()
+	{
+		var go = Obj("GameManager", null, typeof(NetworkIdentity), typeof(AudioSource));
+		go.GetComponent<AudioSource>().clip = Resources.Load<AudioClip>("LevelMusic");
+		var gm = go.AddComponent<GameManager>();
+		gm.spawnPoints = new System.Collections.Generic.List<Transform>();
+		return gm;
 	}
 
 	static void Asset(UnityEngine.Object asset) { Resources.Register(asset.name, asset); }

@@ -142,7 +142,7 @@ public static partial class Start
 	{
 		string env = StaticValues.levelInfo[id].environmentName;
 		var spawns = Spawns(env);
-		var gm = GameManagerObject(id, env, spawns);
+		var gm = GameManagerObject(id, spawns);
 		var player = Team(gm, "Guards", true, StaticValues.royalGuardColor, spawns[0], id == 0 ? Row(Large, Small, Medium, Small) : new Spot[0]);
 		var ai = new EvaluationParameters();
 		float aim = Mathf.Max(1, 8 - id);
@@ -175,26 +175,22 @@ public static partial class Start
 	{
 		string env = StaticValues.levelInfo[id].environmentName;
 		var spawns = Spawns(env);
-		var gm = GameManagerObject(id, env, spawns);
+		var gm = GameManagerObject(id, spawns);
 		// Names and colours come from the seats of the lobby (MenuManager.lobbyPlayers).
 		Team(gm, "Player 1", true, StaticValues.royalGuardColor, spawns[0], new Spot[0]);
 		Team(gm, "Player 2", true, StaticValues.enemyColor, spawns[1], new Spot[0]);
 	}
 
 	// The match's manager (with its music) and the level's own spawn points, where the environment has them.
-	static GameManager GameManagerObject(int id, string env, Pose[] spawns)
+	static GameManager GameManagerObject(int id, Pose[] spawns)
 	{
-		var go = Obj("GameManager", null, typeof(NetworkIdentity), typeof(AudioSource));
-		var music = go.GetComponent<AudioSource>();
-		music.clip = Resources.Load<AudioClip>("LevelMusic");
-		music.loop = true;
-		var gm = go.AddComponent<GameManager>();
+		var gm = NewGameManager();
+		gm.GetComponent<AudioSource>().loop = true;
 		gm.levelId = id;
-		gm.spawnPoints = new List<Transform>();
 		var points = Obj("SpawnPoints", null).transform;
 		for (int i = 0; i < spawns.Length; i++) gm.spawnPoints.Add(SpawnPoint("SpawnPoint" + i, points, spawns[i]));
 		// Networked objects of a scene are switched on for solo play by SinglePlayer.
-		Obj("SinglePlayer", null).AddComponent<SinglePlayer>().netIDs = new List<NetworkIdentity> { go.GetComponent<NetworkIdentity>() };
+		Obj("SinglePlayer", null).AddComponent<SinglePlayer>().netIDs = new List<NetworkIdentity> { gm.GetComponent<NetworkIdentity>() };
 		return gm;
 	}
 
