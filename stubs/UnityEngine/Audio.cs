@@ -49,7 +49,6 @@ namespace UnityEngine
 	public sealed class AudioListener : Behaviour
 	{
 		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 		// Nothing is played, so the output is silence.
 		public static void GetOutputData(float[] samples, int channel) { Array.Clear(samples, 0, samples.Length); }
 	}

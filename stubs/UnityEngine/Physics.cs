@@ -114,7 +114,6 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public float distance { get; set; }
 		public Transform transform => c ? c.transform : null;
-		public Rigidbody rigidbody => c ? c.attachedRigidbody : null;
 	}
 
 	public class Collision
@@ -130,7 +129,6 @@ namespace UnityEngine
 	public class Physics
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = ~0;
-		public static Vector3 gravity { get; set; }
 
 		#region Queries
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -221,13 +221,12 @@ namespace UnityEngine.UI
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		bool on;
 		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-		// The event is raised only when the value changes.
-		public bool isOn { get { return on; } set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
 		// host: a tap flips it; it does nothing unless the toggle is shown and interactable.
 		public bool Click()
 		{
 			if (!isActiveAndEnabled || !IsInteractable() || !Engine.IsShown(gameObject)) return false;
-			isOn = !on;
+			on = !on;
+			onValueChanged.Invoke(on);
 			return true;
 		}
 		internal override string Kind { get { return "toggle"; } }
