@@ -270,18 +270,20 @@ public static partial class Start
 		m.starImages = new[] { Image("MenuStar1", preview), Image("MenuStar2", preview), Image("MenuStar3", preview) };
 		m.itemTitle = Text("ItemTitle", preview);
 		m.description = Text("Description", preview);
-		m.price = Text("Price", preview);
-		m.improvementExtra = Text("ImprovementExtra", preview);
 		m.playButton = GroupButton("PlayLevelButton", ui, m.PlayButtonClicked, false);
 		// Past the trial's levels the full-version button lies over the Play button and takes its taps.
 		m.fullVersionButton = GroupButton("FullVersionButton", m.playButton.transform, m.Display_FullVersion, false);
 		m.loadingIcon = Group("LoadingIcon", ui, false);
 		m.loadingIcon.gameObject.AddComponent<UICircularFill>().loop = true;
 		m.upgradeButtonContainer = Group("UpgradeContainer", ui, false);
+		// The upgrade's price and note, and its button and glow, which the game hides for a locked or mastered upgrade.
 		var upgrade = m.upgradeButtonContainer.transform;
-		Button("UpgradeButton", upgrade, m.UpgradeButtonClicked);
+		m.price = Text("Price", upgrade);
+		m.improvementExtra = Text("ImprovementExtra", upgrade);
+		GroupButton("UpgradeButton", upgrade, m.UpgradeButtonClicked);
 		Group("UpgradeGlow", upgrade).gameObject.AddComponent<Image>();
-		Hand("UpgradeButtonHand", upgrade, PointingHand.Position.Button);
+		// Beside the container, not in it: only the tutorial shows it.
+		Hand("UpgradeButtonHand", ui, PointingHand.Position.Button);
 
 		BuildHotseat(m, windows[MenuElement.Multiplayer]);
 	}

@@ -148,9 +148,11 @@ public static partial class Start
 		float aim = Mathf.Max(1, 8 - id);
 		if (id == 7)
 		{
-			// The witness: the advisor's team (it gets the saved upgrades too) and the source the camera shows first.
+			// The witness: the advisor's team (it gets the saved upgrades too) and the source the camera shows first,
+			// facing the board (the camera stands behind what it follows).
 			Team(gm, "Advisors", false, StaticValues.advisorColor, spawns[1], EnemyCoins[id], ai, aim);
 			gm.source_Transform = Renderer(Obj("Source", null, new Vector3(0, 0.5f, 5.5f), Vector3.one), Material("Source", StaticValues.advisorColor)).transform;
+			gm.source_Transform.rotation = spawns[1].rotation;
 		}
 		else if (id == 8)
 		{

@@ -107,8 +107,10 @@ public class MenuTests : IDisposable
 		Play.Click("ImprovementsTab");
 		Play.Click("Improvement4");
 		Assert.Equal("Master <b>Aggressive</b> to unlock.", Text("ImprovementExtra"));
+		Assert.False(Play.IsShown("UpgradeButton"));
 		Play.Click("Improvement1");
 		Assert.Equal("Improve: 23 points", Text("Price"));
+		Assert.False(Play.IsShown("UpgradeButtonHand"));
 		int points = SaveHelper.GetCurrentPoints();
 		Play.Click("UpgradeButton");
 		Assert.Equal((1, points - 23), (Stars(MenuElement.Improvements, 1), SaveHelper.GetCurrentPoints()));
@@ -133,6 +135,8 @@ public class MenuTests : IDisposable
 		// Seven upgrade stars earn Masterful's first star, new to the player.
 		Assert.Equal(1, Stars(MenuElement.Achievements, (int)Achievements.Masterful));
 		Assert.Contains((int)Achievements.Masterful, SaveHelper.GetUnseenItems(MenuElement.Achievements));
+		Play.Click("LevelsTab");
+		Assert.False(Play.IsShown("Price") || Play.IsShown("ImprovementExtra"));
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -98,6 +98,8 @@ public class SaveTests
 			Assert.Equal(40, SaveHelper.GetCurrentPoints());
 			Assert.Equal(saveOlderThanVersions, SaveHelper.isFullVersion);
 			Assert.Equal(saveOlderThanVersions ? new[] { version + ".1" } : new[] { version, version + ".1" }, SaveHelper.previousVersions.list);
+			// The menu's preview, filled in behind the intro screen, is not shown.
+			Assert.DoesNotContain("+ PreviewIcon", Play.Output.ToString());
 		}
 		finally { Application.SetVersion(version); }
 	}

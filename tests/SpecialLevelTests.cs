@@ -144,6 +144,7 @@ public class SpecialLevelTests
 		Until(() => Says("Dialogue.Story.8.InGame"), 1);
 		var start = advisors.coins[0].transform.position;
 		Until(() => Shown(advisors.coins[0]), 5);
+		Until(() => advisors.coins.All(c => OnScreen(c.transform.position)), 3);
 		Assert.Null(GameManager.currentTeam);
 		Until(() => GameManager.currentTeam == TeamManager.PLAYER, 10);
 		Assert.True(Vector3.Distance(start, advisors.coins[0].transform.position) > 0.5f);
@@ -282,8 +283,14 @@ public class SpecialLevelTests
 	static void Tap(Vector3 world)
 	{
 		var p = Vector3.zero;
-		Until(() => { var q = Camera.main.WorldToScreenPoint(world); bool rests = q.z > 0 && q.x > 0 && q.y > 0 && q.x < Screen.width && q.y < Screen.height && Vector3.Distance(p, q) < 1; p = q; return rests; }, 5);
+		Until(() => { var q = Camera.main.WorldToScreenPoint(world); bool rests = OnScreen(world) && Vector3.Distance(p, q) < 1; p = q; return rests; }, 5);
 		Finger(p, p, 0.07f);
+	}
+
+	static bool OnScreen(Vector3 world)
+	{
+		var q = Camera.main.WorldToScreenPoint(world);
+		return q.z > 0 && q.x > 0 && q.y > 0 && q.x < Screen.width && q.y < Screen.height;
 	}
 
 	// Fire held for a while and released.

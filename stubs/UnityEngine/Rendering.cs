@@ -132,16 +132,16 @@ namespace UnityEngine
 	public sealed class CanvasGroup : Behaviour
 	{
 		float a = 1f;
-		// Showing or hiding a group (alpha from 0 to more, or back) is printed while its object is active (not
-		// while a scene is being built).
+		// Showing or hiding a group is printed when it shows or hides its object (Engine.IsShown: not while a group
+		// above it is hidden, nor while a scene is being built).
 		public float alpha
 		{
 			get { return a; }
 			set
 			{
-				float old = a;
+				bool was = Engine.deferAwake == 0 && Engine.IsShown(gameObject);
 				a = Mathf.Clamp01(value);
-				if ((old > 0) != (a > 0) && Engine.deferAwake == 0 && gameObject != null && gameObject.activeInHierarchy && !gameObject.isAsset)
+				if (Engine.deferAwake == 0 && was != Engine.IsShown(gameObject))
 					Engine.Print((a > 0 ? "+ " : "- ") + name);
 			}
 		}
