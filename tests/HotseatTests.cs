@@ -21,12 +21,12 @@ public class HotseatTests
 	static bool PlayEnabled { get { return Play.Find("PlayLevelButton").GetComponent<Button>().IsInteractable(); } }
 
 	// The current player buys a small coin and drags it from the middle of the screen onto its area.
-	static void PlaceCoin(float toY)
+	static void PlaceCoin(float toY, float toX = 640)
 	{
 		Play.Click("SmallCoinButton", 0.5f);
 		LeanTouch.HostDown(0, new Vector2(640, 360));
 		Play.Wait(0.3f);
-		LeanTouch.HostMove(0, new Vector2(640, toY));
+		LeanTouch.HostMove(0, new Vector2(toX, toY));
 		Play.Wait(0.3f);
 		LeanTouch.HostUp(0);
 		Play.Wait(0.5f);
@@ -114,6 +114,7 @@ public class HotseatTests
 		Assert.Equal(alice, PreGameInput.instance.currentTeam);
 		PlaceCoin(420);
 		Assert.Single(alice.coins);
+		PlaceCoin(420, 900);
 		Assert.Equal(alice, PreGameInput.instance.currentTeam);
 		Play.Click("ReadyButton", 4);
 		Assert.Equal(bob, PreGameInput.instance.currentTeam);
@@ -126,6 +127,10 @@ public class HotseatTests
 		// Alice's turn: she fires towards Bob's coin at half charge; then it is Bob's turn, which runs out after the
 		// chosen 10 s.
 		Assert.True(alice.isSelected && !bob.isSelected);
+		var aimed = alice.lastSelectedCoin;
+		Play.Click("NextButton");
+		Assert.NotEqual(aimed, alice.lastSelectedCoin);
+		Play.Click("PreviousButton");
 		Assert.Equal(10, GameManager.timePerTurn);
 		Assert.True(Play.IsShown("TimeContainer"));
 		Fire(1);

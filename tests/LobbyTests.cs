@@ -161,6 +161,7 @@ public class LobbyTests
 		Play.Wait(1);
 		Assert.True(Play.IsShown("VictoryDialog"));
 		Assert.Contains("DialogueText: Victory! Well played.", Play.Output.ToString());
+		Assert.Contains("VictoryTitleMultiplayer: " + "Big Dawg".AddColor(StaticValues.royalGuardColor) + " wins!", Engine.Describe());
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -148,6 +148,9 @@ public class SpecialLevelTests
 		Assert.Null(GameManager.currentTeam);
 		Until(() => GameManager.currentTeam == TeamManager.PLAYER, 10);
 		Assert.True(Vector3.Distance(start, advisors.coins[0].transform.position) > 0.5f);
+		// The camera is zoomed out again: the player's coins are seen as on other levels.
+		Play.Wait(2.5f);
+		Assert.All(TeamManager.PLAYER.coins, c => Assert.True(OnScreen(c.transform.position)));
 
 		// The computer shares the player's upgrades on this level: with Zen Master's 6 it gains 10 energy a turn, and asks
 		// for power-ups until it gets one (even the dearest within two turns, before its shots knock the player out).
@@ -187,6 +190,7 @@ public class SpecialLevelTests
 			Until(() => goo.coins.Count > count, 30);
 			var born = goo.coins.Last();
 			Assert.False(Shown(born));
+			Assert.True(InBirthArea(born.transform.position));
 			Until(() => Shown(born), 1.5f);
 			Assert.Contains(Engine.AllGameObjects(), g => g.name.StartsWith("EarthPuff"));
 			// Knocked off the floor once its turn is over (before the next team shoots: every computer team aims at the
@@ -340,6 +344,12 @@ public class SpecialLevelTests
 	static void KnockOff(TeamManager team) { foreach (var c in team.coins) c.transform.position += Vector3.down * 5; }
 
 	static bool Shown(CoinManager c) { return c.GetComponent<Renderer>().enabled; }
+
+	// Within one of the birth areas (its unit box, in its own axes), seen from above.
+	static bool InBirthArea(Vector3 p)
+	{
+		return GameObject.FindGameObjectsWithTag("Birth").Select(a => a.transform.InverseTransformPoint(p)).Any(l => Mathf.Abs(l.x) <= 0.5f && Mathf.Abs(l.z) <= 0.5f);
+	}
 
 	static bool Playing(string clip) { return Engine.AllGameObjects().SelectMany(g => g.GetComponents<AudioSource>()).Any(a => a.isPlaying && a.clip.name == clip); }
 

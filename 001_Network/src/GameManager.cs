@@ -493,7 +493,7 @@ public class GameManager : NetworkBehaviour
 				T2 += Time.deltaTime;
 			}
 
-			CameraManager.SetScale(CameraMode.Overview, originalZoom);
+			CameraManager.SetScale(CameraMode.ThirdPerson, originalZoom);
 			CameraManager.instance.followRotX = false;
 			CameraManager.SetCurrent(1);
 		}
@@ -989,7 +989,7 @@ public class GameManager : NetworkBehaviour
                 {
                     DialogueManager.NewDialogue(DialogueManager.Personas.Inscribed, TextManager.GetString("Dialogue.Multiplayer.Victory"), StaticValues.royalGuardColor);
                 }
-                ConfirmationManager.Display_GameOver_Won(EvaluateVictory(winner));
+                ConfirmationManager.Display_GameOver_Won(EvaluateVictory(winner), The_Helper.AddColor(winner.name, winner.teamColor));
 
                 if (teams[0].coins.Count > 0)
                 {

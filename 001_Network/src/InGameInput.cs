@@ -470,14 +470,14 @@
 			// after a shot.
 			if (state != FiringState.PoweringDown && state != FiringState.Idle) return;
 			if (!ALLOW_COIN_SELECTION) return;
-			if (isPlayerTurn) TeamManager.LOCAL_PLAYER.CycleCoin(-1);
+			if (isPlayerTurn) GameManager.currentTeam.CycleCoin(-1);
 		}
 
 		public void NextCoin()
 		{
 			if (state != FiringState.PoweringDown && state != FiringState.Idle) return;
 			if (!ALLOW_COIN_SELECTION) return;
-			if (isPlayerTurn) TeamManager.LOCAL_PLAYER.CycleCoin(1);
+			if (isPlayerTurn) GameManager.currentTeam.CycleCoin(1);
 		}
 
 		#endregion

@@ -311,15 +311,15 @@ public static class The_Helper {
 		return Physics.OverlapSphere(center, radius, layerMask).Where(c => c != ignore).ToArray();
 	}
 
-	// A random point of the area (its box: position +- half its scale on x and z) where the probe overlaps
+	// A random point of the area (its unit box, in the area's own axes) where the probe overlaps
 	// nothing on layerMask but the floor, the area and itself. After 100 tries the last point is taken.
 	public static Vector3 GetValidPositionInsideConvex(this MeshFilter area, Collider probe, int layerMask, string floorTag){
 		Transform t = area.transform;
-		Vector3 half = t.lossyScale / 2, extents = probe ? probe.bounds.extents : Vector3.zero;
+		Vector3 extents = probe ? probe.bounds.extents : Vector3.zero;
 		float radius = Mathf.Max(extents.x, extents.z);
 		Vector3 point = t.position;
 		for (int i = 0; i < 100; i++){
-			point = t.position + new Vector3(Random.Range(-half.x, half.x), extents.y, Random.Range(-half.z, half.z));
+			point = t.TransformPoint(new Vector3(Random.Range(-0.5f, 0.5f), 0, Random.Range(-0.5f, 0.5f))) + Vector3.up * extents.y;
 			if (!Physics.OverlapSphere(point, radius, layerMask).Any(c => !(probe && c.transform.IsChildOf(probe.transform)) && c.gameObject != area.gameObject && !c.CompareTag(floorTag)))
 				break;
 		}
