@@ -43,7 +43,6 @@ namespace UnityEngine
 			end = Time.time + (clip != null ? clip.length : 0);
 		}
 		public void Stop() { playing = false; }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
 	}
 
 	public sealed class AudioListener : Behaviour

@@ -13,7 +13,6 @@ namespace UnityEngine
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-	public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -335,7 +334,6 @@ namespace UnityEngine
 			co.waitPhase = phase;
 			co.waitFixed = fixedCount;
 			if (y is WaitForSeconds w) co.waitUntil = time + w.seconds;
-			if (y is WaitForSecondsRealtime r) co.waitUntil = unscaledTime + r.seconds;
 		}
 
 		static bool Ready(Coroutine co, int now)
@@ -345,7 +343,6 @@ namespace UnityEngine
 				case WaitForEndOfFrame _: return now == EndPhase && (frameCount > co.waitFrame || co.waitPhase < EndPhase);
 				case WaitForFixedUpdate _: return now == FixedPhase && fixedCount > co.waitFixed;
 				case WaitForSeconds _: return now == UpdatePhase && frameCount > co.waitFrame && time >= co.waitUntil;
-				case WaitForSecondsRealtime _: return now == UpdatePhase && frameCount > co.waitFrame && unscaledTime >= co.waitUntil;
 				case AsyncOperation a: return now == UpdatePhase && a.isDone;
 				case Coroutine c: return now == UpdatePhase && c.done;
 				default: return now == UpdatePhase && frameCount > co.waitFrame;

@@ -11,12 +11,10 @@ public struct Vector2 {
 	public static Vector2 one => new Vector2(1, 1);
 	public float sqrMagnitude => x * x + y * y;
 	public float magnitude => MathF.Sqrt(sqrMagnitude);
-	public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 	public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 	public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 	public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 	public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-	public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 	public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
 	public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 	public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
@@ -260,10 +258,6 @@ public struct Bounds {
 
 public struct LayerMask {
 	static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Coin", "CoinSelect" };
-	int m;
-	public int value { get => m; set => m = value; }
-	public static implicit operator int(LayerMask mask) => mask.m;
-	public static implicit operator LayerMask(int mask) => new LayerMask { m = mask };
 	// -1 for an unknown name
 	public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
 	public static int GetMask(params string[] layerNames) {
@@ -276,7 +270,7 @@ public struct LayerMask {
 public struct Ray {
 	Vector3 o, d;
 	public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
-	public Vector3 origin { get => o; set => o = value; }
-	public Vector3 direction { get => d; set => d = value.normalized; }
+	public Vector3 origin { get => o; }
+	public Vector3 direction { get => d; }
 	public override string ToString() => "Origin: " + o + ", Dir: " + d;
 }

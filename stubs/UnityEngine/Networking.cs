@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
 	{
 		readonly uint m_Value;
 		public NetworkInstanceId(uint value) { m_Value = value; }
-		public uint Value => m_Value;
 		public static readonly NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
 		public static bool operator ==(NetworkInstanceId c1, NetworkInstanceId c2) => c1.m_Value == c2.m_Value;
 		public static bool operator !=(NetworkInstanceId c1, NetworkInstanceId c2) => c1.m_Value != c2.m_Value;

@@ -32,8 +32,6 @@ namespace UnityEngine
 		public Vector3 angularVelocity { get => w; set => w = value; }
 		// A kinematic body keeps no velocity of its own.
 		public bool isKinematic { get => kinematic; set { kinematic = value; if (value) v = w = Vector3.zero; } }
-		public Vector3 position { get => transform.position; set => transform.position = value; }
-		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 		public void MoveRotation(Quaternion r) { transform.rotation = r; }
 		public void ResetCenterOfMass() { }
 		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) { if (!kinematic) v += Change(f, mode); }
@@ -54,25 +52,9 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		bool instanced;
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
-		// Like Unity, the first read makes this collider its own copy of the shared material.
-		public PhysicMaterial material
-		{
-			get
-			{
-				if (!instanced) {
-					var m = sharedMaterial;
-					var c = new PhysicMaterial((m ? m.name : "Default") + " (Instance)");
-					if (m) { c.dynamicFriction = m.dynamicFriction; c.staticFriction = m.staticFriction; c.bounciness = m.bounciness; }
-					sharedMaterial = c; instanced = true;
-				}
-				return sharedMaterial;
-			}
-			set { sharedMaterial = value; instanced = true; }
-		}
 		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 		public Bounds bounds { get { var s = Physics.Make(this); return new Bounds(s.p, s.e * 2); } }
 		public Vector3 ClosestPoint(Vector3 position) => Physics.Closest(Physics.Make(this), position);
@@ -113,7 +95,6 @@ namespace UnityEngine
 		public Collider collider => c;
 		public Vector3 point { get; set; }
 		public float distance { get; set; }
-		public Transform transform => c ? c.transform : null;
 	}
 
 	public class Collision
@@ -122,8 +103,6 @@ namespace UnityEngine
 		public Collider collider { get; }
 		public Vector3 relativeVelocity { get; }
 		public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
-		public Transform transform => rigidbody ? rigidbody.transform : collider ? collider.transform : null;
-		public GameObject gameObject => rigidbody ? rigidbody.gameObject : collider ? collider.gameObject : null;
 	}
 
 	public class Physics
@@ -352,7 +331,7 @@ namespace UnityEngine
 			return -1;
 		}
 
-		static bool Floorish(Shape s) => s.c.CompareTag("Floor") || ((object)s.rb == null && s.e.y * 4 < Math.Min(s.e.x, s.e.z));
+		static bool Floorish(Shape s) => (object)s.rb == null && s.e.y * 4 < Math.Min(s.e.x, s.e.z);
 
 		static void Detect(List<Shape> l, Dictionary<Rigidbody, List<Shape>> parts, Dictionary<(int, int), (Collider, Collider, Vector3)> hitC, Dictionary<(int, int), (Collider, Collider, Vector3)> hitT)
 		{

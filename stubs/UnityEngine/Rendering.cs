@@ -23,7 +23,6 @@ namespace UnityEngine
 				}
 				return shared;
 			}
-			set { shared = value; }
 		}
 		// World-space box of the transform: position ± lossyScale / 2.
 		public Bounds bounds
@@ -156,17 +155,13 @@ namespace UnityEngine
 		public float duration = 1f;
 		public bool isPlaying { get { return Time.time < end && gameObject.activeInHierarchy; } }
 		public void Play() { end = Time.time + duration; }
-		public void Stop() { end = float.NegativeInfinity; }
-		public void Clear() { }
 	}
 
-	// Records the parameters and the state it was told to play; it animates nothing.
+	// Records the parameters; it animates nothing.
 	public sealed class Animator : Behaviour
 	{
 		internal readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-		internal string state;
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void ResetTrigger(string name) { parameters[name] = false; }
-		public void Play(string stateName) { state = stateName; }
 	}
 }

@@ -77,7 +77,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		// host: a listener wired in the scene, which RemoveAllListeners keeps
 		public void AddPersistentListener(UnityAction<T0> call) { persistent.Add(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in All()) a(arg0); }
