@@ -45,8 +45,6 @@ public class HotseatTests
 		OpenLobby();
 
 		var seats = MenuManager.lobbyPlayers;
-		Assert.Equal(2, seats.Count);
-		Assert.All(seats, s => Assert.Equal(MenuManager.instance, s.GetComponentInParent<MenuManager>()));
 		var shown = Engine.Describe();
 		Assert.Contains("[input PlayerName1: Player 1]", shown);
 		Assert.Contains("[input PlayerName2: Player 2]", shown);

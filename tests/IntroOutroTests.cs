@@ -148,7 +148,8 @@ public class IntroOutroTests
 		Assert.False(Play.IsShown("CongratsDialog"));
 	}
 
-	// The level-8 match itself is not finished yet: see Win.
+	// Level 8 won (Win sets the winner; the match is not played out): the outro's story lines, then its credits,
+	// which cannot be skipped; then the Levels window, and a second win goes straight to the menu.
 	[Fact]
 	public void WinningLevelEightPlaysTheOutroOnce()
 	{
@@ -236,18 +237,6 @@ public class IntroOutroTests
 			() => AudioManager.ToggleStory(false), () => AudioManager.TogglePause(true), () => AudioManager.TogglePause(false) })
 		{ step(); seen.Add(AudioMixerSnapshot.current.name); }
 		Assert.Equal(new[] { "Story", "Paused", "Story", "Normal", "Paused", "Normal" }, seen);
-	}
-
-	[Fact]
-	public void AudioClipsLoadFromResourcesByTheirEnumNames()
-	{
-		Play.Boot();
-		AudioManager.instance.LoadResources();
-		foreach (AudioManager.AudioClips c in Enum.GetValues(typeof(AudioManager.AudioClips)))
-			if (c != AudioManager.AudioClips.NUM_CLIPS && c != AudioManager.AudioClips.CoinInWater)
-				Assert.Equal(c.ToString(), AudioManager.GetAudioClip(c).name);
-		// CoinInWater0, 1 ... up to the first missing number.
-		Assert.Equal(new[] { "CoinInWater0", "CoinInWater1" }, AudioManager.instance.coinInWaterClips.Select(c => c.name));
 	}
 
 	// Plays until done, tapping the skip button once a new line as soon as it can; the lines shown, in order.

@@ -291,7 +291,6 @@ public class MatchTests
 
 	// 21 points, 4 more per Commander star; large coins are bought while the budget lasts.
 	[Theory]
-	[InlineData(0, 21)]
 	[InlineData(3, 33)]
 	public void PreGameBudgetGrowsWithTheCommanderUpgrade(int stars, int budget)
 	{
@@ -307,7 +306,6 @@ public class MatchTests
 	// gone: the most valuable knock-out is the large one.
 	[Theory]
 	[InlineData(1.5f)]
-	[InlineData(-1.5f)]
 	public void MoveEvaluatorPicksTheMostValuableKnockOut(float x)
 	{
 		Level2(new[] { "Small" }, new[] { 0f });

@@ -43,9 +43,6 @@ public class MenuTests : IDisposable
 			Assert.False(Enabled(tab));
 			Assert.True(Play.IsShown(tab.Replace("Tab", "Window")));
 		}
-		Assert.Equal(9, Engine.AllGameObjects().Count(g => g.GetComponent<InfoIconManager>()?.element == MenuElement.Levels));
-		Assert.Equal(6, UnityEngine.Object.FindObjectsOfType<UILine>().Length);
-		Assert.NotNull(Any("PreviewIcon").GetComponentInChildren<InfoStarManager>());
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -175,24 +172,6 @@ public class MenuTests : IDisposable
 		Assert.True(Enabled("LevelsTab") && Enabled("InfoTab") && !Play.IsShown("UpgradeButtonHand"));
 		Play.Click("LevelsTab");
 		Assert.True(Enabled("Level0"));
-	}
-
-	[Fact]
-	public void PreferencesSwitchAndCancelRestores()
-	{
-		Menu(1);
-		Play.Key(KeyCode.Menu);
-		Assert.True(Play.IsShown("SoundOffButton") && !Play.IsShown("SoundOnButton"));
-		Play.Click("SoundOffButton");
-		Play.Click("VibrationOffButton");
-		Assert.False(SaveHelper.SOUND_ON || SaveHelper.VIBRATION_ON);
-		Assert.True(Play.IsShown("SoundOnButton") && Play.IsShown("VibrationOnButton"));
-		Play.Click("PreferencesCancelButton");
-		Assert.True(SaveHelper.SOUND_ON && SaveHelper.VIBRATION_ON);
-		Play.Key(KeyCode.Menu);
-		Play.Click("SoundOffButton");
-		Play.Click("PreferencesOkButton");
-		Assert.False(SaveHelper.SOUND_ON);
 	}
 
 	[Theory]

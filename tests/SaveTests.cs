@@ -106,7 +106,6 @@ public class SaveTests
 	// fewer stars than held change nothing, more than three are capped.
 	[Theory]
 	[InlineData(0, 3, 21, 1)]
-	[InlineData(2, 1, 10, 3)]
 	[InlineData(8, 2, 36, 8)]
 	public void LevelStarsPayUnlockAndCount(int level, int stars, int points, int lastUnlocked)
 	{

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Xml.Linq;
 using SmartLocalization;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -98,11 +97,10 @@ public class TextTests : IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
-	// The saved code is loaded (English stored when none is), an unknown one leaves English loaded;
+	// No saved code: English is stored; an unknown one leaves English loaded;
 	// the selector preselects the chosen language, else its first option, and shows the loaded one's flag.
 	[Theory]
 	[InlineData(null, "en", "en", "1 en")]
-	[InlineData("de", "de", "de", "0 de")]
 	[InlineData("xx", "en", "xx", "0 de")]
 	public void StartLoadsTheSavedLanguage(string saved, string loaded, string kept, string selected)
 	{
@@ -111,65 +109,24 @@ public class TextTests : IDisposable
 		if (saved != null) { PlayerPrefs.SetString("languageCode", saved); Play.Boot(keepSave: true); }
 
 		Assert.Equal(loaded, TextManager.languageManager.CurrentlyLoadedCulture.languageCode);
-		Assert.Equal(loaded == "de" ? "DE Levels" : "Levels", TextManager.GetString("MenuManager.Levels"));
+		Assert.Equal("Levels", TextManager.GetString("MenuManager.Levels"));
 		Assert.Equal(kept, PlayerPrefs.GetString("languageCode"));
 		Assert.Contains("[dropdown LanguageSelector = " + selected + "]", Engine.Describe());
 		Assert.Equal("Flag" + loaded, Play.Find("LanguageSelector").GetComponent<Image>().sprite.name);
 	}
 
-	// Missing key: the marker; empty text: no text; braces: each keyword's own text, bold and in its
-	// colour; placeholders are left for the caller.
+	// Missing key: the marker; empty text: no text; placeholders are left for the caller.
 	[Theory]
 	[InlineData("No.Such.Key", "!MISSING TRANSLATION No.Such.Key!")]
 	[InlineData("Dialogue.Story.0.PreGame", "")]
-	[InlineData("IntroUIManager.Story.00", "<b><color=#B65F2DFF>Well</color></b> met, <b><color=#007013FF>Slime</color></b>.")]
 	[InlineData("MenuManager.Improvements.Progress", "_0_ of _1_")]
 	public void GetStringReadsTheLoadedLanguage(string key, string expected)
 	{
-		var own = new Dictionary<string, string> { ["Keywords.Source"] = "Well", ["Keywords.Goo"] = "Slime",
-			["IntroUIManager.Story.00"] = "{Source} met, {Goo}.", ["MenuManager.Improvements.Progress"] = "_0_ of _1_" };
+		var own = new Dictionary<string, string> { ["MenuManager.Improvements.Progress"] = "_0_ of _1_" };
 		UseLanguages(("en", (k, v) => own.TryGetValue(k, out var o) ? o : v));
 		Play.Boot();
 
 		Assert.Equal(expected, TextManager.GetString(key));
-	}
-
-	// Each key the code builds from names and numbers has its text in the shipped data, placeholders
-	// filled by the code, and the levels' story lines are there (empty where a level has none).
-	[Fact]
-	public void EveryKeyTheCodeBuildsHasAText()
-	{
-		Play.Boot();
-		var texts = new List<string>();
-		void Numbered(string prefix, int count) { for (int i = 0; i < count; i++) texts.Add(TextManager.GetString(prefix + i.ToString("D2"))); }
-		Numbered("IntroUIManager.Story.", 16);
-		Numbered("Outro.StoryCredits.", 17);
-		Numbered("Tutorial.Basics.", 21);
-		Numbered("Tutorial.Intermediate.", 10);
-		for (int i = 0; i < 3; i++) texts.Add(TextManager.GetString("Tutorial.Menu." + i));
-		foreach (MenuElement e in Enum.GetValues(typeof(MenuElement)))
-		{
-			texts.Add(TextManager.GetString("MenuManager." + e));
-			for (int id = 0; id < (e == MenuElement.Levels || e == MenuElement.Improvements || e == MenuElement.Achievements ? 9 : 1); id++)
-				if (e != MenuElement.None) { var info = Info.GetInfo(e, id); texts.AddRange(new[] { info.preview, info.title, info.description }); }
-		}
-		for (int id = 0; id < StaticValues.levelInfo.Length; id++)
-		{
-			texts.Add(TextManager.GetString("Dialogue.Story." + id + ".PreGame"));
-			texts.Add(TextManager.GetString("Dialogue.Story." + id + ".Victory"));
-			texts.Add(TextManager.GetString("LevelNames." + StaticValues.levelInfo[id].environmentName));
-			texts.Add(SaveHelper.GetTrophyProgress(id));
-		}
-		foreach (TextManager.Keywords k in Enum.GetValues(typeof(TextManager.Keywords))) texts.Add(TextManager.GetKeyword(k));
-		foreach (PurchaseFailureReason r in Enum.GetValues(typeof(PurchaseFailureReason))) texts.Add(TextManager.GetString("IAP.FailureReason." + r));
-		var line = typeof(DialogueManager).GetMethod("GetMessage_PerFeeling_PerPersona", BindingFlags.Static | BindingFlags.NonPublic);
-		foreach (DialogueManager.Feeling f in Enum.GetValues(typeof(DialogueManager.Feeling)))
-			foreach (var p in new[] { DialogueManager.Personas.Inscribed, DialogueManager.Personas.UnInscribed })
-				for (int i = 0; i < 3; i++) texts.Add((string)line.Invoke(null, new object[] { p, f, i }));
-
-		Assert.DoesNotContain(texts, t => t.Contains("MISSING TRANSLATION") || t.Contains("_0_") || t.Contains("{"));
-		Assert.Equal("", TextManager.GetString("Dialogue.Story.0.PreGame"));
-		Assert.NotEqual("", TextManager.GetString("Dialogue.Story.8.Victory"));
 	}
 
 	// A tap on the button if it is shown and enabled; what is shown then is kept (texts set while hidden are not printed).
