@@ -165,6 +165,33 @@ public class LobbyTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	// The remote player's shot counts only in its turn, and no harder than a full charge; a coin birth needs its
+	// Fellowship power-up.
+	[Fact]
+	public void RemoteShotsAndBirthsOutsideTheRulesAreRefused()
+	{
+		OpenLobby();
+		var remote = HostAndJoin();
+		var team = StartMatch(remote);
+		var coin = team.coins[0];
+		Play.Wait(16);
+		Assert.Equal(team, GameManager.currentTeam);
+		Cmd(remote, "CmdCoinBirth", Coin.Size.Small, "Birth");
+		Assert.Single(team.coins);
+		Cmd(remote, "CmdSelect", coin.netId, false);
+		Cmd(remote, "CmdUpdateCharge", InGameInput.FiringState.Fired, 50f);
+		var fullCharge = (float)typeof(CoinManager).GetProperty("FirePower", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(coin);
+		Assert.Equal(fullCharge / coin.GetComponent<Rigidbody>().mass, coin.GetComponent<Rigidbody>().velocity.magnitude, 3);
+
+		for (int i = 0; i < 300 && GameManager.currentTeam == team; i++) Play.Wait(0.1f);
+		Assert.Equal(GameManager.teams[0], GameManager.currentTeam);
+		var at = coin.transform.position;
+		Cmd(remote, "CmdUpdateCharge", InGameInput.FiringState.Fired, 1f);
+		Play.Wait(1);
+		Assert.Equal(at, coin.transform.position);
+		Assert.Empty(Engine.Errors);
+	}
+
 	[Fact]
 	public void PlayerLeavingEndsTheMatchWithNoWinnerAndTheMenuButtonGoesBackToTheLobby()
 	{

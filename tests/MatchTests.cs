@@ -312,7 +312,7 @@ public class MatchTests
 		var player = TeamManager.PLAYER;
 		var enemy = TeamManager.ENEMY;
 		Assert.True(GameManager.GetOpposingTeams(player).Single() == enemy && GameManager.GetOpposingTeams(enemy).Single() == player);
-		Assert.True(GameManager.GetAlliedTeams(player).Length == 0 && GameManager.GetAlliedTeams(enemy).Single() == enemy);
+		Assert.True(GameManager.GetAlliedTeams(player).Length == 0 && GameManager.GetAlliedTeams(enemy).Length == 0);
 		foreach (var c in enemy.coins.Where(c => c.VALUE == 5)) c.RqsDestroy(CoinManager.DestroyedReason.Unkown);
 		var large = enemy.coins.Single(c => c.VALUE == 7);
 		foreach (var c in enemy.coins) c.transform.position = new Vector3(c == large ? x : 0, 0.02f, 6.5f);

@@ -176,6 +176,9 @@ public class MenuTests : IDisposable
 		Assert.True(Enabled("LevelsTab") && Enabled("InfoTab") && !Play.IsShown("UpgradeButtonHand"));
 		Play.Click("LevelsTab");
 		Assert.True(Enabled("Level0"));
+		// The upgrades still affordable, unseen through the tutorial, make their tab pulse now.
+		Play.Wait(0.2f);
+		Assert.True(Any("ImprovementsTab").transform.localScale.x > 1);
 	}
 
 	[Theory]

@@ -102,6 +102,10 @@ public class SpecialLevelTests
 		UsePowerUp();
 		Hold(0.5f);
 		Until(() => TutorialManager.CURRENT_TUTORIAL == TutorialManager.Tutorial.None, 3);
+		// Firing is unlocked, but the shot ended the player's turn: the button waits for the next one.
+		Assert.False(Play.Find("FireButton").GetComponent<Button>().interactable);
+		Until(() => GameManager.currentTeam != TeamManager.PLAYER);
+		Until(() => GameManager.currentTeam == TeamManager.PLAYER, 40);
 		Assert.True(Play.Find("FireButton").GetComponent<Button>().interactable);
 		Assert.Empty(Engine.Errors);
 	}

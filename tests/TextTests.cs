@@ -97,19 +97,26 @@ public class TextTests : IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
-	// No saved code: English is stored; an unknown one leaves English loaded;
+	// No saved code: the device's language, if there is one, else English, is stored; an unknown one leaves English loaded;
 	// the selector preselects the chosen language, else its first option, and shows the loaded one's flag.
 	[Theory]
-	[InlineData(null, "en", "en", "1 en")]
-	[InlineData("xx", "en", "xx", "0 de")]
-	public void StartLoadsTheSavedLanguage(string saved, string loaded, string kept, string selected)
+	[InlineData(null, "fr", "en", "en", "1 en")]
+	[InlineData(null, "de", "de", "de", "0 de")]
+	[InlineData("xx", "fr", "en", "xx", "0 de")]
+	public void StartLoadsTheSavedLanguage(string saved, string device, string loaded, string kept, string selected)
 	{
 		UseLanguages(("en", (k, v) => v), ("de", (k, v) => "DE " + v));
-		Play.Boot();
-		if (saved != null) { PlayerPrefs.SetString("languageCode", saved); Play.Boot(keepSave: true); }
+		var culture = System.Globalization.CultureInfo.CurrentUICulture;
+		System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo(device);
+		try
+		{
+			Play.Boot();
+			if (saved != null) { PlayerPrefs.SetString("languageCode", saved); Play.Boot(keepSave: true); }
+		}
+		finally { System.Globalization.CultureInfo.CurrentUICulture = culture; }
 
 		Assert.Equal(loaded, TextManager.languageManager.CurrentlyLoadedCulture.languageCode);
-		Assert.Equal("Levels", TextManager.GetString("MenuManager.Levels"));
+		Assert.Equal((loaded == "en" ? "" : "DE ") + "Levels", TextManager.GetString("MenuManager.Levels"));
 		Assert.Equal(kept, PlayerPrefs.GetString("languageCode"));
 		Assert.Contains("[dropdown LanguageSelector = " + selected + "]", Engine.Describe());
 		Assert.Equal("Flag" + loaded, Play.Find("LanguageSelector").GetComponent<Image>().sprite.name);

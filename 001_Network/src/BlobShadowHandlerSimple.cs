@@ -12,7 +12,7 @@ public class BlobShadowHandlerSimple : MonoBehaviour
     {
         // The offset is taken in the target's local space before unparenting, so the shadow keeps
         // its placement once it follows the target in world space.
-        if (autoSetDisplacement)
+        if (autoSetDisplacement && target)
             initDisplacement = target.InverseTransformPoint(transform.position);
         // Detached so the target's rotation and scale do not drive the shadow through the
         // hierarchy; Update repositions it every frame instead.

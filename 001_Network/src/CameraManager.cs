@@ -540,9 +540,12 @@ public class CameraManager : Singleton<CameraManager>
 	{
 		if(!losCheckIn || !losCheckOut){return;}
 
-		losColliderIn.enabled = (bool)target;
-		losColliderOut.enabled = (bool)target;
-		if(!target) {return;}
+		if(!target)
+		{
+			losColliderIn.enabled = false;
+			losColliderOut.enabled = false;
+			return;
+		}
 
 		var targetRend = target.GetComponent<Renderer>();
 

@@ -28,7 +28,8 @@ public class CustomLobbyHook : LobbyHook
         LobbyPlayer lobbyPlayer = lobbyPlayer_GO.GetComponent<LobbyPlayer>();
 
         // The GameManager is created only if none is in the scene yet.
-        if (The_Helper.GetComponentInScene<GameManager>(false) == null)
+        gameManager = The_Helper.GetComponentInScene<GameManager>(false);
+        if (gameManager == null)
         {
             GameObject gM = The_Helper.ResourceInstantiate<GameObject>("GameManager");
             gameManager = gM.GetComponent<GameManager>();

@@ -844,12 +844,13 @@ public class GameManager : NetworkBehaviour
 		List<TeamManager> result = new List<TeamManager>();
 		if (IS_SINGLE_PLAYER)
 		{
-			// With one human on the device, a computer team is allied with every team except
+			// With one human on the device, a computer team is allied with every other team except
 			// teams[0]. In all other cases the list is empty.
 			if (!teamManager.isPlayer && numActualPlayers == 1)
 			{
 				result.AddRange(teams);
 				result.Remove(teams[0]);
+				result.Remove(teamManager);
 			}
 		}
 

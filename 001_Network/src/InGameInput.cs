@@ -201,7 +201,7 @@
 		{
 			if (GameManager.gamePhase != GameManager.Phase.InGame) return;
 
-			if (Input.GetButtonUp("Camera")) ChangeCamera();
+			if (Input.GetButtonUp("Camera") && !cameraLocked) ChangeCamera();
 
 			if (isPlayerTurn)
 			{
@@ -214,8 +214,8 @@
 					Charge();
 				}
 				else if (Input.GetButtonUp("Fire") || (chargedByJoystick && Input.GetAxis("Fire") == 0 && (currentCharge > 0 || state == FiringState.PoweringDown))) Fire();
-				else if (Input.GetButtonUp("Previous")) PreviousCoin();
-				else if (Input.GetButtonUp("Next")) NextCoin();
+				else if (Input.GetButtonUp("Previous") && !arrowsLocked) PreviousCoin();
+				else if (Input.GetButtonUp("Next") && !arrowsLocked) NextCoin();
 			}
 
 			Vector2 screenDelta = Vector2.zero;
@@ -418,14 +418,14 @@
 		{
 			if (!Singleton<InGameInput>.instance) return;
 			Singleton<InGameInput>.instance.fireLocked = on;
-			Singleton<InGameInput>.instance.buttonFire.interactable = !Singleton<InGameInput>.instance.fireLocked || !Singleton<InGameInput>.instance.chargeLocked;
+			Singleton<InGameInput>.instance.buttonFire.interactable = Singleton<InGameInput>.instance.isPlayerTurn && (!Singleton<InGameInput>.instance.fireLocked || !Singleton<InGameInput>.instance.chargeLocked);
 		}
 
 		public static void ToggleChargeLock(bool on)
 		{
 			if (!Singleton<InGameInput>.instance) return;
 			Singleton<InGameInput>.instance.chargeLocked = on;
-			Singleton<InGameInput>.instance.buttonFire.interactable = !Singleton<InGameInput>.instance.fireLocked || !Singleton<InGameInput>.instance.chargeLocked;
+			Singleton<InGameInput>.instance.buttonFire.interactable = Singleton<InGameInput>.instance.isPlayerTurn && (!Singleton<InGameInput>.instance.fireLocked || !Singleton<InGameInput>.instance.chargeLocked);
 		}
 
 		public static void ToggleCycleArrowsLock(bool on)

@@ -395,6 +395,8 @@ public class IntroUIManager : Singleton<IntroUIManager>
 
         LeanTouch.OnFingerUp-= LT_OnFingerUp;
         LeanTouch.OnFingerHeldDown-= LT_OnFingerHeldDown;
+        if (SmartLocalization.LanguageManager.HasInstance)
+        	SmartLocalization.LanguageManager.Instance.OnChangeLanguage-= this.TM_OnLanguageChanged;
     }
 
     public void ChangeLanguage(string languageCode)

@@ -103,8 +103,8 @@ public class MagicHand : Singleton<MagicHand>
             return;
 
         // Click and DragBegin interrupt running work; DragEnd does not, so it can follow a drag
-        // without cancelling it.
-        INTERRUPT_TRIGGER = action == Actions.Click || action == Actions.DragBegin;
+        // without cancelling it, and it leaves a pending interrupt in place.
+        INTERRUPT_TRIGGER |= action == Actions.Click || action == Actions.DragBegin;
 
         instance.wantedAction = new ActionArgs(action, callback);
     }

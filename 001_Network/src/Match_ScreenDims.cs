@@ -26,7 +26,7 @@ public class Match_ScreenDims : MonoBehaviour  {
 
     public void Recalculate() {
 
-        if (!image)
+        if (!image || !image.sprite)
             return;
         
         float imageAspect = (float)image.sprite.texture.width / (float)image.sprite.texture.height;

@@ -234,7 +234,7 @@ public class MenuManager : Singleton<MenuManager>
 	/// <summary>
 	/// Endless loop. It polls until unseen items exist, then pulses either the element's button,
 	/// when another window is open, or the matching icons, when this window is open. It waits for
-	/// each pulse to finish before polling again.
+	/// each pulse to finish, or a frame when none could start, before polling again.
 	/// </summary>
 	IEnumerator UnseenCheck(MenuElement elementToCheck)
 	{		
@@ -249,11 +249,14 @@ public class MenuManager : Singleton<MenuManager>
 
 			while(changes.Count > 0)
 			{				
-				bool isAnimationFinished = false;
+				bool isAnimationFinished = true;
 				if(currentElement != elementToCheck && menuElements[elementToCheck].button.interactable)
 				{
 					if(TutorialManager.CURRENT_TUTORIAL != TutorialManager.Tutorial.Menu)
+					{
 						The_Helper.InterpolateScale(menuElements[elementToCheck].button, Vector3.one * 1.2f, 0.43f, true, a => isAnimationFinished = true);
+						isAnimationFinished = false;
+					}
 				}
 				else if(currentElement == elementToCheck) // Eg. improvements window is open
 				{
@@ -264,6 +267,7 @@ public class MenuManager : Singleton<MenuManager>
 							// Indexing [0] throws when no cached icon has this id. The exception
 							// is logged and the remaining ids still animate.
 							The_Helper.InterpolateScale(menuElements[elementToCheck].iconManagers.Where(i => i.id == id).ToList()[0], Vector3.one * 1.1f, 0.43f, true, a => isAnimationFinished = true);
+							isAnimationFinished = false;
 						}
 						catch(Exception e)
 						{
@@ -272,10 +276,11 @@ public class MenuManager : Singleton<MenuManager>
 					}
 				}
 
-				while(!isAnimationFinished)
+				do
 				{
 					yield return new WaitForEndOfFrame();
 				}
+				while(!isAnimationFinished);
 
 				changes = SaveHelper.GetUnseenItems(elementToCheck);				
 			}

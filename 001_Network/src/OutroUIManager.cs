@@ -132,6 +132,8 @@ public class OutroUIManager : Singleton<OutroUIManager>
         {
             DialogueManager.instance.OnSkip -= Skip;
         }
+        LeanTouch.OnFingerUp -= LT_OnFingerUp;
+        LeanTouch.OnFingerHeldDown -= LT_OnFingerHeldDown;
     }
 
     void ToggleDialogueSkipButton(bool on)

@@ -135,7 +135,7 @@ public static class SaveHelper{
 		for(int i = 0; i < stars; i++){
 			// Stars above the stored best pay in full, stars already held pay a tenth; the total
 			// is rounded up.
-			if(GetStarsPerItem(MenuElement.Levels, id) < i)	extraPoints += PointsForNextStar(MenuElement.Levels, id, i, 3);
+			if(GetStarsPerItem(MenuElement.Levels, id) <= i)	extraPoints += PointsForNextStar(MenuElement.Levels, id, i, 3);
 			else extraPoints += PointsForNextStar(MenuElement.Levels, id, i, 3)/10f;
 			
 		}

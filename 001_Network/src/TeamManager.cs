@@ -123,7 +123,7 @@ public class TeamManager : NetworkBehaviour
 	#endregion helpers
 
 	#region Stats Related
-	public void ResetRound()
+	public void ResetTotal()
 	{
 		if (!IS_SERVER)
 			return;
@@ -131,7 +131,7 @@ public class TeamManager : NetworkBehaviour
 		totalDeaths = 0;
 	}
 
-	public void ResetTotal()
+	public void ResetRound()
 	{
 		if (!IS_SERVER)
 			return;
@@ -384,7 +384,8 @@ public class TeamManager : NetworkBehaviour
 			else
 			{
 				var newCoin = SrvAddCoin(spot.size, spot.transform.position);
-				newCoin.GetComponent<Rigidbody>().MoveRotation(spot.transform.rotation);
+				if (newCoin)
+					newCoin.GetComponent<Rigidbody>().MoveRotation(spot.transform.rotation);
 			}
 			Destroy(spot.gameObject); // destroy the placeholders
 		}
@@ -943,6 +944,7 @@ public class TeamManager : NetworkBehaviour
 					RqsUpdateCharge(InGameInput.FiringState.Charging, currentCharge);
 
 					yield return new WaitForEndOfFrame();
+					deltaCharge = Time.deltaTime / GameManager.MAX_CHARGE_TIME;
 				}
 
 				currentCharge = power;
@@ -959,6 +961,7 @@ public class TeamManager : NetworkBehaviour
 					RqsUpdateCharge(InGameInput.FiringState.PoweringDown, currentCharge);
 
 					yield return new WaitForEndOfFrame();
+					deltaCharge = Time.deltaTime * InGameInput.POWERING_DOWN_SPEED;
 				}
 
 			}
@@ -1169,6 +1172,8 @@ public class TeamManager : NetworkBehaviour
 	[Command]
 	void CmdCoinBirth(Coin.Size size, string validAreaTag)
 	{
+		if (GameManager.gamePhase != GameManager.Phase.InGame || !isWithinTurn || !IsPowerUpActive(PowerUp.Fellowship))
+			return;
 		SrvCoinBirth(size, validAreaTag);
 	}
 
@@ -1438,7 +1443,9 @@ public class TeamManager : NetworkBehaviour
 	[Command]
 	void CmdUpdateCharge(InGameInput.FiringState state, float charge)
 	{
-		RpcUpdateCharge(state, charge);
+		if (!isWithinTurn)
+			return;
+		RpcUpdateCharge(state, Mathf.Clamp01(charge));
 	}
 
 	[ClientRpc]

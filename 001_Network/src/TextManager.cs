@@ -53,13 +53,13 @@ public class TextManager : Singleton<TextManager> {
 
 		Smart.LanguageManager.Instance.OnChangeLanguage += OnLanguageChanged;
 
-		// With no saved code English is stored and used; an unsupported saved code leaves the
-		// current language unchanged.
+		// With no saved code the loaded language (the device's when supported) is stored and used;
+		// an unsupported saved code leaves the current language unchanged.
 		string languageCode = PlayerPrefs.GetString("languageCode", string.Empty);
 
 		if(languageCode == string.Empty) {
-			languageCode = "en";
-			PlayerPrefs.SetString("languageCode", "en");
+			languageCode = languageManager.CurrentlyLoadedCulture.languageCode;
+			PlayerPrefs.SetString("languageCode", languageCode);
 		}
 
 		ChangeLanguage(languageCode);

@@ -111,9 +111,24 @@ public class TutorialManager : Singleton<TutorialManager>
 		if (TutorialManager.instance)
 		{
 			// A hard reset stops every coroutine on this object, including the watcher loops, the
-			// skip timer and the mass-coin playback. StartTutorial starts them again.
+			// skip timer and the mass-coin playback, with the state and handlers they use.
+			// StartTutorial starts them again.
 			if (!soft)
+			{
 				TutorialManager.instance.StopAllCoroutines ();
+				TutorialManager.instance.waitForInput = InputState.None;
+				TutorialManager.instance.massCoinFire_Charge = 0;
+				TutorialManager.instance.massCoinCharge_Time = 0;
+				if (InGameInput.instance)
+					InGameInput.instance.OnChargeUpdated -= TutorialManager.instance.IGI_OnChargeUpdated;
+				if (PreGameInput.instance)
+					PreGameInput.instance.OnCoinAdded -= TutorialManager.instance.PGI_OnCoinAddedHandler;
+				if (TeamManager.PLAYER)
+				{
+					TeamManager.PLAYER.OnCoinSelected -= TutorialManager.instance.TM_OnCoinSelected;
+					TeamManager.PLAYER.OnCoinDestroyed -= TutorialManager.instance.TM_OnCoinDestroyed;
+				}
+			}
 			
 			TutorialManager.instance.SKIP_DIALOGUE_TRIGGER = false;
 			TutorialManager.instance.ToggleCinematic (false);
@@ -1517,7 +1532,7 @@ public class TutorialManager : Singleton<TutorialManager>
 			while (!done)
 				yield return new WaitForEndOfFrame ();
 
-			while (!The_Helper.IsActive (InGameInput.instance.powerUpButtonContainer))
+			while (!The_Helper.IsActive (InGameInput.instance.powerUpButtonContainer) && waitForInput == InputState.EnablePowerUp)
 			{
 				done = false;
 				MagicHand.Request_Action (MagicHand.Actions.Click, delegate
@@ -1625,7 +1640,7 @@ public class TutorialManager : Singleton<TutorialManager>
 			
 			while (GameManager.gamePhase != GameManager.Phase.InGame && waitForInput == InputState.StartGame)
 			{
-				while (confirmButton.gameObject.activeInHierarchy)
+				while (confirmButton.gameObject.activeInHierarchy && waitForInput == InputState.StartGame)
 				{
 					if (GameManager.gamePhase == GameManager.Phase.InGame)
 						break;
