@@ -201,7 +201,7 @@
 		{
 			if (GameManager.gamePhase != GameManager.Phase.InGame) return;
 
-			if (Input.GetButtonUp("Camera") && !cameraLocked) ChangeCamera();
+			if (Input.GetButtonUp("Camera")) ChangeCamera();
 
 			if (isPlayerTurn)
 			{
@@ -214,8 +214,8 @@
 					Charge();
 				}
 				else if (Input.GetButtonUp("Fire") || (chargedByJoystick && Input.GetAxis("Fire") == 0 && (currentCharge > 0 || state == FiringState.PoweringDown))) Fire();
-				else if (Input.GetButtonUp("Previous") && !arrowsLocked) PreviousCoin();
-				else if (Input.GetButtonUp("Next") && !arrowsLocked) NextCoin();
+				else if (Input.GetButtonUp("Previous")) PreviousCoin();
+				else if (Input.GetButtonUp("Next")) NextCoin();
 			}
 
 			Vector2 screenDelta = Vector2.zero;
@@ -448,10 +448,11 @@
 
 		/// <summary>
 		/// Switching only toggles between Overview and ThirdPerson. Easy selection is on only in
-		/// Overview, and any other camera mode is left unchanged.
+		/// Overview, and any other camera mode is left unchanged. A locked camera does not switch.
 		/// </summary>
 		public void ChangeCamera()
 		{
+			if (cameraLocked) return;
 			if (CameraManager.instance.cameraMode == CameraMode.Overview)
 			{
 				CameraManager.SetMode(CameraMode.ThirdPerson, .5f);
@@ -469,14 +470,14 @@
 			// Coins can be cycled only while Idle or draining, never during a charge or right
 			// after a shot.
 			if (state != FiringState.PoweringDown && state != FiringState.Idle) return;
-			if (!ALLOW_COIN_SELECTION) return;
+			if (!ALLOW_COIN_SELECTION || arrowsLocked) return;
 			if (isPlayerTurn) GameManager.currentTeam.CycleCoin(-1);
 		}
 
 		public void NextCoin()
 		{
 			if (state != FiringState.PoweringDown && state != FiringState.Idle) return;
-			if (!ALLOW_COIN_SELECTION) return;
+			if (!ALLOW_COIN_SELECTION || arrowsLocked) return;
 			if (isPlayerTurn) GameManager.currentTeam.CycleCoin(1);
 		}
 
