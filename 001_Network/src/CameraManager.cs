@@ -139,14 +139,14 @@ public class CameraManager : Singleton<CameraManager>
 	/// </summary>
 	public static void AddToIgnore(Renderer r, bool includeChildren)
 	{
-		if(!Singleton<CameraManager>.instance){return;}
+		if(!instance){return;}
 
-		if(Singleton<CameraManager>.instance.cantTouchThis.Contains(r))
+		if(instance.cantTouchThis.Contains(r))
 		{
 			return;
 		}
 
-		Singleton<CameraManager>.instance.cantTouchThis.Add(r);
+		instance.cantTouchThis.Add(r);
 
 		if(includeChildren)
 		{
@@ -159,22 +159,22 @@ public class CameraManager : Singleton<CameraManager>
 
 	public static void RemoveFromIgnore(Renderer r)
 	{
-		if(!Singleton<CameraManager>.instance){return;}
+		if(!instance){return;}
 
-		if(!Singleton<CameraManager>.instance.cantTouchThis.Contains(r))
+		if(!instance.cantTouchThis.Contains(r))
 		{
 			return;
 		}
 		
-		Singleton<CameraManager>.instance.cantTouchThis.Remove(r);
+		instance.cantTouchThis.Remove(r);
 	}
 
 	public static void SetTarget(Transform _target)
 	{
-		if(!Singleton<CameraManager>.instance){return;}
+		if(!instance){return;}
 
-		Singleton<CameraManager>.instance.rB = _target.GetComponent<Rigidbody>();
-		Singleton<CameraManager>.instance.target = _target;
+		instance.rB = _target.GetComponent<Rigidbody>();
+		instance.target = _target;
 		Reset();
 	}
 
@@ -193,30 +193,30 @@ public class CameraManager : Singleton<CameraManager>
 			}
 			RESET_TRIGGER = false;
 
-			if(!Singleton<CameraManager>.instance){continue;}
+			if(!instance){continue;}
 
-			if(Singleton<CameraManager>.instance.losColliderIn)
+			if(instance.losColliderIn)
 			{
-				Singleton<CameraManager>.instance.losColliderIn.enabled = false;
+				instance.losColliderIn.enabled = false;
 			}
-			if(Singleton<CameraManager>.instance.losColliderOut)
+			if(instance.losColliderOut)
 			{
-				Singleton<CameraManager>.instance.losColliderOut.enabled = false;
+				instance.losColliderOut.enabled = false;
 			}
 
 			// Layers are restored before Clear because the dictionaries hold the only copy of the
 			// original layers.
-			foreach(var kVP in Singleton<CameraManager>.instance.renderersExplicitlyTurnedOff)
+			foreach(var kVP in instance.renderersExplicitlyTurnedOff)
 			{
 				kVP.Key.gameObject.layer = kVP.Value;
 			}
-			Singleton<CameraManager>.instance.renderersExplicitlyTurnedOff.Clear();
+			instance.renderersExplicitlyTurnedOff.Clear();
 
-			foreach(var kVP in Singleton<CameraManager>.instance.renderersImplicitlyTurnedOff)
+			foreach(var kVP in instance.renderersImplicitlyTurnedOff)
 			{
 				kVP.Key.gameObject.layer = kVP.Value;
 			}
-			Singleton<CameraManager>.instance.renderersImplicitlyTurnedOff.Clear();
+			instance.renderersImplicitlyTurnedOff.Clear();
 
 			float t = 0;
 			while(t < 0.3f)
@@ -225,13 +225,13 @@ public class CameraManager : Singleton<CameraManager>
 				t += Time.deltaTime;
 			}
 
-			if(Singleton<CameraManager>.instance && Singleton<CameraManager>.instance.losColliderIn)
+			if(instance && instance.losColliderIn)
 			{
-				Singleton<CameraManager>.instance.losColliderIn.enabled = true;
+				instance.losColliderIn.enabled = true;
 			}
-			if(Singleton<CameraManager>.instance && Singleton<CameraManager>.instance.losColliderOut)
+			if(instance && instance.losColliderOut)
 			{
-				Singleton<CameraManager>.instance.losColliderOut.enabled = true;
+				instance.losColliderOut.enabled = true;
 			}
 
 			yield return new WaitForEndOfFrame();
@@ -245,28 +245,28 @@ public class CameraManager : Singleton<CameraManager>
 
 	internal static void SetCurrent(float current)
 	{
-		if(!Singleton<CameraManager>.instance){return;}
+		if(!instance){return;}
 
-		Singleton<CameraManager>.instance.current = current;
+		instance.current = current;
 	}
 
 	public static void SetMode(CameraMode mode, float current = 0.5f)
 	{
-		if(!Singleton<CameraManager>.instance){return;}
+		if(!instance){return;}
 
-		Singleton<CameraManager>.instance.cameraMode = mode;
+		instance.cameraMode = mode;
 		SetCurrent(current);
 		Reset();
 
-		if(!Singleton<CameraManager>.instance.cam){return;}
+		if(!instance.cam){return;}
 
 		switch(mode)
 		{
 		case CameraMode.ThirdPerson:
-			Singleton<CameraManager>.instance.cam.fieldOfView = Singleton<CameraManager>.instance.FoV_ThirdPerson;
+			instance.cam.fieldOfView = instance.FoV_ThirdPerson;
 			break;
 		case CameraMode.Overview:
-			Singleton<CameraManager>.instance.cam.fieldOfView = Singleton<CameraManager>.instance.FoV_Overview;
+			instance.cam.fieldOfView = instance.FoV_Overview;
 			break;
 		}
 	}
@@ -277,18 +277,18 @@ public class CameraManager : Singleton<CameraManager>
 	/// </summary>
 	public static float SetScale(CameraMode mode, float newScale)
 	{
-		if(!Singleton<CameraManager>.instance){return 0;}
+		if(!instance){return 0;}
 
-		Singleton<CameraManager>.instance.StopCoroutine("SetScale" + mode.ToString());
-		Singleton<CameraManager>.instance.StartCoroutine("SetScale" + mode.ToString(), newScale);
+		instance.StopCoroutine("SetScale" + mode.ToString());
+		instance.StartCoroutine("SetScale" + mode.ToString(), newScale);
 
 		switch(mode)
 		{
 		case CameraMode.Overview:
-			return Singleton<CameraManager>.instance.scaleOverview;
+			return instance.scaleOverview;
 		default:
 		case CameraMode.ThirdPerson:
-			return Singleton<CameraManager>.instance.scaleThirdPerson;
+			return instance.scaleThirdPerson;
 		}
 	}
 

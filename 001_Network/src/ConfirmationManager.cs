@@ -137,7 +137,7 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
     private void Update() {
 
         // No dialog keys while the outro is playing.
-        if (Singleton<OutroUIManager>.instance && Singleton<OutroUIManager>.instance.STARTED) {
+        if (OutroUIManager.instance && OutroUIManager.instance.STARTED) {
       
             return;
         }
@@ -181,7 +181,7 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
                 !congrats.IsActive()) {
 
                 // Escape is left alone while the menu's return button is showing.
-                if (Singleton<MenuManager>.instance && Singleton<MenuManager>.instance.returnButton.IsActive())
+                if (MenuManager.instance && MenuManager.instance.returnButton.IsActive())
                     return;
 
                 if (GameManager.gamePhase != GameManager.Phase.NoGame) {
@@ -440,7 +440,7 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
         // option or unlock mode forces it to show again.
         bool hasWon = GameManager.numActualPlayers < 2 && GameManager.instance.levelId == 8 && GameManager.winner && GameManager.winner.isPlayer;
 
-        bool isMerely3StarsOnBetaTest = Application.isEditor && Singleton<OutroUIManager>.instance.alwaysShowOutroInEditor || StaticValues.UNLOCK_MODE;
+        bool isMerely3StarsOnBetaTest = Application.isEditor && OutroUIManager.instance.alwaysShowOutroInEditor || StaticValues.UNLOCK_MODE;
 
         bool hasSeenOutro = SaveHelper.hasWatchedOutro && !isMerely3StarsOnBetaTest;
 

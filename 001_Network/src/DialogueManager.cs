@@ -46,7 +46,7 @@ public class DialogueManager : Singleton<DialogueManager> {
 	}
 
 	public static void NewDialogue(Personas speaker, string message, Color color, float duration = 0) {
-		if (!Singleton<DialogueManager>.instance) return;
+		if (!instance) return;
 		ToggleDialogueWindow(true);
 		// Empty speaker hides the portrait, removes it from layout and lets the text expand to
 		// full width.

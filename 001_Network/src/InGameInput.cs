@@ -171,8 +171,8 @@
 
 		public static void OnShowPreferences()
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.preferencesButton.interactable = false;
+			if (!instance) return;
+			instance.preferencesButton.interactable = false;
 		}
 
 		public void ShowExit()
@@ -182,15 +182,15 @@
 
 		public static void OnShowExit()
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.exitButton.interactable = false;
+			if (!instance) return;
+			instance.exitButton.interactable = false;
 		}
 
 		public static void OnHideMenus()
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.preferencesButton.interactable = true;
-			Singleton<InGameInput>.instance.exitButton.interactable = true;
+			if (!instance) return;
+			instance.preferencesButton.interactable = true;
+			instance.exitButton.interactable = true;
 		}
 
 		#endregion
@@ -252,18 +252,18 @@
 
 		public static void Toggle(bool on)
 		{
-			if (!Singleton<InGameInput>.instance || !Singleton<InGameInput>.instance.inGameUI) return;
-			The_Helper.Toggle(Singleton<InGameInput>.instance.inGameUI, on);
+			if (!instance || !instance.inGameUI) return;
+			The_Helper.Toggle(instance.inGameUI, on);
 
 			if (on)
 			{
 				// Level 0 hides secondary controls, power-ups and energy, and locks strafe, charge
 				// and fire, so these can be unlocked step by step. The turn timer shows only when
 				// there is more than one actual player or the game is not single-player.
-				The_Helper.Toggle(Singleton<InGameInput>.instance.secondaryControls,GameManager.instance.levelId != 0);
-				The_Helper.Toggle(Singleton<InGameInput>.instance.powerUpButtonContainer,GameManager.instance.levelId != 0);
-				The_Helper.Toggle(Singleton<InGameInput>.instance.energyContainer, GameManager.instance.levelId != 0);
-				The_Helper.Toggle(Singleton<InGameInput>.instance.timeContainer, !GameManager.IS_SINGLE_PLAYER || GameManager.numActualPlayers > 1);
+				The_Helper.Toggle(instance.secondaryControls,GameManager.instance.levelId != 0);
+				The_Helper.Toggle(instance.powerUpButtonContainer,GameManager.instance.levelId != 0);
+				The_Helper.Toggle(instance.energyContainer, GameManager.instance.levelId != 0);
+				The_Helper.Toggle(instance.timeContainer, !GameManager.IS_SINGLE_PLAYER || GameManager.numActualPlayers > 1);
 
 				ToggleStrafeLock(GameManager.instance.levelId == 0);
 				ToggleChargeLock(GameManager.instance.levelId == 0);
@@ -273,23 +273,23 @@
 
 		public static void TogglePlayerTurn(bool on)
 		{ 
-			if (!Singleton<InGameInput>.instance) return;
+			if (!instance) return;
 			// Ending a turn cancels any charge in progress before the controls are disabled.
-			if (!on) Singleton<InGameInput>.instance.Cancel();
+			if (!on) instance.Cancel();
 			ToggleInterractable(on);
-			Singleton<InGameInput>.instance.isPlayerTurn = on;
+			instance.isPlayerTurn = on;
 		}
 
 		public static void ToggleInterractable(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.buttonFire.interactable = on && !Singleton<InGameInput>.instance.fireLocked;
-			Singleton<InGameInput>.instance.buttonNext.interactable = on && !Singleton<InGameInput>.instance.arrowsLocked;
-			Singleton<InGameInput>.instance.buttonPrevious.interactable = on && !Singleton<InGameInput>.instance.arrowsLocked;
+			if (!instance) return;
+			instance.buttonFire.interactable = on && !instance.fireLocked;
+			instance.buttonNext.interactable = on && !instance.arrowsLocked;
+			instance.buttonPrevious.interactable = on && !instance.arrowsLocked;
 			// The camera button ignores the turn flag and depends only on its lock, so views can
 			// be changed during other players' turns.
-			Singleton<InGameInput>.instance.buttonCamera.interactable = !Singleton<InGameInput>.instance.cameraLocked;
-			Singleton<InGameInput>.instance.buttonInfo.interactable = on;
+			instance.buttonCamera.interactable = !instance.cameraLocked;
+			instance.buttonInfo.interactable = on;
 		}
 
         #endregion
@@ -308,15 +308,15 @@
 
 		public static void PowerUpButtonsHide()
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			if (The_Helper.IsActive(Singleton<InGameInput>.instance.powerUpButtonContainer))
+			if (!instance) return;
+			if (The_Helper.IsActive(instance.powerUpButtonContainer))
 				PowerUpButtonsToggle();
 		}
 
 		public static void PowerUpButtonsToggle()
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance._PowerUpShowHide();
+			if (!instance) return;
+			instance._PowerUpShowHide();
 		}
 
 		#endregion
@@ -393,10 +393,10 @@
 		/// </summary>
 		public static void PowerDown(float delay = 0)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			if (Singleton<InGameInput>.instance.IsInvoking("_PowerDown")) Singleton<InGameInput>.instance.CancelInvoke("_PowerDown");
-			if (delay > 0) Singleton<InGameInput>.instance.Invoke("_PowerDown", delay);
-			else Singleton<InGameInput>.instance._PowerDown();
+			if (!instance) return;
+			if (instance.IsInvoking("_PowerDown")) instance.CancelInvoke("_PowerDown");
+			if (delay > 0) instance.Invoke("_PowerDown", delay);
+			else instance._PowerDown();
 		}
 
 		void _PowerDown()
@@ -410,36 +410,36 @@
 
 		public static void ToggleStrafeLock(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.strafeLocked = on;
+			if (!instance) return;
+			instance.strafeLocked = on;
 		}
 
 		public static void ToggleFireLock(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.fireLocked = on;
-			Singleton<InGameInput>.instance.buttonFire.interactable = Singleton<InGameInput>.instance.isPlayerTurn && (!Singleton<InGameInput>.instance.fireLocked || !Singleton<InGameInput>.instance.chargeLocked);
+			if (!instance) return;
+			instance.fireLocked = on;
+			instance.buttonFire.interactable = instance.isPlayerTurn && (!instance.fireLocked || !instance.chargeLocked);
 		}
 
 		public static void ToggleChargeLock(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.chargeLocked = on;
-			Singleton<InGameInput>.instance.buttonFire.interactable = Singleton<InGameInput>.instance.isPlayerTurn && (!Singleton<InGameInput>.instance.fireLocked || !Singleton<InGameInput>.instance.chargeLocked);
+			if (!instance) return;
+			instance.chargeLocked = on;
+			instance.buttonFire.interactable = instance.isPlayerTurn && (!instance.fireLocked || !instance.chargeLocked);
 		}
 
 		public static void ToggleCycleArrowsLock(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.arrowsLocked = on;
-			Singleton<InGameInput>.instance.buttonNext.interactable = Singleton<InGameInput>.instance.buttonPrevious.interactable = !on;
+			if (!instance) return;
+			instance.arrowsLocked = on;
+			instance.buttonNext.interactable = instance.buttonPrevious.interactable = !on;
 		}
 
 		public static void ToggleCameraLock(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.cameraLocked = on;
-			Singleton<InGameInput>.instance.buttonCamera.interactable = !on;
+			if (!instance) return;
+			instance.cameraLocked = on;
+			instance.buttonCamera.interactable = !on;
 		}
 
 		#endregion
@@ -496,9 +496,9 @@
 
 		public static void PowerUpFireButton(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.chargeVisualizer.color = on ? Singleton<InGameInput>.instance.chargePoweredUp : Singleton<InGameInput>.instance.chargeNormal;
-			Singleton<InGameInput>.instance.buttonFire.GetComponent<Image>().sprite = on ? Singleton<InGameInput>.instance.buttonFirePoweredUp : Singleton<InGameInput>.instance.buttonFireNormal;
+			if (!instance) return;
+			instance.chargeVisualizer.color = on ? instance.chargePoweredUp : instance.chargeNormal;
+			instance.buttonFire.GetComponent<Image>().sprite = on ? instance.buttonFirePoweredUp : instance.buttonFireNormal;
 		}
 
         #endregion
@@ -561,7 +561,7 @@
 		/// <param name="playAudio">If set to <c>true</c> play audio.</param>
 		private void _PowerUpShowHide(bool playAudio)
 		{
-			if (!The_Helper.IsActive(Singleton<InGameInput>.instance.powerUpButtonContainer)
+			if (!The_Helper.IsActive(instance.powerUpButtonContainer)
 				&& !powerUpLocked)
 			{
 				The_Helper.Toggle(powerUpButtonContainer, true);
@@ -574,7 +574,7 @@
 				});
 				if (GameManager.gamePhase == GameManager.Phase.InGame && playAudio) AudioManager.PlayClip(AudioManager.AudioClips.PowerUpOpen);
 			}
-			else if (The_Helper.IsActive(Singleton<InGameInput>.instance.powerUpButtonContainer))
+			else if (The_Helper.IsActive(instance.powerUpButtonContainer))
 			{
 				// This cancels the pending auto-close so that a manual close cannot be followed by
 				// a re-open.
@@ -589,8 +589,8 @@
 		/// </summary>
 		public static void TogglePowerUpLock(bool on)
 		{
-			if (!Singleton<InGameInput>.instance) return;
-			Singleton<InGameInput>.instance.powerUpLocked = on;
+			if (!instance) return;
+			instance.powerUpLocked = on;
 		}
 
         /// <summary>
@@ -598,8 +598,8 @@
         /// </summary>
         public static void FireButtonToggle(bool on)
         {
-            if (!Singleton<InGameInput>.instance) return;
-            The_Helper.Toggle(Singleton<InGameInput>.instance.fireButton, on);
+            if (!instance) return;
+            The_Helper.Toggle(instance.fireButton, on);
         }
 
         #endregion

@@ -205,36 +205,36 @@ public class IntroUIManager : Singleton<IntroUIManager>
     public static void Toggle(bool on)
     {
 		// Callers in other scripts may run before this screen exists or after it is gone.
-		if (!Singleton<IntroUIManager>.instance)
+		if (!instance)
 		{
 			return;
 		}
 
 		// Showing or hiding the screen restarts the hidden gesture count from zero.
-		Singleton<IntroUIManager>.instance.sealsPerformed= 0;
-    	Singleton<IntroUIManager>.instance.fingersDown.Clear();
+		instance.sealsPerformed= 0;
+    	instance.fingersDown.Clear();
 
-    	The_Helper.Toggle(Singleton<IntroUIManager>.instance.introUIParent, on);
-    	Singleton<IntroUIManager>.instance.introBackground.SetActive(on);
+    	The_Helper.Toggle(instance.introUIParent, on);
+    	instance.introBackground.SetActive(on);
 
     	if (on)
     	{
-    		Singleton<IntroUIManager>.instance.aS.clip= Singleton<IntroUIManager>.instance.prePlay;
-    		Singleton<IntroUIManager>.instance.aS.Play();
+    		instance.aS.clip= instance.prePlay;
+    		instance.aS.Play();
     		// Loop is set after Play. The clip keeps repeating because the flag is read at the end
     		// of each cycle.
-    		Singleton<IntroUIManager>.instance.aS.loop= true;
+    		instance.aS.loop= true;
 
     		The_Helper.InterpolateVolume(
-    			Singleton<IntroUIManager>.instance.aS, 
-    			Singleton<IntroUIManager>.instance.volumePrePlay, 1.0f, false);
+    			instance.aS, 
+    			instance.volumePrePlay, 1.0f, false);
 
     		SaveHelper.Load();
     	}
     	else
     	{
-    		Singleton<IntroUIManager>.instance.aS.Stop();
-    		The_Helper.Toggle(Singleton<IntroUIManager>.instance.authenticateButton, false);
+    		instance.aS.Stop();
+    		The_Helper.Toggle(instance.authenticateButton, false);
     	}
     }
     #endregion
@@ -259,12 +259,12 @@ public class IntroUIManager : Singleton<IntroUIManager>
     /// </summary>
 	internal static void Refresh()
 	{
-		if (!Singleton<IntroUIManager>.instance)
+		if (!instance)
 		{
 			return;
 		}
 
-		The_Helper.Toggle(Singleton<IntroUIManager>.instance.upgradeToFullVersion_CG, !SaveHelper.isFullVersion);
+		The_Helper.Toggle(instance.upgradeToFullVersion_CG, !SaveHelper.isFullVersion);
 	}
 
 	private void Skip()
@@ -374,11 +374,11 @@ public class IntroUIManager : Singleton<IntroUIManager>
 
     public static void AuthenticateButtonRefresh(bool hasInternet)
     {
-		if (!Singleton<IntroUIManager>.instance)
+		if (!instance)
 		{
 			return;
 		}
-    	Singleton<IntroUIManager>.instance.authenticateButton.interactable= hasInternet;
+    	instance.authenticateButton.interactable= hasInternet;
     }
 
 	protected override void DeInitialize()

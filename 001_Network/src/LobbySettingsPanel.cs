@@ -9,7 +9,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 	{
 		get
 		{
-			LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+			LobbySettingsPanel instance = LobbySettingsPanel.instance;
 			// The dropdown index picks from lists built in availableLevelIDs order. Without an
 			// instance these getters return empty, -1 and -1.
 			return (!(bool)instance) ? string.Empty : instance.availableLevelEnvironments[instance.levelDropdown.value];
@@ -20,7 +20,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 	{
 		get
 		{
-			LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+			LobbySettingsPanel instance = LobbySettingsPanel.instance;
 			return (!(bool)instance) ? (-1) : instance.availableLevelIDs[instance.levelDropdown.value];
 		}
 	}
@@ -29,7 +29,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 	{
 		get
 		{
-			LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+			LobbySettingsPanel instance = LobbySettingsPanel.instance;
 			return (!(bool)instance) ? (-1f) : instance.timeSlider.value;
 		}
 	}
@@ -57,7 +57,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 
 	public static void SetHost(bool on)
 	{
-		LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+		LobbySettingsPanel instance = LobbySettingsPanel.instance;
 		if (!instance)
 		{
 			return;
@@ -78,8 +78,8 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 		// Must run before the value is set, because it fills the dropdown options.
 		Translate();
 		// Random level index; an empty option list makes the modulo divide by zero.
-		Singleton<LobbySettingsPanel>.instance.levelDropdown.value = Random.Range(0, 9000) % Singleton<LobbySettingsPanel>.instance.levelDropdown.options.Count;
-		Singleton<LobbySettingsPanel>.instance.timeSlider.value = The_Helper.RetargetedFrom_01(0.5f, Singleton<LobbySettingsPanel>.instance.timeSlider.minValue, Singleton<LobbySettingsPanel>.instance.timeSlider.maxValue, true);
+		instance.levelDropdown.value = Random.Range(0, 9000) % instance.levelDropdown.options.Count;
+		instance.timeSlider.value = The_Helper.RetargetedFrom_01(0.5f, instance.timeSlider.minValue, instance.timeSlider.maxValue, true);
 		// Pushes the starting level and time to clients and the labels.
 		Refresh();
 		SetHost(isHotseat);
@@ -118,7 +118,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 
 	public static void Refresh()
 	{
-		LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+		LobbySettingsPanel instance = LobbySettingsPanel.instance;
 		if (!instance)
 		{
 			return;
@@ -156,7 +156,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 
 	public static void SetLevel(string value)
 	{
-		LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+		LobbySettingsPanel instance = LobbySettingsPanel.instance;
 		if (!instance)
 		{
 			return;
@@ -166,7 +166,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 
 	public static void SetTime(float value)
 	{
-		LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+		LobbySettingsPanel instance = LobbySettingsPanel.instance;
 		if (!instance)
 		{
 			return;
@@ -177,7 +177,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 
 	internal static void ToggleLock(bool on)
 	{
-		LobbySettingsPanel instance = Singleton<LobbySettingsPanel>.instance;
+		LobbySettingsPanel instance = LobbySettingsPanel.instance;
 		if (!instance)
 		{
 			return;

@@ -403,25 +403,25 @@ public class TeamManager : NetworkBehaviour
 
 	public void Initialize_LP()
 	{
-		Singleton<PreGameInput>.instance.enabled = true;
+		PreGameInput.instance.enabled = true;
 		PreGameInput.Toggle(true);
 		PreGameInput.Initialize(this);
 		InGameInput.Toggle(false);
-		Singleton<InGameInput>.instance.enabled = false;
+		InGameInput.instance.enabled = false;
 
 		CameraManager.SetMode(CameraMode.Overview, 1); // Overview will never change anyways.
 		ToggleEasySelection(true);
-		Singleton<CameraManager>.instance.scaleOverview = 0.3f;
+		CameraManager.instance.scaleOverview = 0.3f;
 
 		PreGameInput.UpdateRemainingPoints(availablePoints, 0);
 
 
-		Singleton<InGameInput>.instance.OnChargeUpdated += IGI_OnChargeUpdated;
-		Singleton<InGameInput>.instance.OnPowerUpRequested += IGI_OnPowerUpRequested;
+		InGameInput.instance.OnChargeUpdated += IGI_OnChargeUpdated;
+		InGameInput.instance.OnPowerUpRequested += IGI_OnPowerUpRequested;
 		if (!grabbedCamera)
 		{
-			Singleton<CameraManager>.instance.transform.position = transform.position - transform.forward - transform.right;
-			Singleton<CameraManager>.instance.transform.rotation = transform.rotation;
+			CameraManager.instance.transform.position = transform.position - transform.forward - transform.right;
+			CameraManager.instance.transform.rotation = transform.rotation;
 			grabbedCamera = true;
 		}
 
@@ -532,11 +532,11 @@ public class TeamManager : NetworkBehaviour
 			{
 				#region Selection
 				float closestDis = float.PositiveInfinity;
-				if (Singleton<CameraManager>.instance.target)
+				if (CameraManager.instance.target)
 				{
 					foreach (var c in coins)
 					{
-						float dis = Vector3.Distance(c.transform.position, Singleton<CameraManager>.instance.target.position);
+						float dis = Vector3.Distance(c.transform.position, CameraManager.instance.target.position);
 						if (dis < closestDis)
 						{
 							lastSelectedCoin = c;
@@ -676,14 +676,14 @@ public class TeamManager : NetworkBehaviour
 
 		if (IS_LOCAL_PLAYER)
 		{
-			Singleton<InGameInput>.instance.enabled = true;
+			InGameInput.instance.enabled = true;
 			InGameInput.Toggle(true);
 			PreGameInput.Toggle(false);
-			Singleton<PreGameInput>.instance.enabled = false;
+			PreGameInput.instance.enabled = false;
 
 			CameraManager.SetMode(CameraMode.ThirdPerson, 0.5f);
 
-			Singleton<CameraManager>.instance.scaleOverview = 1f;
+			CameraManager.instance.scaleOverview = 1f;
 		}
 	}
 	#endregion
@@ -1244,8 +1244,8 @@ public class TeamManager : NetworkBehaviour
 		var newCoin = ResourceManager.InstantiatePrefabAsChild(gameObject, ResourceManager.Prefabs.CoinModel, size);
 		CoinManager cM = newCoin.GetComponent<CoinManager>();
 
-		if (isPlayer && GameManager.instance.levelId == 0 && Singleton<TutorialManager>.instance.mainCoin == null)
-			Singleton<TutorialManager>.instance.mainCoin = cM;
+		if (isPlayer && GameManager.instance.levelId == 0 && TutorialManager.instance.mainCoin == null)
+			TutorialManager.instance.mainCoin = cM;
 
 
 		cM.SrvPreInitialize(this, size, spawnPos);
@@ -1516,7 +1516,7 @@ public class TeamManager : NetworkBehaviour
 		if (!isWithinTurn)
 			return;
 
-		if (Singleton<InGameInput>.instance.state != InGameInput.FiringState.PoweringDown && Singleton<InGameInput>.instance.state != InGameInput.FiringState.Idle)
+		if (InGameInput.instance.state != InGameInput.FiringState.PoweringDown && InGameInput.instance.state != InGameInput.FiringState.Idle)
 			return;
 
 		if (!cM.GetComponent<Renderer>().enabled)
