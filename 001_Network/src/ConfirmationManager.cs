@@ -218,7 +218,7 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
 
         exitGame.Toggle(false);
 
-        this.Log("Exited Game", UnityEngine.LogType.Log);
+        this.Log("Exited Game", LogType.Log);
 
         Application.Quit();
 

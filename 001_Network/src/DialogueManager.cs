@@ -127,7 +127,7 @@ public class DialogueManager : Singleton<DialogueManager> {
 			case Feeling.Losing_Desperate: if (speaker == Personas.Inscribed) lines = new string[] { TextManager.GetString("Dialogue.InGame.LosingDesperate.Player.0"), TextManager.GetString("Dialogue.InGame.LosingDesperate.Player.1"), TextManager.GetString("Dialogue.InGame.LosingDesperate.Player.2") }; else if (speaker == Personas.UnInscribed) lines = new string[] { TextManager.GetString("Dialogue.InGame.LosingDesperate.Enemy.0"), TextManager.GetString("Dialogue.InGame.LosingDesperate.Enemy.1"), TextManager.GetString("Dialogue.InGame.LosingDesperate.Enemy.2") }; break;
 		}
 		if (lines != null) {
-			if (lineID < 0 || lineID >= lines.Length) return The_Helper.GetRandom<string>(lines);
+			if (lineID < 0 || lineID >= lines.Length) return The_Helper.GetRandom(lines);
 			else return lines[lineID];
 		}
 		return string.Empty;
@@ -152,6 +152,6 @@ public class DialogueManager : Singleton<DialogueManager> {
 
 [System.Serializable]
 public class DictionaryOfPortraits : SerializableDictionary<DialogueManager.Personas, Sprite> {
-	public DictionaryOfPortraits() : base() { }
+	public DictionaryOfPortraits() { }
 	public DictionaryOfPortraits(Dictionary<DialogueManager.Personas, Sprite> obj) : base(obj) { }
 }

@@ -327,7 +327,7 @@ public class GameManager : NetworkBehaviour
 			// Each computer team other than source_TM gets the next renderer from _shields, tinted
 			// in its color. The renderer is attached to the first coin of source_TM.
 			shields = new Dictionary<TeamManager, Renderer>();
-			foreach( TeamManager otherTeam in GameManager.teams)
+			foreach( TeamManager otherTeam in teams)
 			{
 				if (otherTeam == source_TM)
 					continue;
@@ -727,7 +727,7 @@ public class GameManager : NetworkBehaviour
 
 		// Rounds the average up. Example: 3 and 2 give 2.5, which becomes 3. 1 and 2 give 1.5,
 		// which becomes 2.
-		matchEval.overallStars = Mathf.CeilToInt(((float)matchEval.lossesStars + (float)matchEval.timeStars) / 2f);
+		matchEval.overallStars = Mathf.CeilToInt((matchEval.lossesStars + matchEval.timeStars) / 2f);
 
 		SaveHelper.Load();
 		int oldPoints = SaveHelper.GetCurrentPoints();
@@ -1185,8 +1185,8 @@ public class GameManager : NetworkBehaviour
 		if (teams.Count < 2)
 			return;
 		
-		DialogueManager.Personas reporter = (DialogueManager.Personas)(lastTeamToPlay.IS_LOCAL_PLAYER? DialogueManager.Personas.Inscribed : DialogueManager.Personas.UnInscribed);
-		DialogueManager.Personas otherReporter = (DialogueManager.Personas)(IS_SINGLE_PLAYER? DialogueManager.Personas.UnInscribed : DialogueManager.Personas.Inscribed);
+		DialogueManager.Personas reporter = lastTeamToPlay.IS_LOCAL_PLAYER? DialogueManager.Personas.Inscribed : DialogueManager.Personas.UnInscribed;
+		DialogueManager.Personas otherReporter = IS_SINGLE_PLAYER? DialogueManager.Personas.UnInscribed : DialogueManager.Personas.Inscribed;
 		Color opposingHighlight = The_Helper.GetRandom(GetOpposingTeams(lastTeamToPlay)).teamColor;
 		Color alliedHighlight = lastTeamToPlay.teamColor;
 

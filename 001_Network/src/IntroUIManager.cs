@@ -288,7 +288,7 @@ public class IntroUIManager : Singleton<IntroUIManager>
 		}
 
 		aS= The_Helper.AddComponentIfNotExists<AudioSource>(gameObject);
-		DialogueManager.instance.OnSkip+= this.Skip;
+		DialogueManager.instance.OnSkip+= Skip;
 		fingersDown= new List<LeanFinger>();
 		sealsPerformed= 0;
 
@@ -339,9 +339,9 @@ public class IntroUIManager : Singleton<IntroUIManager>
 		// Clearing listeners first keeps a repeated Initialize from registering LS_OnValueChanged
 		// twice.
 		languageSelector.onValueChanged.RemoveAllListeners();
-		languageSelector.onValueChanged.AddListener(this.LS_OnValueChanged);
+		languageSelector.onValueChanged.AddListener(LS_OnValueChanged);
 
-		TextManager.languageManager.OnChangeLanguage+= this.TM_OnLanguageChanged;
+		TextManager.languageManager.OnChangeLanguage+= TM_OnLanguageChanged;
 
 		// Unity's Dropdown fires onValueChanged only when the value actually changes. The next
 		// line therefore sets the flag directly so it is always shown.
@@ -387,7 +387,7 @@ public class IntroUIManager : Singleton<IntroUIManager>
     	// quit.
     	if (DialogueManager.instance)
     	{
-			DialogueManager.instance.OnSkip-= this.Skip;
+			DialogueManager.instance.OnSkip-= Skip;
     	}
 
 		sealsPerformed= 0;
@@ -396,7 +396,7 @@ public class IntroUIManager : Singleton<IntroUIManager>
         LeanTouch.OnFingerUp-= LT_OnFingerUp;
         LeanTouch.OnFingerHeldDown-= LT_OnFingerHeldDown;
         if (SmartLocalization.LanguageManager.HasInstance)
-        	SmartLocalization.LanguageManager.Instance.OnChangeLanguage-= this.TM_OnLanguageChanged;
+        	SmartLocalization.LanguageManager.Instance.OnChangeLanguage-= TM_OnLanguageChanged;
     }
 
     public void ChangeLanguage(string languageCode)

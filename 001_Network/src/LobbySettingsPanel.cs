@@ -12,7 +12,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 			LobbySettingsPanel instance = LobbySettingsPanel.instance;
 			// The dropdown index picks from lists built in availableLevelIDs order. Without an
 			// instance these getters return empty, -1 and -1.
-			return (!(bool)instance) ? string.Empty : instance.availableLevelEnvironments[instance.levelDropdown.value];
+			return (!instance) ? string.Empty : instance.availableLevelEnvironments[instance.levelDropdown.value];
 		}
 	}
 
@@ -21,7 +21,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 		get
 		{
 			LobbySettingsPanel instance = LobbySettingsPanel.instance;
-			return (!(bool)instance) ? (-1) : instance.availableLevelIDs[instance.levelDropdown.value];
+			return (!instance) ? (-1) : instance.availableLevelIDs[instance.levelDropdown.value];
 		}
 	}
 
@@ -30,7 +30,7 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 		get
 		{
 			LobbySettingsPanel instance = LobbySettingsPanel.instance;
-			return (!(bool)instance) ? (-1f) : instance.timeSlider.value;
+			return (!instance) ? (-1f) : instance.timeSlider.value;
 		}
 	}
 
@@ -50,10 +50,6 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 	private List<string> availableLevelEnvironments = new List<string>();
 
 	private List<string> availableLevelNames = new List<string>();
-
-	public LobbySettingsPanel()
-	{
-	}
 
 	public static void SetHost(bool on)
 	{

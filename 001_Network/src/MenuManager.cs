@@ -673,7 +673,7 @@ public class MenuManager : Singleton<MenuManager>
 			return;
 
 		// true scales up to 1.2, for points gained. false scales down to 0.8, for points spent.
-		The_Helper.InterpolateScale<Text>(instance.points, Vector3.one * (up ? 1.2f : 0.8f), 0.5f, true);
+		The_Helper.InterpolateScale(instance.points, Vector3.one * (up ? 1.2f : 0.8f), 0.5f, true);
 	}
 
 	#region Lobby

@@ -162,7 +162,7 @@ public static class SaveHelper{
 	private static float ItemMultiplier(MenuElement element, int id){
 		
 		// Later levels pay more: id 0 gives 1, id 2 gives 2, id 8 gives 3.
-		if(element == MenuElement.Levels) return Mathf.Log( (float)(id+1), 3 ) + 1;
+		if(element == MenuElement.Levels) return Mathf.Log( id+1, 3 ) + 1;
 		if(element == MenuElement.Improvements) return IMPROVEMENT_COST_MULTIPLIER * ImprovementTierMultiplier(GetImprovementTier(id));
 		
 		return 1;
@@ -689,7 +689,7 @@ public static class SaveHelper{
 		public int[] failedAttemptsPerLevel				= new int[MAX_ITEMS];
 	//END MEMBERS
 		
-		public SaveInfo() : base(){
+		public SaveInfo(){
 			timePlayed		= 0;
 			for(int i = 0; i < MAX_ITEMS; i++){
 				// -1 marks locked; only level 0 and the first three upgrades start unlocked at 0.

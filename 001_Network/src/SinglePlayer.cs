@@ -7,10 +7,6 @@ public class SinglePlayer : MonoBehaviour
 {
 	public List<NetworkIdentity> netIDs = new List<NetworkIdentity>();
 
-	public SinglePlayer()
-	{
-	}
-
 	/// <summary>
 	/// Lobby is switched off first, then the collected networked objects are activated for local
 	/// play.
@@ -21,7 +17,7 @@ public class SinglePlayer : MonoBehaviour
 		foreach (NetworkIdentity netID in netIDs)
 		{
 			// Checked because listed objects may have been destroyed.
-			if ((bool)netID && (bool)netID.gameObject)
+			if (netID && netID.gameObject)
 			{
 				netID.gameObject.SetActive(true);
 			}
@@ -36,7 +32,7 @@ public class SinglePlayer : MonoBehaviour
 		NetworkIdentity[] array = componentsInChildren;
 		foreach (NetworkIdentity networkIdentity in array)
 		{
-			if (!(networkIdentity == null) && !networkIdentity.GetComponent<CoinManager>())
+			if (networkIdentity != null && !networkIdentity.GetComponent<CoinManager>())
 			{
 				netIDs.Add(networkIdentity);
 			}

@@ -229,7 +229,7 @@ public class TeamManager : NetworkBehaviour
 		{
 			if (!_teamMaterialIdle)
 			{
-				_teamMaterialIdle = (Material)Object.Instantiate(The_Helper.ResourceLoad<Material>("Coin" +
+				_teamMaterialIdle = Object.Instantiate(The_Helper.ResourceLoad<Material>("Coin" +
 				(useInscribed ? "Inscribed" : "Simple")));
 			}
 			if (_teamMaterialIdle.color != teamColor)
@@ -247,7 +247,7 @@ public class TeamManager : NetworkBehaviour
 		{
 			if (!_teamMaterialSelected)
 			{
-				_teamMaterialSelected = (Material)Object.Instantiate(The_Helper.ResourceLoad<Material>("Coin" + (useInscribed ? "Inscribed" : "Simple")));
+				_teamMaterialSelected = Object.Instantiate(The_Helper.ResourceLoad<Material>("Coin" + (useInscribed ? "Inscribed" : "Simple")));
 			}
 			if (_teamMaterialSelected.color != teamColor)
 			{
@@ -352,7 +352,7 @@ public class TeamManager : NetworkBehaviour
 		}
 
 		#region physic materials handling
-		physicMaterial = (PhysicMaterial)Object.Instantiate(The_Helper.ResourceLoad<PhysicMaterial>("Coin"));
+		physicMaterial = Object.Instantiate(The_Helper.ResourceLoad<PhysicMaterial>("Coin"));
 		physicMaterial.dynamicFriction = defaultFriction;
 		physicMaterial.staticFriction = defaultFriction;
 		#endregion
@@ -873,7 +873,7 @@ public class TeamManager : NetworkBehaviour
 						allocatedTime -= hydraTime;
 						yield return new WaitForSeconds(hydraTime);
 						{
-							int newCoin = Random.Range(0, (int)10000) % 3;
+							int newCoin = Random.Range(0, 10000) % 3;
 							SrvHydra((Coin.Size)newCoin);
 							yield return new WaitForEndOfFrame();
 						}
@@ -925,7 +925,7 @@ public class TeamManager : NetworkBehaviour
 				yield return new WaitForSeconds(1.5f);
 
 				#region Aiming
-				degreesPerSecond = Mathf.Sign(degreesToTurn) * (int)Random.Range(55, 75);
+				degreesPerSecond = Mathf.Sign(degreesToTurn) * Random.Range(55, 75);
 
 				Vector3 directionToFire = cM.transform.rotation * Quaternion.Euler(Vector3.up * degreesToTurn) * Vector3.forward;
 				// start turning - in movint the coin, we will see the lean - it's fine as is
@@ -1100,7 +1100,7 @@ public class TeamManager : NetworkBehaviour
 
 	public bool IsPowerUpActive(PowerUp i)
 	{
-		return powerUpEnabled[(int)(i)];
+		return powerUpEnabled[(int)i];
 	}
 	#endregion
 

@@ -276,7 +276,7 @@ public class TutorialManager : Singleton<TutorialManager>
 	{
 		yield return new WaitForEndOfFrame ();
 		
-		The_Helper.Log <TutorialManager> 
+		The_Helper.Log 
 			(this, "Tutorial Menu", LogType.Log);
 
 		foreach (MenuElement mE in The_Helper.EnumGetValues<MenuElement>())
@@ -289,7 +289,7 @@ public class TutorialManager : Singleton<TutorialManager>
 		}
 
 		MenuManager.instance.playButton
-			.GetComponent <UnityEngine.UI.Button> ().interactable = false;
+			.GetComponent <Button> ().interactable = false;
 		
 		MenuManager.TogglePreviewIcon (false);
 
@@ -298,7 +298,7 @@ public class TutorialManager : Singleton<TutorialManager>
 		for (int i = 0; i < iIMs.Length; i++)
 		{
 			InfoIconManager iIM = iIMs [i];
-			iIM.GetComponent <UnityEngine.UI.Button> ().interactable = false;
+			iIM.GetComponent <Button> ().interactable = false;
 		}
 
 		bool hit = false;
@@ -331,7 +331,7 @@ public class TutorialManager : Singleton<TutorialManager>
 			{
 				InfoIconManager iIM = iIMs2 [i];
 
-				iIM.GetComponent <UnityEngine.UI.Button> ().interactable = 
+				iIM.GetComponent <Button> ().interactable = 
 					(iIM.element == MenuElement.Improvements) && 
 						 (iIM.id <= 2);
 			}
@@ -362,13 +362,13 @@ public class TutorialManager : Singleton<TutorialManager>
 		hit = false;
 		
 		MenuManager.instance.upgradeButtonContainer
-			.GetComponentInChildren <UnityEngine.UI.Button> ().onClick.AddListener (localListen);
+			.GetComponentInChildren <Button> ().onClick.AddListener (localListen);
 		
 		while (!hit)
 			yield return new WaitForEndOfFrame ();
 
 		MenuManager.instance.upgradeButtonContainer
-			.GetComponentInChildren <UnityEngine.UI.Button> ().onClick.RemoveListener (localListen);
+			.GetComponentInChildren <Button> ().onClick.RemoveListener (localListen);
 
 		PointingHand.BUTTON_HAND_UPGRADES.Toggle (false);
 
@@ -382,7 +382,7 @@ public class TutorialManager : Singleton<TutorialManager>
 		}
 		
 		MenuManager.instance.playButton
-			.GetComponent <UnityEngine.UI.Button> ().interactable = true;
+			.GetComponent <Button> ().interactable = true;
 
 		// Marked finished before the final dialogue, so a scene reload during the last 5 seconds
 		// makes Reset return without cleaning up.
@@ -399,7 +399,7 @@ public class TutorialManager : Singleton<TutorialManager>
 			InfoIconManager iIM = iIMs3 [i];
 			
 			// Once the tutorial ends, every info icon is clickable again except those for Levels.
-			iIM.GetComponent <UnityEngine.UI.Button> ().interactable = (iIM.element != MenuElement.Levels);
+			iIM.GetComponent <Button> ().interactable = (iIM.element != MenuElement.Levels);
 		}
 
 		float t = 0f;

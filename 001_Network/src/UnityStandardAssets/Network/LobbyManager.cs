@@ -26,7 +26,7 @@ namespace UnityStandardAssets.Network
 
 		private void Start()
 		{
-			lobbyHook = base.GetComponent<LobbyHook>();
+			lobbyHook = GetComponent<LobbyHook>();
 			// The players panel shows only while connected.
 			The_Helper.Toggle(playersPanel, isNetworkActive);
 		}

@@ -12,10 +12,6 @@ namespace UnityStandardAssets.Network
 		public RectTransform playerListContentTransform;
 		public GameObject warningDirectPlayServer;
 
-		public LobbyPlayerList()
-		{
-		}
-
 		public void DisplayDirectServerWarning(bool enabled)
 		{
 			if (warningDirectPlayServer != null)

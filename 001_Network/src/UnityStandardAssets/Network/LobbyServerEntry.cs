@@ -11,10 +11,6 @@ namespace UnityStandardAssets.Network
 		public Text slotInfo;
 		public Button joinButton;
 
-		public LobbyServerEntry()
-		{
-		}
-
 		public void Populate(MatchDesc match, LobbyManager lobbyManager, Color c)
 		{
 			serverInfoText.text = match.name;
@@ -28,7 +24,7 @@ namespace UnityStandardAssets.Network
 			{
 				JoinMatch(networkID, lobbyManager);
 			});
-			base.GetComponent<Image>().color = c;
+			GetComponent<Image>().color = c;
 		}
 	}
 }

@@ -11,15 +11,11 @@ namespace UnityStandardAssets.Network
 
 		protected bool isDisplayed = true;
 
-		public LobbyTopPanel()
-		{
-		}
-
 		private void Start()
 		{
 			// DontDestroyOnLoad acts on root objects, so the whole root survives scene loads.
-			Object.DontDestroyOnLoad(base.transform.root.gameObject);
-			panelImage = base.GetComponent<Image>();
+			Object.DontDestroyOnLoad(transform.root.gameObject);
+			panelImage = GetComponent<Image>();
 		}
 
 		/// <summary>
@@ -29,7 +25,7 @@ namespace UnityStandardAssets.Network
 		public void ToggleVisibility(bool visible)
 		{
 			isDisplayed = visible;
-			foreach (Transform item in base.transform)
+			foreach (Transform item in transform)
 			{
 				item.gameObject.SetActive(isDisplayed);
 			}
