@@ -572,10 +572,8 @@ public class CameraManager : Singleton<CameraManager>
 		// This is 0 when the checker looks along the target's facing and 1 at 90 degrees. It
 		// blends the box height from the bounds' y size toward its z size.
 		float rotBlendVal = Mathf.Sin(Vector3.Angle(losCheckerTransform.forward, target.forward) * Mathf.Deg2Rad);
-		float scale_x = 0;
-		float scale_y = 0;
-		scale_x = targetRend ? targetRend.bounds.size.x : target.lossyScale.x;
-		scale_y = targetRend ? Mathf.Lerp(targetRend.bounds.size.y, targetRend.bounds.size.z, rotBlendVal) : Mathf.Lerp(target.lossyScale.y, target.lossyScale.z, rotBlendVal);
+		float scale_x = targetRend ? targetRend.bounds.size.x : target.lossyScale.x;
+		float scale_y = targetRend ? Mathf.Lerp(targetRend.bounds.size.y, targetRend.bounds.size.z, rotBlendVal) : Mathf.Lerp(target.lossyScale.y, target.lossyScale.z, rotBlendVal);
 		Vector3 currentScale = new Vector3(scale_x, scale_y, Vector3.Distance(losCheckerTransform.position, target.position));
 
 		if(Vector3.Distance(losCheckerTransform.lossyScale, currentScale) > 0.01f)

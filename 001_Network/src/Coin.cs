@@ -28,9 +28,7 @@ public class Coin{
 		
 		// Uses scale magnitude, not the product of axes, so a (1,1,1) scale gives about 1.73 and
 		// mass about 4.68.
-		float volume			= lossyScale.magnitude;
-		
-		return volume*density; 
+		return lossyScale.magnitude*density; 
 	}
 	
 	public float 		GetPower(float mass){ 

@@ -510,8 +510,7 @@
 			The_Helper.Lerp_Fill(chargeVisualizer, currentCharge, 1, chargeMaxFill);
 			The_Helper.Lerp_Fill(timeVisualizer, currentTime / GameManager.timePerTurn, 1, timeMaxFill);
 
-			float percentage = 0;
-			percentage = The_Helper.Lerp_Fill(energyVisualizer, (currentEnergy / 18f) ,.5f, energyMaxFill);
+			float percentage = The_Helper.Lerp_Fill(energyVisualizer, (currentEnergy / 18f) ,.5f, energyMaxFill);
 
 			for (int i = 0; i < 4; i++)
 			{

@@ -32,10 +32,9 @@ public class Match_ScreenDims : MonoBehaviour  {
         float imageAspect = (float)image.sprite.texture.width / (float)image.sprite.texture.height;
         float screenAspect = (float)Screen.width / (float)Screen.height;
 
-        float scale = 1f;
         // Wider aspect over narrower, so scale is never below 1; a 4:3 picture on a 16:9 screen
         // gets 1.78 / 1.33 ≈ 1.33.
-        scale = Mathf.Max(screenAspect, imageAspect) / Mathf.Min(screenAspect, imageAspect);
+        float scale = Mathf.Max(screenAspect, imageAspect) / Mathf.Min(screenAspect, imageAspect);
         lastSprite = image.sprite;
         lastScreenRes = new Vector2(Screen.width, Screen.height);
         transform.localScale = Vector3.one * scale;

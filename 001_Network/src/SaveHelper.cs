@@ -12,9 +12,7 @@ public static class SaveHelper{
 	public static int 	GetLastUnlockedLevel(){
 		// Walks back from the last level to the first one with stars >= 0, since -1 marks locked;
 		// if all are locked the clamp returns 0.
-		int firstLocked 		= 0;
-		
-		firstLocked = saveInfo.starsPerLevel.Length - 1;
+		int firstLocked = saveInfo.starsPerLevel.Length - 1;
 		for(; firstLocked >= 0; firstLocked--){
 			if(saveInfo.starsPerLevel[firstLocked] >= 0){ break; } 
 		}

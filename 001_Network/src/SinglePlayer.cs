@@ -28,9 +28,7 @@ public class SinglePlayer : MonoBehaviour
 	{
 		netIDs.Clear();
 		// Inactive children are skipped here, so Setup must run while they are active.
-		NetworkIdentity[] componentsInChildren = GetComponentsInChildren<NetworkIdentity>();
-		NetworkIdentity[] array = componentsInChildren;
-		foreach (NetworkIdentity networkIdentity in array)
+		foreach (NetworkIdentity networkIdentity in GetComponentsInChildren<NetworkIdentity>())
 		{
 			if (networkIdentity != null && !networkIdentity.GetComponent<CoinManager>())
 			{
