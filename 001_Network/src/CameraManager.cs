@@ -590,7 +590,7 @@ class DictionaryOfRendererAndInt : SerializableDictionary<Renderer,int>
 {
 	public DictionaryOfRendererAndInt(){}
 
-	public DictionaryOfRendererAndInt(Dictionary<Renderer,int> obj) : base(obj){}
+	public DictionaryOfRendererAndInt(Dictionary<Renderer,int> dictionary) : base(dictionary){}
 }
 
 [System.Serializable]

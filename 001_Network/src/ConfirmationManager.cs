@@ -440,9 +440,9 @@ public class ConfirmationManager : Singleton<ConfirmationManager> {
         // option or unlock mode forces it to show again.
         bool hasWon = GameManager.numActualPlayers < 2 && GameManager.instance.levelId == 8 && GameManager.winner && GameManager.winner.isPlayer;
 
-        bool isMerely3StarsOnBetaTest = Application.isEditor && OutroUIManager.instance.alwaysShowOutroInEditor || StaticValues.UNLOCK_MODE;
+        bool forceOutro = Application.isEditor && OutroUIManager.instance.alwaysShowOutroInEditor || StaticValues.UNLOCK_MODE;
 
-        bool hasSeenOutro = SaveHelper.hasWatchedOutro && !isMerely3StarsOnBetaTest;
+        bool hasSeenOutro = SaveHelper.hasWatchedOutro && !forceOutro;
 
         if (hasWon && !hasSeenOutro) {
 

@@ -153,5 +153,5 @@ public class DialogueManager : Singleton<DialogueManager> {
 [System.Serializable]
 public class DictionaryOfPortraits : SerializableDictionary<DialogueManager.Personas, Sprite> {
 	public DictionaryOfPortraits() { }
-	public DictionaryOfPortraits(Dictionary<DialogueManager.Personas, Sprite> obj) : base(obj) { }
+	public DictionaryOfPortraits(Dictionary<DialogueManager.Personas, Sprite> dictionary) : base(dictionary) { }
 }

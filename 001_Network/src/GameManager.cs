@@ -70,7 +70,7 @@ public class GameManager : NetworkBehaviour
 	float timeTaken;
 	[SyncVar]
 	float timeRemaining;
-	int currentIdx;
+	int currentPlayerID;
 	/// <summary>
 	/// Something changed after the passing of a round, if true that gives the turn to the next player.
 	/// </summary>
@@ -200,19 +200,19 @@ public class GameManager : NetworkBehaviour
 		if (teams.Count < 2)
 			return 1.0f;
 		
-		float currentTeamPower = tM.currentPoints;
+		float teamPower = tM.currentPoints;
 		foreach(TeamManager otherTeam in GetAlliedTeams(tM))
 		{
-			currentTeamPower += otherTeam.currentPoints;
+			teamPower += otherTeam.currentPoints;
 		}
-		float alliesPower = 0;
+		float opponentsPower = 0;
 		foreach(TeamManager otherTeam in GetOpposingTeams(tM))
 		{
-			alliesPower += otherTeam.currentPoints;
+			opponentsPower += otherTeam.currentPoints;
 		}
 
-		if (alliesPower > 0)
-			return (currentTeamPower / alliesPower);
+		if (opponentsPower > 0)
+			return (teamPower / opponentsPower);
 		
 		return -1;
 	}
@@ -441,7 +441,7 @@ public class GameManager : NetworkBehaviour
 			tM.RqsToggle(false);
 		}
 
-		currentIdx = -1;
+		currentPlayerID = -1;
 		CURRENT_ROUND = -1;
 
 		// An intro of about 14.25 s (4.75 + 3.75 + 3.0 + 2.75) runs before the first turn on level
@@ -513,10 +513,10 @@ public class GameManager : NetworkBehaviour
 			// shift whose turn comes next.
 			foreach (TeamManager tM in teams)
 			{
-				if (tM.playerID > currentIdx)
+				if (tM.playerID > currentPlayerID)
 				{
 					currentTeam = tM;
-					currentIdx = currentTeam.playerID;
+					currentPlayerID = currentTeam.playerID;
 					break;
 				}
 			}
@@ -525,7 +525,7 @@ public class GameManager : NetworkBehaviour
 			if (currentTeam == null)
 			{
 				currentTeam = teams[0];
-				currentIdx = currentTeam.playerID;
+				currentPlayerID = currentTeam.playerID;
 				CURRENT_ROUND++;
 
 				foreach (TeamManager tM in teams)
@@ -1074,10 +1074,10 @@ public class GameManager : NetworkBehaviour
 		SaveHelper.AddPlayTime(Mathf.RoundToInt(timeTaken));
 		
 		StopAllCoroutines();
-		foreach(TransformAnimation tM in The_Helper.GetComponentsInScene<TransformAnimation>())
+		foreach(TransformAnimation tA in The_Helper.GetComponentsInScene<TransformAnimation>())
 		{
-			tM.Reset();
-			tM.Pause();
+			tA.Reset();
+			tA.Pause();
 		}
 
 		PreGameInput.Toggle(false);

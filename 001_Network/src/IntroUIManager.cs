@@ -80,12 +80,12 @@ public class IntroUIManager : Singleton<IntroUIManager>
         // Each side's current volume is passed through Retargeted with the bounds 21–29 and
         // 1.25–5, and the result drives that coin's emission. The middle coin gets the sum of both
         // sides.
-        float red1= The_Helper.Retargeted(The_Helper.GetCurrentVolume(Direction_1D.Left), 21.0f, 29.0f, 1.25f, 5.0f);
-        float red2= The_Helper.Retargeted(The_Helper.GetCurrentVolume(Direction_1D.Right), 21.0f, 29.0f, 1.25f, 5.0f);
+        float leftIntensity= The_Helper.Retargeted(The_Helper.GetCurrentVolume(Direction_1D.Left), 21.0f, 29.0f, 1.25f, 5.0f);
+        float rightIntensity= The_Helper.Retargeted(The_Helper.GetCurrentVolume(Direction_1D.Right), 21.0f, 29.0f, 1.25f, 5.0f);
         
-        The_Helper.SetEmissionColor(coinRendererLeft.material, coinRendererLeft.material.color, red1);
-        The_Helper.SetEmissionColor(coinRendererRight.material, coinRendererRight.material.color, red2);
-        The_Helper.SetEmissionColor(coinRendererBoth.material, coinRendererBoth.material.color, red1+red2);
+        The_Helper.SetEmissionColor(coinRendererLeft.material, coinRendererLeft.material.color, leftIntensity);
+        The_Helper.SetEmissionColor(coinRendererRight.material, coinRendererRight.material.color, rightIntensity);
+        The_Helper.SetEmissionColor(coinRendererBoth.material, coinRendererBoth.material.color, leftIntensity+rightIntensity);
     }
 
     #region public interface

@@ -105,9 +105,9 @@ public class LobbySettingsPanel : Singleton<LobbySettingsPanel>
 			availableLevelNames.Add(info.title);
 		}
 		List<string> list = new List<string>();
-		for (int num = 0; num < availableLevelEnvironments.Count; num++)
+		for (int i = 0; i < availableLevelEnvironments.Count; i++)
 		{
-			list.Add(TextManager.GetString("LevelNames." + availableLevelEnvironments[num]));
+			list.Add(TextManager.GetString("LevelNames." + availableLevelEnvironments[i]));
 		}
 		levelDropdown.AddOptions(list);
 	}

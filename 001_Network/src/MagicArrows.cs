@@ -57,11 +57,11 @@ public class MagicArrows : MonoBehaviour
 
         // The state before hiding is saved so the finger-up handler can restore it; Toggle(false)
         // would otherwise overwrite lastState with false.
-        bool lastI = isOn;
+        bool wasOn = isOn;
         if (turnOffOnPointerDown)
         {
             Toggle(false);
-            lastState = lastI;
+            lastState = wasOn;
         }
     }
 

@@ -45,7 +45,7 @@ public class MenuManager : Singleton<MenuManager>
 	////////
 
 	static float originalVolume = -1;
-	bool[] improvements = new bool[SaveInfo.MAX_ITEMS];
+	bool[] newTrophies = new bool[SaveInfo.MAX_ITEMS];
 
 	////////
 
@@ -190,9 +190,9 @@ public class MenuManager : Singleton<MenuManager>
 			// Rating request
 			if(SaveHelper.GetLastUnlockedLevel() >= 3 && !SaveHelper.hasRespondedToRating || SaveHelper.GetStarsPerItem(MenuElement.Levels, 8) > 0 && !SaveHelper.hasRespondedPositively)
 			{
-				The_Helper.CheckInternetConnection(a =>
+				The_Helper.CheckInternetConnection(hasInternet =>
 				{
-					if(a)
+					if(hasInternet)
 						ConfirmationManager.Display_RateApp();
 				});
 			}
@@ -339,7 +339,7 @@ public class MenuManager : Singleton<MenuManager>
 		SaveHelper.SetStarsPerItem(MenuElement.Improvements, currentId, stars+1);
 		// CheckTrophies returns one flag per achievement. ChainTrophyDisplay consumes and clears
 		// these flags.
-		improvements = SaveHelper.CheckTrophies();
+		newTrophies = SaveHelper.CheckTrophies();
 
 		RefreshAll();
 
@@ -357,12 +357,12 @@ public class MenuManager : Singleton<MenuManager>
 	{
 		while(true)
 		{
-			for (int i = 0; i < improvements.Length; i++)
+			for (int i = 0; i < newTrophies.Length; i++)
 			{
-				if(!improvements[i])
+				if(!newTrophies[i])
 					continue;
 				
-				improvements[i] = false;
+				newTrophies[i] = false;
 
 				string message = TextManager.GetString("Dialogue.AchievementAwarded");
 				message = message.Replace("_0_", "\n<b><i>\"" + Info.GetInfo(MenuElement.Achievements, i).title + "\"</i></b>");
@@ -465,8 +465,8 @@ public class MenuManager : Singleton<MenuManager>
 		else if(currentElement == MenuElement.Levels || currentElement == MenuElement.Improvements)
 			descriptionRT.anchorMin = new Vector2(descriptionRT.anchorMin.x, 0.3f);
 		
-		RectTransform pIcnC = previewIconContainer.GetComponent<RectTransform>();
-		pIcnC.anchorMin = new Vector2(pIcnC.anchorMin.x, currentElement == MenuElement.Info || currentElement == MenuElement.Achievements ? 0 : 0.4f);
+		RectTransform previewIconContainerRT = previewIconContainer.GetComponent<RectTransform>();
+		previewIconContainerRT.anchorMin = new Vector2(previewIconContainerRT.anchorMin.x, currentElement == MenuElement.Info || currentElement == MenuElement.Achievements ? 0 : 0.4f);
 
 
 		
@@ -690,7 +690,7 @@ public class MenuManager : Singleton<MenuManager>
 public class DictionaryOfMenuElementAndUI : SerializableDictionary<MenuElement, ButtonContainerPair>
 {
 	public DictionaryOfMenuElementAndUI(){}
-	public DictionaryOfMenuElementAndUI(Dictionary<MenuElement, ButtonContainerPair> obj) : base(obj){}
+	public DictionaryOfMenuElementAndUI(Dictionary<MenuElement, ButtonContainerPair> dictionary) : base(dictionary){}
 }
 
 [Serializable]

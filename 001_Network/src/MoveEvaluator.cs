@@ -238,14 +238,14 @@ public static class MoveEvaluator
 				Collider c = cM.GetComponent<Collider>();
 				if (!rb || !c || !c.enabled)
 					continue;
-				Vector3 k = cM.transform.lossyScale;
+				Vector3 scale = cM.transform.lossyScale;
 				SphereCollider sc = c as SphereCollider;
 				PhysicMaterial pm = c.sharedMaterial;
 				bodies.Add(new Body
 				{
 					cM = cM,
 					pos = cM.transform.position,
-					r = sc ? sc.radius * Mathf.Max(Mathf.Abs(k.x), Mathf.Abs(k.y), Mathf.Abs(k.z)) : 0.5f * Mathf.Max(Mathf.Abs(k.x), Mathf.Abs(k.z)),
+					r = sc ? sc.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z)) : 0.5f * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.z)),
 					m = rb.mass,
 					drag = rb.drag,
 					decel = (pm ? pm.dynamicFriction : 0.6f) * 9.81f,

@@ -357,10 +357,10 @@ public class OutroUIManager : Singleton<OutroUIManager>
                 wait += 2f;
             }
 
-            float cor = 0f;
-            while (cor < wait)
+            float elapsed = 0f;
+            while (elapsed < wait)
             {
-                cor += Time.deltaTime;
+                elapsed += Time.deltaTime;
                 yield return new WaitForEndOfFrame();
             }
 

@@ -27,7 +27,7 @@ public class PreGameInput : Singleton<PreGameInput> {
 
 	public OnCoinAddedHandler OnCoinAdded;
 
-	static readonly Vector3 DiaolouToKerato = Vector3.up * Mathf.PI;
+	static readonly Vector3 FALLBACK_POSITION = Vector3.up * Mathf.PI;
 
 	protected override void Initialize(){
 
@@ -40,7 +40,7 @@ public class PreGameInput : Singleton<PreGameInput> {
 
 		// Signed change in the budget: positive when points came back (text pulses up to 1.2),
 		// negative when spent (pulses down to 0.8), zero skips the pulse.
-		float oldAmount = _remainingPoints - instance.remainingPoints;
+		float change = _remainingPoints - instance.remainingPoints;
 	
 		instance.remainingPoints = _remainingPoints;
 
@@ -48,8 +48,8 @@ public class PreGameInput : Singleton<PreGameInput> {
 
 		instance.remainingPointsText.text = instance.remainingPoints.ToString();
 
-		if(oldAmount != 0)
-			instance.remainingPointsText.InterpolateScale(Vector3.one * (oldAmount > 0? 1.2f : 0.8f), 0.25f);
+		if(change != 0)
+			instance.remainingPointsText.InterpolateScale(Vector3.one * (change > 0? 1.2f : 0.8f), 0.25f);
 
 		RefreshSelectables(true);
 
@@ -123,7 +123,7 @@ public class PreGameInput : Singleton<PreGameInput> {
 
 			if(colliders.Length == 0) return;
 
-			Vector3 newPos = DiaolouToKerato;
+			Vector3 newPos = FALLBACK_POSITION;
 
 			bool found = false;
 
@@ -225,7 +225,7 @@ public class PreGameInput : Singleton<PreGameInput> {
 
 		AudioManager.PlayClip(AudioManager.AudioClips.Click, 1f);
 
-		Vector3 _pos = DiaolouToKerato;
+		Vector3 _pos = FALLBACK_POSITION;
 		Vector2 screenPos = Input.mousePosition;
 
 		if(Lean.LeanTouch.Fingers.Count >= 1) screenPos = Lean.LeanTouch.Fingers[0].ScreenPosition;

@@ -12,12 +12,12 @@ public static class SaveHelper{
 	public static int 	GetLastUnlockedLevel(){
 		// Walks back from the last level to the first one with stars >= 0, since -1 marks locked;
 		// if all are locked the clamp returns 0.
-		int firstLocked = saveInfo.starsPerLevel.Length - 1;
-		for(; firstLocked >= 0; firstLocked--){
-			if(saveInfo.starsPerLevel[firstLocked] >= 0){ break; } 
+		int lastUnlocked = saveInfo.starsPerLevel.Length - 1;
+		for(; lastUnlocked >= 0; lastUnlocked--){
+			if(saveInfo.starsPerLevel[lastUnlocked] >= 0){ break; } 
 		}
 		
-		return Mathf.Clamp(firstLocked, 0, SaveInfo.MAX_ITEMS-1);
+		return Mathf.Clamp(lastUnlocked, 0, SaveInfo.MAX_ITEMS-1);
 	}
 	public static int	GetCurrentPoints(){
 		return saveInfo.points;
@@ -432,7 +432,7 @@ public static class SaveHelper{
 	}
 	
 	public static bool PwnedEnemy(){ return TrophyProgress(Achievements.ForJustice, 1); }
-	public static bool ChainPwnedEnemies(int v){ return TrophyProgress(Achievements.Relentless, v); }
+	public static bool ChainPwnedEnemies(int increment){ return TrophyProgress(Achievements.Relentless, increment); }
 	public static bool UsedPowerUp(){ return TrophyProgress(Achievements.ElementallyFavored, 1); }
 	
 	//Returns true if achievement is so far only awaiting display

@@ -16,7 +16,7 @@ public class TeamManager : NetworkBehaviour
 
 	public delegate void OnCoinDestroyedHandler(TeamManager owner, CoinManager coinDown, CoinManager.DestroyedReason reason);
 
-	public delegate void OnCoinSelectedHandler(CoinManager coinDown);
+	public delegate void OnCoinSelectedHandler(CoinManager selectedCoin);
 
 	[HideInInspector]
 	public const float DEFAULT_EMISSION_LEVEL_IDLE = 0.125f;
@@ -873,8 +873,8 @@ public class TeamManager : NetworkBehaviour
 						allocatedTime -= hydraTime;
 						yield return new WaitForSeconds(hydraTime);
 						{
-							int newCoin = Random.Range(0, 10000) % 3;
-							SrvHydra((Coin.Size)newCoin);
+							int newCoinSize = Random.Range(0, 10000) % 3;
+							SrvHydra((Coin.Size)newCoinSize);
 							yield return new WaitForEndOfFrame();
 						}
 					}
@@ -1098,9 +1098,9 @@ public class TeamManager : NetworkBehaviour
 		}
 	}
 
-	public bool IsPowerUpActive(PowerUp i)
+	public bool IsPowerUpActive(PowerUp pU)
 	{
-		return powerUpEnabled[(int)i];
+		return powerUpEnabled[(int)pU];
 	}
 	#endregion
 

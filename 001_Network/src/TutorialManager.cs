@@ -1044,11 +1044,11 @@ public class TutorialManager : Singleton<TutorialManager>
 
 		// Selects a coin other than mainCoin, so the player has to switch to the suggested coin on
 		// purpose.
-		foreach (CoinManager cV in TeamManager.PLAYER.coins)
+		foreach (CoinManager cM in TeamManager.PLAYER.coins)
 		{
-			if (cV != mainCoin)
+			if (cM != mainCoin)
 			{
-				TeamManager.PLAYER.RqsSelect (cV, true);
+				TeamManager.PLAYER.RqsSelect (cM, true);
 				
 				break;
 			}

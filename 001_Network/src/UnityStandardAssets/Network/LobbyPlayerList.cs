@@ -12,11 +12,11 @@ namespace UnityStandardAssets.Network
 		public RectTransform playerListContentTransform;
 		public GameObject warningDirectPlayServer;
 
-		public void DisplayDirectServerWarning(bool enabled)
+		public void DisplayDirectServerWarning(bool on)
 		{
 			if (warningDirectPlayServer != null)
 			{
-				warningDirectPlayServer.SetActive(enabled);
+				warningDirectPlayServer.SetActive(on);
 			}
 		}
 
