@@ -226,7 +226,7 @@ public class GameManager : NetworkBehaviour
 		if (IS_SINGLE_PLAYER)
 			teams.ClearAndDestroy();
 
-		powerUpsUsed = new int[4];
+		powerUpsUsed = new int[(int)PowerUp.NUM_POWERUPS];
 		gamePhase = Phase.PreGame;
 		Lean.LeanTouch.OnFingerHeldDown += LT_OnFingerHeldDown;
 		SaveHelper.Load();
@@ -1123,7 +1123,7 @@ public class GameManager : NetworkBehaviour
 		} 
 	}
 
-	int[] powerUpsUsed = new int[4];
+	int[] powerUpsUsed = new int[(int)PowerUp.NUM_POWERUPS];
 	void TM_OnCoinDestroyed(TeamManager owner, CoinManager coin, CoinManager.DestroyedReason reason)
 	{
 		if (!owner || !coin || !currentTeam)

@@ -130,7 +130,7 @@
 			LeanTouch.OnFingerUp += OnFingerUp;
 			// This assumes exactly four gems and four power-up buttons, indexed in the same order
 			// as the PowerUp values.
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < (int)PowerUp.NUM_POWERUPS; i++)
 			{
 				powerUpGems[i].color = The_Helper.AdjustBrightness(powerUpGems[i].color, brightnessInactive);
 				powerUpGems[i].transform.localScale = Vector3.one;
@@ -512,7 +512,7 @@
 
 			float percentage = The_Helper.Lerp_Fill(energyVisualizer, (currentEnergy / 18f) ,.5f, energyMaxFill);
 
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < (int)PowerUp.NUM_POWERUPS; i++)
 			{
 				bool lastState = powerUpButtons[i].interactable;
 				// Energy is read back from the gauge's returned fill rather than from

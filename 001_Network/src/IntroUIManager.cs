@@ -349,7 +349,7 @@ public class IntroUIManager : Singleton<IntroUIManager>
 		TM_OnLanguageChanged(TextManager.languageManager);
 		#endregion
 
-    	if (SaveHelper.GetStarsPerItem(MenuElement.Achievements, 2)>= SaveHelper.GetMaxStarsPerItem(MenuElement.Achievements, 2) &&
+    	if (SaveHelper.GetStarsPerItem(MenuElement.Achievements, (int)Achievements.OverAchiever)>= SaveHelper.GetMaxStarsPerItem(MenuElement.Achievements, (int)Achievements.OverAchiever) &&
     		!SaveHelper.hasSeenCongratsMessage)
     	{
 			ConfirmationManager.Display_Congrats();

@@ -299,7 +299,7 @@ public class OutroUIManager : Singleton<OutroUIManager>
                 creditsText.text = TextManager.GetString("Outro.StoryCredits." + i.ToString("D2"));
                 float duration = 0.5f;
                 float acc = 0f;
-                while (acc < 0.5f)
+                while (acc < duration)
                 {
                     creditsText.color = InterpolateColor(transparent, textColor, acc / duration);
                     acc += Time.deltaTime;

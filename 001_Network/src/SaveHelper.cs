@@ -467,7 +467,7 @@ public static class SaveHelper{
 		// The congratulation is shown when maxed achievement 2 is seen, until
 		// hasSeenCongratsMessage is set.
 		if(element 											== MenuElement.Achievements 	&& 
-			id 												== 2 							&& 
+			id 												== (int)Achievements.OverAchiever	&& 
 			GetStarsPerItem(element, id) 					>= GetMaxStarsPerItem(element, id)	&&
 			!hasSeenCongratsMessage){
 			

@@ -873,7 +873,7 @@ public class TeamManager : NetworkBehaviour
 						allocatedTime -= hydraTime;
 						yield return new WaitForSeconds(hydraTime);
 						{
-							int newCoinSize = Random.Range(0, 10000) % 3;
+							int newCoinSize = Random.Range(0, 10000) % (int)Coin.Size.NUM_SIZES;
 							SrvHydra((Coin.Size)newCoinSize);
 							yield return new WaitForEndOfFrame();
 						}
