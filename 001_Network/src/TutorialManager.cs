@@ -473,7 +473,7 @@ public class TutorialManager : Singleton<TutorialManager>
 
 		{
 			float t = 0;
-			// Shared pattern: wait a fixed number of seconds, but stop early when DialogueManager
+			// Wait a fixed number of seconds, but stop early when DialogueManager
 			// reports a skip, and clear the flag so it does not skip the next wait.
 			while (t < 5)
 			{
